@@ -1,0 +1,9 @@
+namespace PlantsGame
+{
+    public enum ProgressMeasure
+    {
+        Coverage,
+        Branches,
+        None
+    }
+}

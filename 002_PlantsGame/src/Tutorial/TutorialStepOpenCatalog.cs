@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using MEC;
+using JetBrains.Annotations;
+using PlantsGame.Achievements;
+using PlantsGame.Levels;
+using UnityEngine;
+
+namespace PlantsGame.Tutorial
+{
+    [PublicAPI]
+    public class TutorialStepOpenCatalog : TutorialStepBase
+    {
+        public override IEnumerator<float> Do(Tutorial tutorial, Game game, Level level)
+        {
+            // Shown only to players who have opened the catalog fewer than two times; otherwise
+            // the step ends at once.
+            var showCatalogBtn = Stats.Get(Stat.OpenedCatalog) < 2;
+            if (showCatalogBtn)
+            {
+                tutorial.ShowHint(TutorialIconLocation.ScreenLeft, HintIcon, HintText);
+                yield return Timing.WaitUntilTrue(() => Main.UI.Catalog.Visible);
+            }
+        }
+    }
+}
