@@ -6,7 +6,6 @@ using Ixbelor.Utils;
 using PlantsGame.Blocks;
 using PlantsGame.Levels;
 using PlantsGame.Saving;
-using PlantsGame.Scenes;
 using PlantsGame.Sandbox;
 using PlantsGame.Plants;
 using PlantsGame.UI;

@@ -4,9 +4,9 @@ namespace PlantsGame
 {
     public interface ILightingPreset
     {
-        Color SunLightColorFilter { get; }
+        string Name { get; }
 
-        float SunLightColorTemperature { get; }
+        Color SunLightColorFilter { get; }
 
         float SunAngle { get; }
 
@@ -19,6 +19,10 @@ namespace PlantsGame
         Color AmbientSkyColor { get; }
 
         Color FogColor { get; }
+
+        float FogHeight { get; }
+
+        Texture2D PreviewTexture { get; }
 
         /// <summary>
         /// Takes a float parameter that selects a sky color.

@@ -1,18 +1,18 @@
 using System;
+using JetBrains.Annotations;
 
 namespace PlantsGame
 {
-	/// <summary>
-	/// Flags value: All combines Blocks and Plants.
-	/// </summary>
-	[Flags]
-	public enum KeepThings
-	{
-		None = 0,
-		Blocks = 1,
-		Plants = 2,
-		All = Blocks | Plants,
-	}
+    /// <summary>
+    /// Flags: the values combine, for example 3 keeps both seeds and blocks and incubator energy.
+    /// </summary>
+    [Flags]
+    public enum KeepThings
+    {
+        [UsedImplicitly] Nothing = 0,
+        SeedsAndBlocks = 1,
+        IncubatorEnergy = 2
+    }
 
 	public static class KeepThingsExtensions
 	{
@@ -21,7 +21,7 @@ namespace PlantsGame
 		/// </summary>
 		public static bool HasFlagFast(this KeepThings value, KeepThings flag)
 		{
-			// True when any bit of flag is set, so All matches a value with only Blocks.
+			// True when any bit of flag is set.
 			return (value & flag) != 0;
 		}
 	}

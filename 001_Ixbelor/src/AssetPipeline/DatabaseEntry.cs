@@ -2,6 +2,7 @@ namespace Ixbelor.AssetPipeline
 {
     using System;
     using UnityEngine;
+    using Object = UnityEngine.Object;
 
     [Serializable]
     public class DatabaseEntry

@@ -7,7 +7,7 @@ using PlantsGame.Blocks;
 using PlantsGame.PlayerOptions;
 using PlantsGame.UI;
 using PlantsGame.UIObjects;
-using PlantsGame.UIObjects.Glove;
+using static PlantsGame.UIObjects.Glove;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -225,7 +225,7 @@ namespace PlantsGame.Input
             // own.
             Main.Game.GameStateChanged += (state) =>
             {
-                InGame = state == GameState.Playing;
+                InGame = state == GameState.Playing || state == GameState.Sandbox;
                 InOverworld = Main.Overworld.Active;
             };
 

@@ -5,7 +5,6 @@ using Cinemachine;
 using JetBrains.Annotations;
 using PlantsGame.Achievements;
 using PlantsGame.Blocks;
-using PlantsGame.Gameplay;
 using PlantsGame.Plants;
 using PlantsGame.Saving;
 using UnityEngine;

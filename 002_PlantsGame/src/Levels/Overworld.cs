@@ -5,10 +5,8 @@ using Cinemachine;
 using DG.Tweening;
 using FMODUnity;
 using MEC;
-using Ixbelor.Extensions;
 using Ixbelor.Utils;
 using PlantsGame.Achievements;
-using PlantsGame.CameraSystem;
 using PlantsGame.Lighting;
 using PlantsGame.Saving;
 using UnityEngine;
@@ -180,7 +178,7 @@ namespace PlantsGame.Levels {
         public void CloseInstant() {
             SelectNode(null);
             foreach (var node in _nodesWithVisibleLevel) {
-                node.HideLevel(immediate: true);
+                node.HideLevel(instant: true);
             }
             _nodesWithVisibleLevel.Clear();
             gameObject.SetActive(false);
@@ -229,7 +227,7 @@ namespace PlantsGame.Levels {
             Closed?.Invoke();
         }
 
-        public void MoveCamera(Vector2 velocity, bool isDrag) {
+        public void MoveCamera(Vector2 velocity, bool isDrag = false) {
             if (!Active || InTransition) {
                 return;
             }

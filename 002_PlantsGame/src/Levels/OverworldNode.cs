@@ -8,7 +8,7 @@ using Shapes;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
-using Sound = PlantsGame.Configs.Sound;
+using static PlantsGame.Configs;
 
 namespace PlantsGame.Levels
 {
@@ -155,7 +155,7 @@ namespace PlantsGame.Levels
 			{
 				// Completed nodes fill as zoom goes from 0 to 1, eased in; e.g. zoom 0.5 gives
 				// 0.125 filled.
-				CircleFilled = Mathf.Clamp01(Easing.Cubic.In(Main.Overworld.ZoomLevelControl));
+				CircleFilled = Mathf.Clamp01(Cubic.In(Main.Overworld.ZoomLevelControl));
 			}
 			else if (Completion == LevelCompletion.Unlocked)
 			{

@@ -1,11 +1,11 @@
 using System;
-using PlantsGame.Configs;
+using static PlantsGame.Configs;
 
 namespace PlantsGame.Localization
 {
     public static class DateUtils
     {
-        public static string PrintRelativeDateLocalized(DateTime d)
+        public static string PrintRelativeDateLocalized(this DateTime d)
         {
             // A date up to just under a day ahead truncates to 0 days and falls through to "just
             // now", because seconds is negative; only a full day ahead counts as future.

@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using PlantsGame.Levels;
 using PlantsGame.Saving.V3;
-using PlantsGame.UI.Cards;
 using UnityEngine;
 
 namespace PlantsGame.Saving
@@ -243,7 +242,7 @@ namespace PlantsGame.Saving
 
             // Only items tied to a level in a chapter up to lastIncludedChapter are unlocked.
             // Items with no unlock level are left alone.
-            foreach (var item in global::Configs.SandboxCatalog.Items)
+            foreach (var item in Configs.SandboxCatalog.Items)
             {
                 if (item.UnlockedIn.HasValue)
                 {
@@ -278,7 +277,7 @@ namespace PlantsGame.Saving
             _data.UnlockedLevels.Clear();
             // After a reset the first level of the first main chapter stays playable. This
             // requires at least one chapter with at least one level.
-            _data.UnlockedLevels.Add(global::Configs.Chapters.MainChapters[0].Levels[0].Id);
+            _data.UnlockedLevels.Add(Configs.Chapters.MainChapters[0].Levels[0].Id);
 
             Main.UI.Cards.SetUnlockedSeeds(UnlockedSeeds);
 

@@ -1,9 +1,8 @@
 using FMOD;
 using FMOD.Studio;
 using FMODUnity;
-using Ixbelor.MeshTools;
 using Ixbelor.Utils;
-using PlantsGame.Configs;
+using static PlantsGame.Configs;
 using PlantsGame.UIObjects;
 using UnityEngine;
 

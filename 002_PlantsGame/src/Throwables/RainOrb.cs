@@ -3,7 +3,6 @@ using FMODUnity;
 using MEC;
 using Ixbelor;
 using Ixbelor.Utils;
-using PlantsGame.Managers;
 using PlantsGame.Saving;
 using PlantsGame.UIObjects;
 using UnityEngine;

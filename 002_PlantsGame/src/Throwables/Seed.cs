@@ -9,7 +9,7 @@ using Ixbelor;
 using Ixbelor.Utils;
 using PlantsGame.Achievements;
 using PlantsGame.Blocks;
-using PlantsGame.Configs;
+using static PlantsGame.Configs;
 using PlantsGame.Levels;
 using PlantsGame.Plants;
 using PlantsGame.Saving;

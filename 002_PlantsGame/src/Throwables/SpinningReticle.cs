@@ -1,6 +1,6 @@
 using DG.Tweening;
 using Ixbelor.Utils;
-using PlantsGame.Pools;
+using static PlantsGame.Pools;
 using UnityEngine;
 
 namespace PlantsGame.Throwables

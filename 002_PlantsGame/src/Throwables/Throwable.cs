@@ -1,15 +1,14 @@
 using FMODUnity;
 using Ixbelor.AssetPipeline;
-using Ixbelor.Math;
 using Ixbelor.Utils;
 using PlantsGame.Achievements;
 using PlantsGame.Blocks;
-using PlantsGame.Configs;
+using static PlantsGame.Configs;
 using PlantsGame.Input;
 using PlantsGame.Levels;
 using PlantsGame.Plants;
 using PlantsGame.UIObjects;
-using PlantsGame.UIObjects.Incubator;
+using static PlantsGame.UIObjects.Incubator;
 using UnityEngine;
 
 namespace PlantsGame.Throwables

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using Configs;
+using static PlantsGame.Configs;
 using FMODUnity;
 using JetBrains.Annotations;
 using PlantsGame.Input;
@@ -370,7 +370,7 @@ namespace PlantsGame.Tutorial
 			
 			// Hints that are always shown ignore changes to the control-hints option.
 			if (_visiblityLevel != ControlHintVisiblityLevel.AlwaysShow)
-				Option.ControlHints.ValueChanged += v =>
+				PlayerOptions.Option.ControlHints.ValueChanged += v =>
 				{
 					Refresh();
 				};

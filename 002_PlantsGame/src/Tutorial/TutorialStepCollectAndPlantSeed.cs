@@ -39,11 +39,11 @@ namespace PlantsGame.Tutorial
             }
             yield return Timing.WaitForSeconds(Delay);
 
-            if (CollectFrom != null && CollectFrom.State == SeedContainer.Is.Closed)
+            if (CollectFrom != null && CollectFrom.State == SeedContainerState.Closed)
             {
                 tutorial.ShowHintAtTarget(CollectFrom.transform, HintIcon, HintText);
                 // Also ends if the container is destroyed.
-                yield return Timing.WaitUntilTrue(() => CollectFrom == null || CollectFrom.State != SeedContainer.Is.Closed);
+                yield return Timing.WaitUntilTrue(() => CollectFrom == null || CollectFrom.State != SeedContainerState.Closed);
 
                 tutorial.HideHint();
                 yield return Timing.WaitForSeconds(0.3f);

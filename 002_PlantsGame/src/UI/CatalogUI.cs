@@ -4,7 +4,6 @@ using DG.Tweening;
 using FMODUnity;
 using MEC;
 using PlantsGame.Achievements;
-using PlantsGame.Pooling;
 using PlantsGame.Sandbox;
 using TMPro;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using PlantsGame.Utility;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,6 +1,5 @@
 using FMODUnity;
-using PlantsGame.Configs;
-using PlantsGame.Utility;
+using static PlantsGame.Configs;
 using System;
 using TMPro;
 using UnityEngine;

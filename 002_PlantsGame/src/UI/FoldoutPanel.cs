@@ -75,6 +75,8 @@ namespace PlantsGame.UI {
 
 		public void SetVisibilityImmediate (bool visible) => VisibilityTweener.SetVisibilityImmediate (visible);
 
+		public void SetVisible (bool value, bool instant = false) => VisibilityTweener.SetVisible (value, instant);
+
 		#region Unity Events
 
 		/// <summary>

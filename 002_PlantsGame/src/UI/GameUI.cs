@@ -1,16 +1,13 @@
 using Cinemachine;
-using Configs;
+using static PlantsGame.Configs;
 using DG.Tweening;
 using FMODUnity;
 using JetBrains.Annotations;
 using MEC;
 using PlantsGame;
 using PlantsGame.Blocks;
-using PlantsGame.Endgame;
 using PlantsGame.Plants;
-using PlantsGame.Plants.Seeds;
 using PlantsGame.UIObjects;
-using PlantsGame.Utility;
 using Shapes;
 using System;
 using System.Collections.Generic;

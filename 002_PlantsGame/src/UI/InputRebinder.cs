@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Configs;
+using static PlantsGame.Configs;
 using PlantsGame.PlayerOptions;
 using PlantsGame.UIObjects;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using PlantsGame.Lighting;
-using PlantsGame.UI.Services;
 using Shapes;
 using TMPro;
 using UnityEngine;

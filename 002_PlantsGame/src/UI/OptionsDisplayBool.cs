@@ -1,5 +1,5 @@
 using System;
-using Configs;
+using static PlantsGame.Configs;
 using FMODUnity;
 using PlantsGame.PlayerOptions;
 using TMPro;

@@ -429,7 +429,7 @@ namespace PlantsGame.UI
             }
         }
 
-        public void Look(Vector2 lookDelta, bool usingGamepad)
+        public void Look(Vector2 lookDelta, bool usingGamepad = false)
         {
             // If mouse input while in mode without cursor
             if (_state == PhotoModeState.UINoCursor && !usingGamepad)

@@ -1,6 +1,6 @@
 using DG.Tweening;
 using MEC;
-using PlantsGame.Configs;
+using static PlantsGame.Configs;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using FMODUnity;
-using PlantsGame.Configs;
+using static PlantsGame.Configs;
 using PlantsGame.UIObjects;
 using UnityEngine;
 using UnityEngine.EventSystems;

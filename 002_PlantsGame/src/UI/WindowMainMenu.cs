@@ -1,7 +1,5 @@
 using System;
-using PlantsGame.UI.Services;
-using PlantsGame.Utility;
-using Configs;
+using static PlantsGame.Configs;
 using PlantsGame.Platforms;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
-using Configs;
-using PlantsGame.Utility;
+using static PlantsGame.Configs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -16,7 +16,9 @@ namespace PlantsGame.UIObjects {
 			HoldBasic,
 			HoldToolHandle,
 			HoldSeed,
-			HoldBlock
+			HoldBlock,
+			PointerActivated = PointGrab,
+			Pointing = PointBasic
 		}
 		
 		private Gesture Animation {

@@ -1,0 +1,8 @@
+namespace PlantsGame
+{
+    public enum AddEnergyToPlantsMode
+    {
+        AllInRange,
+        ClosestGrowable
+    }
+}

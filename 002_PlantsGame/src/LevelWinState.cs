@@ -1,0 +1,12 @@
+namespace PlantsGame
+{
+    public enum LevelWinState
+    {
+        /// <summary>
+        /// The stage is still being played.
+        /// </summary>
+        None,
+        CanAdvance,
+        Failed
+    }
+}

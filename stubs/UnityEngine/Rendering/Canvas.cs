@@ -1,0 +1,47 @@
+// Stand-in for Unity's Canvas, CanvasGroup and CanvasRenderer (UnityEngine): stored values for the UI.
+namespace UnityEngine
+{
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay = 0,
+        ScreenSpaceCamera = 1,
+        WorldSpace = 2
+    }
+
+    public class Canvas : Behaviour
+    {
+        [SerializeField] private float _scaleFactor = 1f;
+        [SerializeField] private RenderMode _renderMode;
+        [SerializeField] private Camera _worldCamera;
+        [SerializeField] private int _sortingOrder;
+
+        public float scaleFactor { get => _scaleFactor; set => _scaleFactor = value; }
+        public RenderMode renderMode { get => _renderMode; set => _renderMode = value; }
+        public Camera worldCamera { get => _worldCamera; set => _worldCamera = value; }
+        public int sortingOrder { get => _sortingOrder; set => _sortingOrder = value; }
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        [SerializeField] private float _alpha = 1f;
+        [SerializeField] private bool _interactable = true;
+        [SerializeField] private bool _blocksRaycasts = true;
+        [SerializeField] private bool _ignoreParentGroups;
+
+        public float alpha { get => _alpha; set => _alpha = Mathf.Clamp01(value); }
+        public bool interactable { get => _interactable; set => _interactable = value; }
+        public bool blocksRaycasts { get => _blocksRaycasts; set => _blocksRaycasts = value; }
+        public bool ignoreParentGroups { get => _ignoreParentGroups; set => _ignoreParentGroups = value; }
+    }
+
+    public class CanvasRenderer : Component
+    {
+        private Color _color = Color.white;
+
+        public bool cull { get; set; }
+        public void SetColor(Color color) => _color = color;
+        public Color GetColor() => _color;
+        public void SetAlpha(float alpha) => _color.a = alpha;
+        public float GetAlpha() => _color.a;
+    }
+}
