@@ -608,6 +608,11 @@ namespace PlantsGame
 
         #region Items
 
+        public ClumpItem CreateClumpItem(uint databaseId)
+        {
+            return GameDBs.ClumpItems.TryGet(databaseId, out var prefab) ? CreateClumpItem(prefab) : null;
+        }
+
         public ClumpItem CreateClumpItem(ClumpItem prefab)
         {
             return CreateClumpItem<ClumpItem>(prefab);
@@ -658,7 +663,7 @@ namespace PlantsGame
             }
 
             block.RemoveJoint(false);
-            Main.Clump.Add(block, InitialPosition.BelowClump);
+            Main.Clump.Add(block, Clump.InitialPosition.BelowClump);
         }
 
         public void OnBlockPlaced(Block block)
@@ -685,7 +690,7 @@ namespace PlantsGame
 
             block.LevelContainer.RemoveBlock(block);
             block.RemoveJoint(false);
-            Main.Clump.Add(block, InitialPosition.AtWorldPosition);
+            Main.Clump.Add(block, Clump.InitialPosition.AtWorldPosition);
             UndoableBlock = null;
             Main.UI.HUD.RefreshUndoButtonVisibility();
         }

@@ -29,6 +29,12 @@ namespace Ixbelor.Utils
             v.z = Mathf.Round(v.z / gridSize) * gridSize;
         }
 
+        /// <summary>
+        /// Maps value linearly so fromA gives toA and fromB gives toB, without clamping.
+        /// </summary>
+        public static float Remap(this float value, float fromA, float fromB, float toA, float toB) =>
+            toA + (value - fromA) / (fromB - fromA) * (toB - toA);
+
         public static Vector2 Multiply(Vector2 v, float x, float y) => new Vector2(v.x * x, v.y * y);
 
         /// <summary>

@@ -337,7 +337,7 @@ namespace PlantsGame.Tutorial
             {
                 // UI targets are in canvas space; adding half the canvas size moves the origin
                 // from the centre to the bottom left corner, matching the world branch.
-                info.ScreenPosition = _canvas.InverseTransformPoint(rect.position) + 0.5f * _canvasSize;
+                info.ScreenPosition = (Vector2)_canvas.InverseTransformPoint(rect.position) + 0.5f * _canvasSize;
                 info.ScreenSize = rect.sizeDelta.magnitude;
             }
             else

@@ -1,19 +1,9 @@
-// Stand-in for Unity's AnimationCurve, Keyframe, WrapMode, Gradient and its keys (UnityEngine): Hermite curves and colour gradients.
+// Stand-in for Unity's AnimationCurve, Keyframe, Gradient and its keys (UnityEngine): Hermite curves and colour gradients.
 using System;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum WrapMode
-    {
-        Once = 1,
-        Loop = 2,
-        PingPong = 4,
-        Default = 0,
-        ClampForever = 8,
-        Clamp = 1
-    }
-
     [Serializable]
     public struct Keyframe
     {
@@ -46,9 +36,6 @@ namespace UnityEngine
         public AnimationCurve(params Keyframe[] keys) => this.keys = keys;
         public AnimationCurve() => m_Keys = new Keyframe[0];
 
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
-
         /// <summary>A copy of the keys, sorted by time.</summary>
         public Keyframe[] keys
         {
@@ -57,18 +44,6 @@ namespace UnityEngine
         }
 
         public int length => m_Keys.Length;
-        public Keyframe this[int index] => m_Keys[index];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        public int AddKey(Keyframe key)
-        {
-            if (m_Keys.Any(k => k.time == key.time))
-                return -1;
-            keys = m_Keys.Append(key).ToArray();
-            return Array.FindIndex(m_Keys, k => k.time == key.time);
-        }
-
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
@@ -86,19 +61,12 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
-        /// <summary>Cubic Hermite between the keys around time; outside the keys the wrap modes apply (clamp by default).</summary>
+        /// <summary>Cubic Hermite between the keys around time; clamped to the first and last key outside them.</summary>
         public float Evaluate(float time)
         {
             if (m_Keys.Length == 0)
                 return 0f;
             Keyframe first = m_Keys[0], last = m_Keys[m_Keys.Length - 1];
-            if (m_Keys.Length == 1)
-                return first.value;
-            float span = last.time - first.time;
-            if (time < first.time)
-                time = Wrap(preWrapMode, time, first.time, span);
-            else if (time > last.time)
-                time = Wrap(postWrapMode, time, first.time, span);
             if (time <= first.time)
                 return first.value;
             if (time >= last.time)
@@ -113,17 +81,6 @@ namespace UnityEngine
             float s = (time - k0.time) / dt, s2 = s * s, s3 = s2 * s;
             return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * k0.outTangent * dt
                 + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * k1.inTangent * dt;
-        }
-
-        private static float Wrap(WrapMode mode, float time, float start, float span)
-        {
-            if (span <= 0f)
-                return start;
-            if (mode == WrapMode.Loop)
-                return start + Mathf.Repeat(time - start, span);
-            if (mode == WrapMode.PingPong)
-                return start + Mathf.PingPong(time - start, span);
-            return time;
         }
     }
 

@@ -25,7 +25,6 @@ namespace UnityEngine
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Exp(float power) => (float)Math.Exp(power);
         public static float Log(float f) => (float)Math.Log(f);
-        public static float Log10(float f) => (float)Math.Log10(f);
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
@@ -38,17 +37,6 @@ namespace UnityEngine
             float m = values[0];
             for (int i = 1; i < values.Length; i++)
                 if (values[i] < m)
-                    m = values[i];
-            return m;
-        }
-
-        public static float Max(params float[] values)
-        {
-            if (values.Length == 0)
-                return 0f;
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++)
-                if (values[i] > m)
                     m = values[i];
             return m;
         }
@@ -79,14 +67,6 @@ namespace UnityEngine
 
         public static float MoveTowards(float current, float target, float maxDelta) =>
             Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta)
-                return target;
-            return MoveTowards(current, current + delta, maxDelta);
-        }
 
         public static float SmoothStep(float from, float to, float t)
         {
@@ -137,10 +117,15 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>One shared System.Random; fixed default seed so runs repeat; InitState reseeds.</summary>
+    /// <summary>One shared System.Random; seed 0 at start and after Engine.Reset, so runs repeat; InitState reseeds.</summary>
     public static class Random
     {
         private static System.Random _random = new System.Random(0);
+
+        static Random()
+        {
+            Engine.Resetting += () => InitState(0);
+        }
 
         public static void InitState(int seed) => _random = new System.Random(seed);
 
@@ -179,19 +164,6 @@ namespace UnityEngine
                     Vector3 v = insideUnitSphere;
                     if (v.sqrMagnitude > 1e-6f)
                         return v.normalized;
-                }
-            }
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                while (true)
-                {
-                    var v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.sqrMagnitude <= 1f)
-                        return v;
                 }
             }
         }

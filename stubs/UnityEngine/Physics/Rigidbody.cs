@@ -74,8 +74,6 @@ namespace UnityEngine
         public void MovePosition(Vector3 position) => transform.position = position;
         public void MoveRotation(Quaternion rot) => transform.rotation = rot;
         public void WakeUp() { }
-        public void Sleep() { }
-        public bool IsSleeping() => false;
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => velocity += Change(force, mode);
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => angularVelocity += Change(torque, mode);
@@ -160,19 +158,13 @@ namespace UnityEngine
         [SerializeField] private float _breakForce = Mathf.Infinity;
         [SerializeField] private float _breakTorque = Mathf.Infinity;
         [SerializeField] private float _massScale = 1f;
-        [SerializeField] private float _connectedMassScale = 1f;
         [SerializeField] private bool _autoConfigureConnectedAnchor = true;
-        [SerializeField] private Vector3 _anchor;
-        [SerializeField] private Vector3 _connectedAnchor;
 
         public Rigidbody connectedBody { get => _connectedBody; set => _connectedBody = value; }
         public float breakForce { get => _breakForce; set => _breakForce = value; }
         public float breakTorque { get => _breakTorque; set => _breakTorque = value; }
         public float massScale { get => _massScale; set => _massScale = value; }
-        public float connectedMassScale { get => _connectedMassScale; set => _connectedMassScale = value; }
         public bool autoConfigureConnectedAnchor { get => _autoConfigureConnectedAnchor; set => _autoConfigureConnectedAnchor = value; }
-        public Vector3 anchor { get => _anchor; set => _anchor = value; }
-        public Vector3 connectedAnchor { get => _connectedAnchor; set => _connectedAnchor = value; }
     }
 
     public class FixedJoint : Joint
@@ -183,13 +175,9 @@ namespace UnityEngine
     {
         [SerializeField] private float _spring = 10f;
         [SerializeField] private float _damper = 0.2f;
-        [SerializeField] private float _minDistance;
-        [SerializeField] private float _maxDistance;
 
         public float spring { get => _spring; set => _spring = value; }
         public float damper { get => _damper; set => _damper = value; }
-        public float minDistance { get => _minDistance; set => _minDistance = value; }
-        public float maxDistance { get => _maxDistance; set => _maxDistance = value; }
     }
 
     /// <summary>Contact report value holder (nothing here raises collisions).</summary>

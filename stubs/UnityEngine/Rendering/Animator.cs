@@ -17,8 +17,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> _parameters = new Dictionary<int, object>();
 
-        public float speed { get; set; } = 1f;
-
         /// <summary>A stable hash of the name (FNV-1a), the same for every run.</summary>
         public static int StringToHash(string name)
         {
@@ -34,25 +32,17 @@ namespace UnityEngine
         public void SetBool(int id, bool value) => _parameters[id] = value;
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public bool GetBool(int id) => _parameters.TryGetValue(id, out object v) && v is bool b && b;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
         public void SetFloat(int id, float value) => _parameters[id] = value;
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public float GetFloat(int id) => _parameters.TryGetValue(id, out object v) && v is float f ? f : 0f;
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
         public void SetInteger(int id, int value) => _parameters[id] = value;
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public int GetInteger(int id) => _parameters.TryGetValue(id, out object v) && v is int i ? i : 0;
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
         public void SetTrigger(int id) => _parameters[id] = true;
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => _parameters.Remove(id);
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
 
         /// <summary>Forgets every parameter value.</summary>
         public void WriteDefaultValues() => _parameters.Clear();
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => default;
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { }
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { }
     }
 }

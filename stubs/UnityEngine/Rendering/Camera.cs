@@ -31,7 +31,6 @@ namespace UnityEngine
         [SerializeField] private int _cullingMask = -1;
         [SerializeField] private CameraClearFlags _clearFlags = CameraClearFlags.Skybox;
         [SerializeField] private Color _backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        [SerializeField] private float _depth;
         [SerializeField] private RenderTexture _targetTexture;
         private float? _aspect;
         private Matrix4x4? _projectionMatrix;
@@ -39,8 +38,6 @@ namespace UnityEngine
 
         /// <summary>The first enabled camera tagged "MainCamera" on an active object.</summary>
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.gameObject.tag == "MainCamera");
-        public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public float fieldOfView { get => _fieldOfView; set => _fieldOfView = value; }
         public bool orthographic { get => _orthographic; set => _orthographic = value; }
@@ -50,9 +47,7 @@ namespace UnityEngine
         public int cullingMask { get => _cullingMask; set => _cullingMask = value; }
         public CameraClearFlags clearFlags { get => _clearFlags; set => _clearFlags = value; }
         public Color backgroundColor { get => _backgroundColor; set => _backgroundColor = value; }
-        public float depth { get => _depth; set => _depth = value; }
         public RenderTexture targetTexture { get => _targetTexture; set => _targetTexture = value; }
-        public DepthTextureMode depthTextureMode { get; set; }
 
         /// <summary>The target texture's size, else the screen's.</summary>
         public int pixelWidth => _targetTexture != null ? _targetTexture.width : Screen.width;
@@ -64,8 +59,6 @@ namespace UnityEngine
             get => _aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
             set => _aspect = value;
         }
-
-        public void ResetAspect() => _aspect = null;
 
         public Matrix4x4 projectionMatrix
         {
@@ -82,7 +75,6 @@ namespace UnityEngine
         }
 
         public void ResetProjectionMatrix() => _projectionMatrix = null;
-        public void ResetWorldToCameraMatrix() => _worldToCameraMatrix = null;
 
         /// <summary>World to camera space; camera space looks down -z, as in Unity.</summary>
         public Matrix4x4 worldToCameraMatrix
@@ -120,7 +112,6 @@ namespace UnityEngine
 
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
         public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
 
         /// <summary>A ray from the near plane through the viewport point (z ignored).</summary>
         public Ray ViewportPointToRay(Vector3 pos)

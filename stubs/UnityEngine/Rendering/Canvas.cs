@@ -1,4 +1,4 @@
-// Stand-in for Unity's Canvas, CanvasGroup and CanvasRenderer (UnityEngine): stored values for the UI.
+// Stand-in for Unity's Canvas and CanvasGroup (UnityEngine): stored values for the UI.
 namespace UnityEngine
 {
     public enum RenderMode
@@ -13,12 +13,10 @@ namespace UnityEngine
         [SerializeField] private float _scaleFactor = 1f;
         [SerializeField] private RenderMode _renderMode;
         [SerializeField] private Camera _worldCamera;
-        [SerializeField] private int _sortingOrder;
 
         public float scaleFactor { get => _scaleFactor; set => _scaleFactor = value; }
         public RenderMode renderMode { get => _renderMode; set => _renderMode = value; }
         public Camera worldCamera { get => _worldCamera; set => _worldCamera = value; }
-        public int sortingOrder { get => _sortingOrder; set => _sortingOrder = value; }
     }
 
     public class CanvasGroup : Behaviour
@@ -34,14 +32,4 @@ namespace UnityEngine
         public bool ignoreParentGroups { get => _ignoreParentGroups; set => _ignoreParentGroups = value; }
     }
 
-    public class CanvasRenderer : Component
-    {
-        private Color _color = Color.white;
-
-        public bool cull { get; set; }
-        public void SetColor(Color color) => _color = color;
-        public Color GetColor() => _color;
-        public void SetAlpha(float alpha) => _color.a = alpha;
-        public float GetAlpha() => _color.a;
-    }
 }

@@ -60,19 +60,6 @@ namespace UnityEngine
         public int vertical => top + bottom;
     }
 
-    public class GUIContent
-    {
-        public static GUIContent none => new GUIContent("");
-
-        public GUIContent() { }
-        public GUIContent(string text) => this.text = text;
-        public GUIContent(string text, string tooltip) : this(text) => this.tooltip = tooltip;
-
-        public string text { get; set; } = "";
-        public string tooltip { get; set; } = "";
-        public Texture image { get; set; }
-    }
-
     [Serializable]
     public class GUIStyle
     {
@@ -84,22 +71,14 @@ namespace UnityEngine
             fontSize = other.fontSize;
             fontStyle = other.fontStyle;
             alignment = other.alignment;
-            wordWrap = other.wordWrap;
-            richText = other.richText;
             padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
-            margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
         }
-
-        public static GUIStyle none => new GUIStyle();
 
         public string name { get; set; } = "";
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool wordWrap { get; set; }
-        public bool richText { get; set; } = true;
         public RectOffset padding { get; set; } = new RectOffset();
-        public RectOffset margin { get; set; } = new RectOffset();
 
         /// <summary>The current skin's style of that name.</summary>
         public static implicit operator GUIStyle(string str) => GUI.skin.GetStyle(str);
@@ -157,9 +136,6 @@ namespace UnityEngine
         internal static bool TakePress(string label) => label != null && PendingPresses.Remove(label);
 
         public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
-        public static bool enabled { get; set; } = true;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         public static GUISkin skin
@@ -172,7 +148,6 @@ namespace UnityEngine
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static void DrawTexture(Rect position, Texture image) { }
         public static bool Button(Rect position, string text) => TakePress(text);
-        public static bool Button(Rect position, string text, GUIStyle style) => TakePress(text);
 
         public abstract class Scope : IDisposable
         {
@@ -193,15 +168,8 @@ namespace UnityEngine
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
         public static GUILayoutOption Width(float width) => new GUILayoutOption();
         public static GUILayoutOption Height(float height) => new GUILayoutOption();
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
         public static void BeginArea(Rect screenRect) { }
         public static void EndArea() { }
-        public static void BeginHorizontal(params GUILayoutOption[] options) { }
-        public static void EndHorizontal() { }
-        public static void BeginVertical(params GUILayoutOption[] options) { }
-        public static void EndVertical() { }
-        public static void Space(float pixels) { }
-        public static void FlexibleSpace() { }
 
         public class HorizontalScope : GUI.Scope
         {
@@ -234,11 +202,7 @@ namespace UnityEngine
     public class Gizmos
     {
         public static Color color { get; set; } = Color.white;
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
     }
 }

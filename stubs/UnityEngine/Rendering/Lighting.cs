@@ -6,12 +6,10 @@ namespace UnityEngine
         [SerializeField] private float _intensity = 1f;
         [SerializeField] private Color _color = Color.white;
         [SerializeField] private float _colorTemperature = 6570f;
-        [SerializeField] private float _range = 10f;
 
         public float intensity { get => _intensity; set => _intensity = value; }
         public Color color { get => _color; set => _color = value; }
         public float colorTemperature { get => _colorTemperature; set => _colorTemperature = value; }
-        public float range { get => _range; set => _range = value; }
     }
 
     public static class RenderSettings
@@ -19,9 +17,6 @@ namespace UnityEngine
         public static Color ambientSkyColor { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
         public static Color ambientEquatorColor { get; set; } = new Color(0.114f, 0.125f, 0.133f, 1f);
         public static Color ambientGroundColor { get; set; } = new Color(0.047f, 0.043f, 0.035f, 1f);
-        public static Color ambientLight { get => ambientSkyColor; set => ambientSkyColor = value; }
-        public static float ambientIntensity { get; set; } = 1f;
-        public static Material skybox { get; set; }
     }
 
     public class ReflectionProbe : Behaviour
@@ -36,15 +31,6 @@ namespace UnityEngine
     {
         public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder,
             int topBorder, int bottomBorder, Material mat = null, int pass = -1) { }
-
-        public static void DrawTexture(Rect screenRect, Texture texture, Material mat = null, int pass = -1) { }
-
-        /// <summary>Copies the fill colour of a render texture source; draws nothing else.</summary>
-        public static void Blit(Texture source, RenderTexture dest)
-        {
-            if (source is RenderTexture rt && dest != null)
-                dest.FillColor = rt.FillColor;
-        }
     }
 
     public static class GL

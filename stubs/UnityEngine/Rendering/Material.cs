@@ -60,8 +60,6 @@ namespace UnityEngine
         public Shader shader { get => _shader; set => _shader = value; }
         public int renderQueue { get => _renderQueue; set => _renderQueue = value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public string[] shaderKeywords { get => new List<string>(Keywords).ToArray(); set => _keywords = new HashSet<string>(value); }
 
         public bool HasProperty(int nameID) => Properties.ContainsKey(nameID);
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
@@ -76,7 +74,6 @@ namespace UnityEngine
         public void SetInt(string name, int value) => SetFloat(name, value);
         public void SetTexture(int nameID, Texture value) => Properties[nameID] = value;
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-        public void SetMatrix(int nameID, Matrix4x4 value) => Properties[nameID] = value;
 
         public Color GetColor(int nameID) => PropertyStore.Get<Vector4>(Properties, nameID);
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
@@ -88,17 +85,10 @@ namespace UnityEngine
         public int GetInt(string name) => (int)GetFloat(name);
         public Texture GetTexture(int nameID) => PropertyStore.Get<Texture>(Properties, nameID);
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public Matrix4x4 GetMatrix(int nameID) => PropertyStore.Get<Matrix4x4>(Properties, nameID);
 
         public void EnableKeyword(string keyword) => Keywords.Add(keyword);
         public void DisableKeyword(string keyword) => Keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => Keywords.Contains(keyword);
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            foreach (KeyValuePair<int, object> p in mat.Properties)
-                Properties[p.Key] = p.Value;
-        }
     }
 
     public sealed class MaterialPropertyBlock
@@ -169,7 +159,6 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(int nameID, float value) => Globals[nameID] = value;
         public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
-        public static void SetGlobalInt(int nameID, int value) => Globals[nameID] = (float)value;
         public static void SetGlobalColor(int nameID, Color value) => Globals[nameID] = (Vector4)value;
         public static void SetGlobalVector(int nameID, Vector4 value) => Globals[nameID] = value;
         public static void SetGlobalTexture(int nameID, Texture value) => Globals[nameID] = value;
@@ -177,7 +166,5 @@ namespace UnityEngine
         public static float GetGlobalFloat(int nameID) => PropertyStore.Get<float>(Globals, nameID);
         public static Color GetGlobalColor(int nameID) => PropertyStore.Get<Vector4>(Globals, nameID);
         public static Vector4 GetGlobalVector(int nameID) => PropertyStore.Get<Vector4>(Globals, nameID);
-        public static Texture GetGlobalTexture(int nameID) => PropertyStore.Get<Texture>(Globals, nameID);
-        public static Matrix4x4 GetGlobalMatrix(int nameID) => PropertyStore.Get<Matrix4x4>(Globals, nameID);
     }
 }

@@ -22,7 +22,6 @@ namespace UnityEngine
     {
         [SerializeField] private bool _playOnAwake = true;
         [SerializeField] private float _startSpeed = 5f;
-        [SerializeField] private float _startLifetime = 5f;
         [SerializeField] private Color _startColor = Color.white;
         [SerializeField] private bool _emissionEnabled = true;
         private bool _isPlaying;
@@ -42,8 +41,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isStopped => !isPlaying;
-        public int particleCount => 0;
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
 
@@ -59,7 +56,6 @@ namespace UnityEngine
             _isPlaying = false;
         }
 
-        public void Pause(bool withChildren = true) => Stop(withChildren);
         public void Clear(bool withChildren = true) { }
         public void Emit(int count) { }
         public void Emit(EmitParams emitParams, int count) { }
@@ -79,7 +75,6 @@ namespace UnityEngine
             internal MainModule(ParticleSystem system) => _system = system;
 
             public MinMaxCurve startSpeed { get => _system._startSpeed; set => _system._startSpeed = value.constant; }
-            public MinMaxCurve startLifetime { get => _system._startLifetime; set => _system._startLifetime = value.constant; }
             public MinMaxGradient startColor { get => _system._startColor; set => _system._startColor = value.color; }
             public bool playOnAwake { get => _system._playOnAwake; set => _system._playOnAwake = value; }
         }
@@ -103,9 +98,18 @@ namespace UnityEngine
 
         public struct MinMaxGradient
         {
-            public MinMaxGradient(Color color) => this.color = color;
+            public MinMaxGradient(Color color) : this(color, color) { }
 
-            public Color color { get; set; }
+            /// <summary>A random colour between two colours (color is colorMax).</summary>
+            public MinMaxGradient(Color min, Color max)
+            {
+                colorMin = min;
+                colorMax = max;
+            }
+
+            public Color colorMin { get; set; }
+            public Color colorMax { get; set; }
+            public Color color { get => colorMax; set => colorMin = colorMax = value; }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 
@@ -113,8 +117,6 @@ namespace UnityEngine
         {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
-            public Color32 startColor { get; set; }
-            public float startSize { get; set; }
         }
 
         public struct Particle

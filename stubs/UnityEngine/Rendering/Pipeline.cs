@@ -26,13 +26,6 @@ namespace UnityEngine.Rendering
         public static bool isFinished => true;
         public static void Begin() { }
         public static void Draw() { }
-        public static void Stop(StopBehavior stopBehavior) { }
-
-        public enum StopBehavior
-        {
-            StopImmediate = 0,
-            FadeOut = 1
-        }
     }
 
     public struct RenderTargetIdentifier
@@ -45,9 +38,6 @@ namespace UnityEngine.Rendering
 
     public class CommandBuffer
     {
-        public string name { get; set; }
-        public void Clear() { }
-        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) { }
     }
 }
 

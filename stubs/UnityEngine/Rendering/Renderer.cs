@@ -10,15 +10,10 @@ namespace UnityEngine
         [SerializeField] private bool _enabled = true;
         [SerializeField] private Material[] _sharedMaterials = new Material[0];
         [SerializeField] private ShadowCastingMode _shadowCastingMode = ShadowCastingMode.On;
-        [SerializeField] private bool _receiveShadows = true;
-        [SerializeField] private int _sortingOrder;
         private MaterialPropertyBlock _propertyBlock;
 
         public bool enabled { get => _enabled; set => _enabled = value; }
-        public bool isVisible => _enabled && gameObject.activeInHierarchy;
         public ShadowCastingMode shadowCastingMode { get => _shadowCastingMode; set => _shadowCastingMode = value; }
-        public bool receiveShadows { get => _receiveShadows; set => _receiveShadows = value; }
-        public int sortingOrder { get => _sortingOrder; set => _sortingOrder = value; }
 
         public Material sharedMaterial
         {

@@ -13,13 +13,6 @@ namespace UnityEngine
         MirrorOnce = 3
     }
 
-    public enum FilterMode
-    {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
-    }
-
     public enum TextureFormat
     {
         Alpha8 = 1,
@@ -40,18 +33,16 @@ namespace UnityEngine
         [SerializeField] protected int _width;
         [SerializeField] protected int _height;
         [SerializeField] private TextureWrapMode _wrapMode;
-        [SerializeField] private FilterMode _filterMode = FilterMode.Bilinear;
 
         public virtual int width { get => _width; set => _width = value; }
         public virtual int height { get => _height; set => _height = value; }
         public TextureWrapMode wrapMode { get => _wrapMode; set => _wrapMode = value; }
-        public FilterMode filterMode { get => _filterMode; set => _filterMode = value; }
     }
 
     public class Texture2D : Texture
     {
         [SerializeField] private TextureFormat _format = TextureFormat.RGBA32;
-        private Color[] _pixels;
+        private Color32[] _pixels;
 
         /// <summary>For the data reader.</summary>
         public Texture2D() { }
@@ -67,12 +58,12 @@ namespace UnityEngine
         public TextureFormat format => _format;
 
         /// <summary>The pixel buffer, made (transparent black) when missing or of the wrong size.</summary>
-        private Color[] Pixels
+        private Color32[] Pixels
         {
             get
             {
                 if (_pixels == null || _pixels.Length != _width * _height)
-                    _pixels = new Color[Math.Max(0, _width * _height)];
+                    _pixels = new Color32[Math.Max(0, _width * _height)];
                 return _pixels;
             }
         }
@@ -81,7 +72,7 @@ namespace UnityEngine
         {
             _width = width;
             _height = height;
-            _pixels = new Color[width * height];
+            _pixels = new Color32[width * height];
             return true;
         }
 
@@ -93,34 +84,25 @@ namespace UnityEngine
                 Pixels[y * _width + x] = color;
         }
 
-        public Color[] GetPixels() => (Color[])Pixels.Clone();
-        public void SetPixels(Color[] colors) => Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length));
-
-        public Color32[] GetPixels32() => Array.ConvertAll(Pixels, c => (Color32)c);
-
-        public void SetPixels32(Color32[] colors)
-        {
-            Color[] pixels = Pixels;
-            for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++)
-                pixels[i] = colors[i];
-        }
+        public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
+        public void SetPixels32(Color32[] colors) => Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length));
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
         /// <summary>Copies from the active render texture, whose content is its last fill colour.</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
-            Color fill = RenderTexture.active != null ? RenderTexture.active.FillColor : Color.black;
-            for (int y = 0; y < (int)source.height; y++)
-                for (int x = 0; x < (int)source.width; x++)
-                    SetPixel(destX + x, destY + y, fill);
+            Color32 fill = RenderTexture.active != null ? RenderTexture.active.FillColor : Color.black;
+            int x0 = Math.Max(destX, 0), x1 = Math.Min(destX + (int)source.width, _width);
+            for (int y = Math.Max(destY, 0); y < Math.Min(destY + (int)source.height, _height) && x1 > x0; y++)
+                Array.Fill(Pixels, fill, y * _width + x0, x1 - x0);
         }
 
         /// <summary>Bytes in row order top to bottom (image files) from the bottom-up pixel rows.</summary>
         internal byte[] ToImageBytes(int components)
         {
             var data = new byte[_width * _height * components];
-            Color[] pixels = Pixels;
+            Color32[] pixels = Pixels;
             for (int y = 0; y < _height; y++)
             {
                 for (int x = 0; x < _width; x++)

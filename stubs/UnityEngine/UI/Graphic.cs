@@ -8,11 +8,10 @@ namespace UnityEngine
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
         public Color32 color;
         public Vector4 uv0;
 
-        public static UIVertex simpleVert = new UIVertex { normal = Vector3.back, color = Color.white };
+        public static UIVertex simpleVert = new UIVertex { color = Color.white };
     }
 }
 
@@ -46,7 +45,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] private Color _color = Color.white;
         [SerializeField] private bool _raycastTarget = true;
-        [SerializeField] private Material _material;
 
         public virtual Color color
         {
@@ -63,12 +61,6 @@ namespace UnityEngine.UI
         {
             get => _raycastTarget;
             set => _raycastTarget = value;
-        }
-
-        public virtual Material material
-        {
-            get => _material;
-            set => _material = value;
         }
 
         public RectTransform rectTransform => transform as RectTransform;

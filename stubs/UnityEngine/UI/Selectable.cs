@@ -112,7 +112,7 @@ namespace UnityEngine.UI
 
         /// <summary>
         /// Explicit navigation names the target. Otherwise the enabled selectable that lies most nearly
-        /// in that direction (Unity's score: dot / squared distance); where no layout placed the objects
+        /// in that direction (Unity's score: dot / squared distance); where no layout placed the siblings
         /// (all at one position), the previous or next navigable sibling, left/right not in a vertical group.
         /// </summary>
         private Selectable FindSelectable(MoveDirection dir)
@@ -149,7 +149,7 @@ namespace UnityEngine.UI
                 if (other == this || !other.IsNavigable())
                     continue;
                 var v = other.transform.position - from;
-                placed |= v.sqrMagnitude > 0f;
+                placed |= other.transform.parent == transform.parent && v.sqrMagnitude > 0f;
                 float dot = Vector3.Dot(axis, v);
                 if (dot <= 0f)
                     continue;
