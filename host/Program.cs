@@ -24,6 +24,7 @@ namespace PlantsGame.Host
             "submit <path>            submit (gamepad/keyboard confirm) on that object\n" +
             "pointer <x> <y>          move the pointer to that screen position\n" +
             "down <x> <y> / up <x> <y> press or release the pointer at that screen position\n" +
+            "type <path> <text>       type the text into the input field at that path\n" +
             "gui <label>              press the debug panel button or toggle with that label\n" +
             "wait <seconds>           run the frames of that many seconds\n" +
             "frames <n>               run n frames\n" +
@@ -114,6 +115,10 @@ namespace PlantsGame.Host
                         EventSystem.HostPointerUp(screen);
                     }
 
+                    break;
+                case "type":
+                    var field = argument.Split(' ', 2);
+                    GameObject.Find(field[0]).GetComponent<TMPro.TMP_InputField>().text = field.Length > 1 ? field[1] : "";
                     break;
                 case "gui":
                     GUI.HostPress(argument);

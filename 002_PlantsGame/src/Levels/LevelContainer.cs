@@ -654,7 +654,7 @@ namespace PlantsGame.Levels
                     // added.
                     Debug.LogError($"Failed to load {go}");
                     Debug.LogException(e);
-                    Destroy(go);
+                    Destroy(go.gameObject);
                 }
             }
         }

@@ -12,16 +12,21 @@ namespace PlantsGame.UI
         [SerializeField] private Slider _hue;
         [SerializeField] private Slider _saturation;
         [SerializeField] private Slider _value;
-        [SerializeField] private Graphic _preview;
+        [SerializeField] private RawImage _preview;
 
         private OptionsDisplayColor _bound;
         private bool _settingSliders;
 
-        public Window Window { get; private set; }
+        private Window _window;
+
+        /// <summary>
+        /// Read on first use, since callers may come before this object's Awake when the window
+        /// was hidden before it woke.
+        /// </summary>
+        public Window Window => _window != null ? _window : _window = GetComponent<Window>();
 
         private void Awake()
         {
-            Window = GetComponent<Window>();
             _hue.onValueChanged.AddListener(_ => HandleSliderChanged());
             _saturation.onValueChanged.AddListener(_ => HandleSliderChanged());
             _value.onValueChanged.AddListener(_ => HandleSliderChanged());

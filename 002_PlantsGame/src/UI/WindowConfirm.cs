@@ -22,12 +22,17 @@ namespace PlantsGame.UI
         private Action _onOk;
         private bool _closeCurrentlyOpenedWindowAfterOk;
 
+        /// <summary>
+        /// Read on first use, since Show may come before this object's Awake when the window was
+        /// hidden before it woke.
+        /// </summary>
+        private Window Window => _window != null ? _window : _window = GetComponent<Window>();
+
         private void Awake()
         {
-            _window = GetComponent<Window>();
             _okButton.onClick.AddListener(HandleOk);
             _cancelButton.onClick.AddListener(Close);
-            _window.Closed += _ => _onOk = null;
+            Window.Closed += _ => _onOk = null;
         }
 
         /// <summary>
@@ -43,7 +48,7 @@ namespace PlantsGame.UI
             _cancelButton.gameObject.SetActive(showCancelButton);
             _onOk = onOk;
             _closeCurrentlyOpenedWindowAfterOk = closeCurrentlyOpenedWindowAfterOk;
-            _window.Open();
+            Window.Open();
         }
 
         /// <summary>
@@ -56,12 +61,12 @@ namespace PlantsGame.UI
             _okButton.gameObject.SetActive(false);
             _cancelButton.gameObject.SetActive(false);
             _onOk = null;
-            _window.Open();
+            Window.Open();
         }
 
         public void Close()
         {
-            _window.Close();
+            Window.Close();
         }
 
         /// <summary>

@@ -31,12 +31,18 @@ namespace PlantsGame.UI
         private int _selected;
         private bool _showingPreset;
 
+        private Window _window;
+
         public TabManager Tabs => _tabs;
-        public Window Window { get; private set; }
+
+        /// <summary>
+        /// Read on first use, since PhotoMode may come before this object's Awake when the window
+        /// was hidden before it woke.
+        /// </summary>
+        public Window Window => _window != null ? _window : _window = GetComponent<Window>();
 
         private void Awake()
         {
-            Window = GetComponent<Window>();
             // The list is built on the first opening of each photo mode session; reopening after
             // the colour picker or hidden UI keeps the selection.
             Window.Opened += _ =>

@@ -17,8 +17,8 @@ namespace PlantsGame.UIObjects
         [SerializeField] private string _sortingKey;
         [Tooltip("Width and height in canvas units, used to fit the card into a rect.")]
         [SerializeField] private Vector2 _size = new Vector2(63f, 88f);
-        [SerializeField] private GameObject _seedModel;
-        [SerializeField] private GameObject _highlight;
+        [SerializeField] private MeshRenderer _seedMesh;
+        [SerializeField] private MeshRenderer _glow;
         [SerializeField] private PulseRenderer _pulse;
 
         public Throwable Item => _item;
@@ -26,19 +26,24 @@ namespace PlantsGame.UIObjects
         public Vector2 Size => _size;
         public float RevealProgress { get; private set; } = 1f;
 
+        private void Awake()
+        {
+            _glow.enabled = false;
+        }
+
         /// <summary>
         /// The incubator hides the card's seed, since it shows the real seed next to the card.
         /// </summary>
         public bool ShowSeed
         {
-            get => _seedModel.activeSelf;
-            set => _seedModel.SetActive(value);
+            get => _seedMesh.gameObject.activeSelf;
+            set => _seedMesh.gameObject.SetActive(value);
         }
 
         public bool Highlighted
         {
-            get => _highlight.activeSelf;
-            set => _highlight.SetActive(value);
+            get => _glow.enabled;
+            set => _glow.enabled = value;
         }
 
         /// <summary>

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PlantsGame.Tests
+{
+    /// <summary>
+    /// Starts the game the way the host does, with a new user's data folder, and feeds it the
+    /// host's input lines.
+    /// </summary>
+    public static class GameRun
+    {
+        public static readonly List<string> Log = new List<string>();
+
+        public static string DataFolder { get; private set; }
+
+        static GameRun()
+        {
+            Debug.Logged += (message, type) => Log.Add(message);
+        }
+
+        /// <summary>
+        /// Boots into the first level (or what the progress in the data folder says).
+        /// </summary>
+        public static void Start(string dataFolder = null)
+        {
+            Engine.Reset();
+            Log.Clear();
+            DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("plantsgame").FullName;
+            Environment.SetEnvironmentVariable("PLANTSGAME_DATA", DataFolder);
+            Main.StorageBackend = null;
+            Host.Host.Start();
+            Run("wait 4");
+        }
+
+        public static void Run(params string[] lines)
+        {
+            foreach (var line in lines)
+            {
+                Host.Host.Execute(line);
+            }
+        }
+
+        public static string DataFile(string name) => Path.Combine(DataFolder, name);
+    }
+}
