@@ -16,11 +16,23 @@ namespace PlantsGame.Tests
     {
         public static readonly List<string> Log = new List<string>();
 
+        /// <summary>
+        /// The errors and exceptions the game logged.
+        /// </summary>
+        public static readonly List<string> Errors = new List<string>();
+
         public static string DataFolder { get; private set; }
 
         static GameRun()
         {
-            Debug.Logged += (message, type) => Log.Add(message);
+            Debug.Logged += (message, type) =>
+            {
+                Log.Add(message);
+                if (type == LogType.Error || type == LogType.Exception)
+                {
+                    Errors.Add(message);
+                }
+            };
         }
 
         /// <summary>
@@ -30,6 +42,7 @@ namespace PlantsGame.Tests
         {
             Engine.Reset();
             Log.Clear();
+            Errors.Clear();
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("plantsgame").FullName;
             Environment.SetEnvironmentVariable("PLANTSGAME_DATA", DataFolder);
             Main.StorageBackend = null;

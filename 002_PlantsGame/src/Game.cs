@@ -109,9 +109,16 @@ namespace PlantsGame
 
         #endregion
 
-        private void Start()
+        /// <summary>
+        /// The progress is loaded before the other objects of the Main scene wake, which read it.
+        /// </summary>
+        private void Awake()
         {
             GlobalProgress.TryLoadOrInitializeNew();
+        }
+
+        private void Start()
+        {
             Main.UI.SetVersionLabel(Application.version);
             Main.UI.Cards.SetUnlockedSeeds(GlobalProgress.UnlockedSeeds);
             Main.InputHandler.OnGameInitialized();
@@ -210,12 +217,6 @@ namespace PlantsGame
                 return;
             }
 
-            if (fade)
-            {
-                Main.UI.FadeInOverlay(0.3f, Color.black);
-                Main.UI.FadeOutOverlay(0.5f);
-            }
-
             var level = CurrentLevel;
             LeaveCurrentLevel(false, false);
             State = GameState.Overworld;
@@ -227,7 +228,6 @@ namespace PlantsGame
             if (fade)
             {
                 Main.UI.FadeInOverlay(0.3f, Color.black);
-                Main.UI.FadeOutOverlay(0.5f);
             }
 
             GoToLevel(Configs.Chapters.SandboxChapter.Levels[0], null);
@@ -243,7 +243,6 @@ namespace PlantsGame
             if (fade)
             {
                 Main.UI.FadeInOverlay(0.3f, Color.black);
-                Main.UI.FadeOutOverlay(0.5f);
             }
 
             GoToLevel(CurrentLevel.Info, null);
@@ -338,6 +337,7 @@ namespace PlantsGame
 
             State = chapter.Info.IsSandbox ? GameState.Sandbox : GameState.Playing;
             Main.Tutorial.StartSteps(this, level);
+            Main.UI.FadeOutOverlay(0.5f);
         }
 
         /// <summary>
@@ -453,11 +453,6 @@ namespace PlantsGame
 
             SavedGames.AutoSave();
             GoToNextLevel(levelInfo);
-
-            if (Main.UI.UnlockedPropsNotificationWindow.HasUnlockedProps)
-            {
-                Main.UI.UnlockedPropsNotificationWindow.Open();
-            }
         }
 
         private void GoToNextLevel(LevelInfo levelInfo)
@@ -769,6 +764,8 @@ namespace PlantsGame
             if (!GlobalProgress.UnlockedSandboxItems.Contains(prop.DatabaseId))
             {
                 GlobalProgress.UnlockBlock(prop);
+                // Opened first: the prop buttons look up their meshes among active objects.
+                Main.UI.UnlockedPropsNotificationWindow.Open();
                 Main.UI.UnlockedPropsNotificationWindow.Add(prop);
             }
         }

@@ -63,11 +63,19 @@ namespace PlantsGame
             set => _playerProfile = value;
         }
 
+        /// <summary>
+        /// A destroyed object is kept until a live one replaces it, so code that runs while the
+        /// scene is torn down still reaches it.
+        /// </summary>
         private static T Find<T>(ref T field) where T : Object
         {
             if (field == null)
             {
-                field = Object.FindObjectOfType<T>(true);
+                var found = Object.FindObjectOfType<T>(true);
+                if (found != null || ReferenceEquals(field, null))
+                {
+                    field = found;
+                }
             }
 
             return field;
