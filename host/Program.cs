@@ -22,6 +22,7 @@ namespace PlantsGame.Host
             "click <path>             click the object at that path in the scene (Canvas/Menu/Continue)\n" +
             "hover <path>             move the pointer onto that object\n" +
             "submit <path>            submit (gamepad/keyboard confirm) on that object\n" +
+            "move <path> <direction>  select that object and send it a navigation move (left, right, up, down)\n" +
             "pointer <x> <y>          move the pointer to that screen position\n" +
             "down <x> <y> / up <x> <y> press or release the pointer at that screen position\n" +
             "type <path> <text>       type the text into the input field at that path\n" +
@@ -115,6 +116,10 @@ namespace PlantsGame.Host
                         EventSystem.HostPointerUp(screen);
                     }
 
+                    break;
+                case "move":
+                    var move = argument.Split(' ');
+                    EventSystem.HostMove(GameObject.Find(string.Join(' ', move[..^1])), Enum.Parse<MoveDirection>(move[^1], true));
                     break;
                 case "type":
                     var field = argument.Split(' ', 2);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -46,6 +47,14 @@ namespace PlantsGame.Tests
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("plantsgame").FullName;
             Environment.SetEnvironmentVariable("PLANTSGAME_DATA", DataFolder);
             Main.StorageBackend = null;
+            Main.PlayerProfile = null;
+            // A new process reads prefs.json again.
+            typeof(PlayerOptions.Prefs).GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            // ... and lists the saved games of its own data folder again.
+            typeof(Saving.SavedGames).GetField("_savedGameFiles", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Saving.SavedGames.LastLoadedSavedGame = null;
+            // ... and knows no game version before it reads game_v2.
+            typeof(Saving.GlobalProgress).GetProperty("LastPlayedGameVersion").SetValue(null, null);
             Host.Host.Start();
             Run("wait 4");
         }

@@ -50,6 +50,7 @@ namespace PlantsGame
         private float _nextCoverageTime;
         private float _outOfResourcesTime;
         private bool _loadingLevel;
+        private bool _stageRising;
         private EventInstance _ambientSound;
         private bool _muteAmbient;
 
@@ -155,6 +156,14 @@ namespace PlantsGame
 
             if (InPlayingState && CurrentLevel != null && CurrentLevel.Stage != null && !_loadingLevel)
             {
+                if (_stageRising && !CurrentLevel.InAnimation)
+                {
+                    // The bounds, and with them the birds' attraction point, are taken again once
+                    // the stage has risen.
+                    _stageRising = false;
+                    CurrentLevel.SetPlayableArea();
+                }
+
                 CurrentLevel.DoUpdate();
                 DispenseItemsWhenClumpIsEmpty();
                 UpdateLevelProgress();
@@ -219,12 +228,15 @@ namespace PlantsGame
 
             var level = CurrentLevel;
             LeaveCurrentLevel(false, false);
-            State = GameState.Overworld;
+            // Opened first: InputHandler reads Overworld.Active when the state changes.
             Main.Overworld.OpenAtLevel(level);
+            State = GameState.Overworld;
         }
 
         public void GoToSandbox(bool fade)
         {
+            // The main menu's sandbox button leaves its window open.
+            Main.UI.CloseWindow(false);
             if (fade)
             {
                 Main.UI.FadeInOverlay(0.3f, Color.black);
@@ -370,6 +382,7 @@ namespace PlantsGame
         {
             var stage = CurrentLevel.Stage;
             CurrentLevel.SetPlayableArea();
+            _stageRising = CurrentLevel.InAnimation;
             CurrentLevel.ApplyVisualSettingsDefaultDuration();
             if (stage.CameraAnchor != null)
             {
@@ -471,6 +484,7 @@ namespace PlantsGame
         private void UpdateLevelProgress()
         {
             var stage = CurrentLevel.Stage;
+            var previousProgress = LevelProgress;
             switch (stage.ProgressMeasure)
             {
                 case ProgressMeasure.Coverage:
@@ -492,7 +506,8 @@ namespace PlantsGame
                     break;
             }
 
-            if (stage.ProgressMeasure != ProgressMeasure.None)
+            // Only a change is sent: each call restarts the meter's tween and kills its button FX.
+            if (stage.ProgressMeasure != ProgressMeasure.None && LevelProgress != previousProgress)
             {
                 Main.ProgressMeter.SetProgress(LevelProgress);
             }
@@ -550,7 +565,7 @@ namespace PlantsGame
                    !Main.Clump.ContainsSeedsOrBlocks && !Main.InputHandler.IsHoldingItem &&
                    !Main.Incubator.InfiniteEnergy && !Main.Incubator.IsReady && !Main.Incubator.HasEnergyForAnyItem() &&
                    !CurrentLevel.GetPlayableAreaHasMustCollectSeeds() && CurrentLevel.NumFruitsInPlayableArea() == 0 &&
-                   CurrentLevel.PlayableArea.All(c => c.Plants.All(p => p.FullyGrown || p.Energy <= 0));
+                   CurrentLevel.PlayableArea.All(c => c.Plants == null || c.Plants.All(p => p.FullyGrown || p.Energy <= 0));
         }
 
         /// <summary>
@@ -657,7 +672,7 @@ namespace PlantsGame
                 UndoableBlock = null;
             }
 
-            block.RemoveJoint(false);
+            block.RemoveJoint(true);
             Main.Clump.Add(block, Clump.InitialPosition.BelowClump);
         }
 
@@ -684,7 +699,9 @@ namespace PlantsGame
             }
 
             block.LevelContainer.RemoveBlock(block);
-            block.RemoveJoint(false);
+            block.RemoveJoint(true);
+            // Clump mode first: a frozen block has no rigidbody, which the clump moves.
+            block.OnAddedToClump();
             Main.Clump.Add(block, Clump.InitialPosition.AtWorldPosition);
             UndoableBlock = null;
             Main.UI.HUD.RefreshUndoButtonVisibility();
@@ -728,7 +745,7 @@ namespace PlantsGame
                 return;
             }
 
-            var plants = CurrentLevel.PlayableArea.SelectMany(c => c.Plants)
+            var plants = CurrentLevel.PlayableArea.Where(c => c.Plants != null).SelectMany(c => c.Plants)
                 .Where(p => p != null && Vector3.Distance(p.transform.position, position) <= radius).ToList();
             if (mode == AddEnergyToPlantsMode.ClosestGrowable)
             {

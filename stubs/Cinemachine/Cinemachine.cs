@@ -9,6 +9,13 @@ namespace Cinemachine
         public float FieldOfView;
     }
 
+    [System.Serializable]
+    public struct TransitionParams
+    {
+        /// <summary>On going live after another camera, this camera first takes the Unity camera's position.</summary>
+        public bool m_InheritPosition;
+    }
+
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
         private static int s_activations;
@@ -16,6 +23,7 @@ namespace Cinemachine
         public int m_Priority = 10;
         public Transform m_Follow;
         public Transform m_LookAt;
+        public TransitionParams m_Transitions;
 
         internal int ActivationStamp;
 
@@ -71,9 +79,12 @@ namespace Cinemachine
     /// <summary>
     /// Each LateUpdate: the active virtual camera with the highest priority (ties: the latest enabled) gives its
     /// pose and field of view to this Camera; a framing transposer first places it m_CameraDistance behind Follow.
+    /// A camera that takes over from another with m_InheritPosition set is first moved to this Camera's position.
     /// </summary>
     public class CinemachineBrain : MonoBehaviour
     {
+        private CinemachineVirtualCamera _live;
+
         private void LateUpdate()
         {
             CinemachineVirtualCamera live = null;
@@ -86,6 +97,9 @@ namespace Cinemachine
             }
             if (live == null) return;
             var vt = live.transform;
+            if (live != _live && _live != null && live.m_Transitions.m_InheritPosition)
+                vt.position = transform.position;
+            _live = live;
             var transposer = live.GetComponent<CinemachineFramingTransposer>();
             if (transposer != null && live.Follow != null)
                 vt.position = live.Follow.position - vt.forward * transposer.m_CameraDistance;

@@ -777,7 +777,7 @@ namespace PlantsGame.Blocks
                 }
             }
 
-            Clump = null;
+            Clump?.Remove(this);
             Placer.PlacementSurface.LevelContainer.AddBlock(this);
             Main.Game.OnBlockPlaced(this);
             GravitateToCenter = false;

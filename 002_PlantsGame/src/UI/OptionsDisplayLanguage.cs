@@ -72,6 +72,7 @@ namespace PlantsGame.UI {
         }
 
         protected override void SetUp() {
+            this._index = this.Setting.Locales.IndexOf(l => l.Identifier.Code == this.Setting.Value, 0);
         }
 
         protected override void Bind() {

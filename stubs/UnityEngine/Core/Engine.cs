@@ -13,7 +13,7 @@ namespace UnityEngine
     /// Runs the engine's part: one Step is one frame of 1/60 s. Frame order: Time advance, EarlyUpdate,
     /// pending scene loads/unloads, Start of newly enabled behaviours, FixedUpdate + AfterFixedUpdate (per
     /// fixed step of fixedDeltaTime in scaled time, so once a frame at timeScale 1), Update, coroutines,
-    /// AfterUpdate, LateUpdate, AfterLateUpdate, EndOfFrame, deferred Destroy, then OnApplicationQuit once
+    /// AfterUpdate, LateUpdate, AfterLateUpdate, OnGUI, EndOfFrame, deferred Destroy, then OnApplicationQuit once
     /// after Application.Quit. Exceptions from messages, coroutines and hooks are logged (Debug.LogException)
     /// and the frame goes on, as in Unity.
     /// </summary>
@@ -123,6 +123,7 @@ namespace UnityEngine
             Raise(AfterUpdate);
             SendToStarted(Msg.LateUpdate);
             Raise(AfterLateUpdate);
+            SendToStarted(Msg.OnGUI);
             Raise(EndOfFrame);
             DestroyDue();
             s_behaviours.RemoveAll(b => b.m_Destroyed);
@@ -177,7 +178,7 @@ namespace UnityEngine
 
         #region Messages
 
-        internal enum Msg { Awake, OnEnable, OnDisable, Start, Update, FixedUpdate, LateUpdate, OnApplicationQuit, OnDestroy }
+        internal enum Msg { Awake, OnEnable, OnDisable, Start, Update, FixedUpdate, LateUpdate, OnApplicationQuit, OnDestroy, OnGUI }
 
         static readonly string[] s_msgNames = Enum.GetNames(typeof(Msg));
         static readonly Dictionary<Type, MethodInfo[]> s_msgCache = new Dictionary<Type, MethodInfo[]>();

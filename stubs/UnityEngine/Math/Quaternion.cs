@@ -4,7 +4,8 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    [Serializable]
+    /// <summary>Newtonsoft.Json writes only the fields, as the Unity converters for Newtonsoft.Json do.</summary>
+    [Serializable, Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public struct Quaternion : IEquatable<Quaternion>
     {
         public const float kEpsilon = 0.000001f;

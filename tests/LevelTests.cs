@@ -1,0 +1,162 @@
+using System.IO;
+using System.Linq;
+using PlantsGame.Blocks;
+using PlantsGame.Levels;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace PlantsGame.Tests
+{
+    /// <summary>
+    /// The overworld, playing a level through its stages to completion, a failed stage's restart
+    /// and undo, from the start.
+    /// </summary>
+    public class LevelTests
+    {
+        private static string OverworldLabel => GameObject.Find("Overworld/Label").GetComponent<TMP_Text>().text;
+
+        private static string MeterLabel => Main.ProgressMeter.GetComponentInChildren<TMP_Text>().text;
+
+        private static OverworldNode Node(string id) => GameObject.Find("Overworld/Graph/" + id).GetComponent<OverworldNode>();
+
+        private static void Scroll(int direction) =>
+            GameRun.Run($"value <Mouse>/scroll 0 {direction}", "frames 1", "value <Mouse>/scroll 0 0", "wait 2");
+
+        /// <summary>
+        /// Grabs the item from the clump and throws it onto the world point (aimed 7% of the
+        /// screen below it, as a held seed aims above the pointer).
+        /// </summary>
+        private static void ThrowAt(string item, Vector3 target)
+        {
+            var screen = Main.MainCamera.WorldToScreenPoint(target);
+            GameRun.Run($"click UICamera/UISpace/Clump/{item}", $"pointer {screen.x} {screen.y - Screen.height * 0.07f}",
+                "wait 0.5", "tap Game/GrabUse");
+        }
+
+        private static Block PlaceCube()
+        {
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", "pointer 960 540", "wait 1", "tap Game/GrabUse", "wait 0.5",
+                "tap Game/ReleaseItem", "wait 0.5");
+            return Main.Game.UndoableBlock;
+        }
+
+        [Fact]
+        public void TheOverworldOpensAtTheLastPlayedLevelSelectsAndStartsUnlockedLevelsOnly()
+        {
+            GameRun.Start();
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/LevelSelect", "wait 3");
+            Assert.Equal(GameState.Overworld, Main.Game.State);
+            Assert.Equal("The Garden 1-1", OverworldLabel);
+
+            // 1-2 is locked: navigating toward it keeps 1-1.
+            GameRun.Run("tap <Keyboard>/rightArrow", "wait 1");
+            Assert.Equal(LevelCompletion.Locked, Node("1-2").Completion);
+            Assert.Equal("The Garden 1-1", OverworldLabel);
+            GameRun.Run("tap Overworld/GoToLevel", "wait 3");
+            Assert.Equal("1-1", Main.Game.CurrentLevel.LevelId);
+
+            // Completing 1-1 (debug skip) opens 1-2, where the overworld now opens.
+            GameRun.Run("tap UI/Debug", "gui GameControlsPanel", "gui Skip", "tap UI/Debug", "wait 3");
+            GameRun.Run("click UI/UnlockedProps/Continue", "tap UI/Menu", "wait 1", "click UI/MainMenu/LevelSelect", "wait 3");
+            Assert.Equal("The Garden 1-2", OverworldLabel);
+            GameRun.Run("tap <Keyboard>/leftArrow", "wait 1");
+            Assert.Equal("The Garden 1-1", OverworldLabel);
+            GameRun.Run("click Overworld/Graph/1-2", "wait 1");
+            Assert.Equal("The Garden 1-2", OverworldLabel);
+
+            Scroll(-1);
+            Assert.Equal(1f, Main.Overworld.ZoomLevelControl);
+            Scroll(1);
+            Assert.Equal(0f, Main.Overworld.ZoomLevelControl);
+            GameRun.Run("wait 2", "click Overworld/PlayButton", "wait 3");
+            Assert.Equal(GameState.Playing, Main.Game.State);
+            Assert.Equal("1-2", Main.Game.CurrentLevel.LevelId);
+            Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
+        public void GrowingPlantsFillsEachStageAndTheLastOneCompletesTheLevelAndOpensTheNext()
+        {
+            GameRun.Start();
+            // Advancing before the stage is full is refused.
+            GameRun.Run("tap Game/AdvanceToNext", "wait 1");
+            Assert.Equal(0, Main.Game.CurrentLevel.StageIndex);
+            Assert.Equal(LevelWinState.None, Main.Game.WinState);
+
+            ThrowAt("Sprout", new Vector3(0, 0.6f, 2));
+            GameRun.Run("wait 0.5");
+            Assert.Matches(@"^[1-9]\d?%$", MeterLabel);
+            GameRun.Run("wait 3");
+            Assert.Equal(LevelWinState.CanAdvance, Main.Game.WinState);
+            Assert.Equal("Continue", MeterLabel);
+
+            // The second stage counts the first plant (6 of 8 branches) and the terrace's.
+            GameRun.Run("click UICamera/UISpace/ProgressMeter", "wait 4");
+            Assert.Equal(1, Main.Game.CurrentLevel.StageIndex);
+            Assert.Equal("75%", MeterLabel);
+            ThrowAt("Vine", new Vector3(0, 2.6f, -6));
+            GameRun.Run("wait 4");
+            Assert.Equal("Next", MeterLabel);
+
+            GameRun.Run("tap Game/AdvanceToNext", "wait 2");
+            var progress = File.ReadAllText(GameRun.DataFile("game_v2"));
+            Assert.Contains("\"completed_levels\":[\"1-1\"]", progress);
+            Assert.Contains("\"unlocked_levels\":[\"1-2\"]", progress);
+            Assert.Contains("\"unlocked_sandbox_items\":[101]", progress);
+            Assert.True(File.Exists(GameRun.DataFile("Save/autosave.zip")));
+            Assert.Equal("1-2", Main.Game.CurrentLevel.LevelId);
+            Assert.True(Main.UI.UnlockedPropsNotificationWindow.Window.Visible);
+            Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
+        public void AStageLeftWithoutItemsFailsAndItsRestartBringsItBackToItsStart()
+        {
+            GameRun.Start();
+            Assert.NotNull(PlaceCube());
+            GameRun.Run("tap UI/Debug", "gui GameControlsPanel");
+            for (var i = 0; i < 3; i++)
+            {
+                GameRun.Run("gui Clear Clump", "wait 1");
+            }
+
+            GameRun.Run("tap UI/Debug", "wait 4");
+            Assert.Equal(LevelWinState.Failed, Main.Game.WinState);
+            Assert.Equal("Restart", MeterLabel);
+
+            GameRun.Run("tap Game/AdvanceToNext", "wait 3");
+            Assert.Equal(LevelWinState.None, Main.Game.WinState);
+            Assert.Equal(0, Main.Game.CurrentLevel.StageIndex);
+            Assert.Equal(new[] { "Sprout", "Cube", "Cube" }, Main.Clump.Items.Select(i => i.name));
+            Assert.DoesNotContain(Object.FindObjectsOfType<Block>(), b => b.IsPlaced);
+            Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
+        public void UndoReturnsTheLastPlacedBlockToTheClumpByActionAndInTheSandboxByTheHudButton()
+        {
+            GameRun.Start();
+            GameRun.Run("tap Game/Undo", "wait 0.5");
+            Assert.Equal(3, Main.Clump.Count);
+
+            var cube = PlaceCube();
+            Assert.True(cube.IsPlaced);
+            Assert.Equal(2, Main.Clump.Count);
+            GameRun.Run("tap Game/Undo", "wait 1");
+            Assert.False(cube.IsPlaced);
+            Assert.Contains(cube, Main.Clump.Items);
+            Assert.NotNull(cube.Rigidbody);
+            Assert.Null(Main.Game.UndoableBlock);
+
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Sandbox", "wait 4");
+            var count = Main.Clump.Count;
+            cube = PlaceCube();
+            Assert.Null(GameObject.Find("UI/HUD/Undo"));
+            GameRun.Run($"click Sandbox/Level/Island/{cube.name}", "wait 1", "click UI/HUD/Undo", "wait 1");
+            Assert.False(cube.IsPlaced);
+            Assert.Equal(count, Main.Clump.Count);
+            Assert.Empty(GameRun.Errors);
+        }
+    }
+}
