@@ -21,7 +21,7 @@ namespace PlantsGame.Host
             "value <control> <x> [y]  set a value control (<Gamepad>/leftStick 0 1)\n" +
             "click <path>             click the object at that path in the scene (Canvas/Menu/Continue)\n" +
             "hover <path>             move the pointer onto that object\n" +
-            "submit <path>            submit (gamepad/keyboard confirm) on that object\n" +
+            "submit [path]            submit (gamepad/keyboard confirm) on that object, or on the selected one\n" +
             "move <path> <direction>  select that object and send it a navigation move (left, right, up, down)\n" +
             "pointer <x> <y>          move the pointer to that screen position\n" +
             "down <x> <y> / up <x> <y> press or release the pointer at that screen position\n" +
@@ -78,8 +78,12 @@ namespace PlantsGame.Host
                 case "click":
                 case "hover":
                 case "submit":
-                    var target = GameObject.Find(argument);
-                    if (target == null)
+                    var target = argument == "" ? null : GameObject.Find(argument);
+                    if (target == null && parts[0] == "submit" && argument == "")
+                    {
+                        EventSystem.HostSubmit(null);
+                    }
+                    else if (target == null)
                     {
                         Console.WriteLine($"No object at '{argument}'");
                     }

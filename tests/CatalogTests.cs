@@ -3,6 +3,7 @@ using System.Linq;
 using PlantsGame.Achievements;
 using PlantsGame.UI;
 using PlantsGame.UIObjects;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +29,7 @@ namespace PlantsGame.Tests
                 "click UICamera/UISpace/SandboxCatalogButton", "wait 1");
             Assert.True(Main.UI.Catalog.Visible);
             Assert.Equal(1f, Stats.Get(Stat.OpenedCatalog));
+            Assert.Equal("Blocks", GameObject.Find("UI/Catalog/LeftCategories/Button Blocks").GetComponentInChildren<TMP_Text>().text);
             var planter = GameObject.Find(BlockButtons + "Spawn Planter Button").GetComponent<PropButton>();
             Assert.True(planter.IsNew);
             Assert.True(GameObject.Find(BlockButtons + "Spawn Plank Button").GetComponent<PropButton>().Hidden);

@@ -333,6 +333,8 @@ namespace PlantsGame
                     }
                 }
 
+                // The saved charge already holds what a stage with infinite energy filled in.
+                Main.Incubator.ResetEnergy();
                 Main.Incubator.AddEnergy(data.IncubatorCharge);
                 if (data.Lighting != null)
                 {

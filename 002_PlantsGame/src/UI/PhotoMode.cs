@@ -208,10 +208,8 @@ namespace PlantsGame.UI
                 var index = 0;
                 foreach (var vp in viewpoints)
                 {
-                    // Null entries are skipped without using a slot. Entries past the third are
-                    // ignored.
-                    if (vp == null) continue;
-                    _viewpoints[index] = new PhotoModeCameraViewpoint(vp);
+                    // A null entry leaves its slot empty. Entries past the third are ignored.
+                    if (vp != null) _viewpoints[index] = new PhotoModeCameraViewpoint(vp);
                     index++;
                     if (index >= _viewpoints.Length) break;
                 }
