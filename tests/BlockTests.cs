@@ -1,136 +1,223 @@
-using System;
 using System.Linq;
-using PlantsGame.Achievements;
 using PlantsGame.Blocks;
+using PlantsGame.Levels;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace PlantsGame.Tests
 {
     public class BlockTests
     {
-        private readonly ITestOutputHelper _out;
-        public BlockTests(ITestOutputHelper o) { _out = o; }
+        /// <summary>
+        /// A held seed aims 7% of the screen height above the pointer.
+        /// </summary>
+        private const float SeedAim = 0.07f * 1080f;
 
-        private void Dump(string tag, Block b)
+        private static LevelContainer Island => Main.Game.CurrentLevel.GetComponentInChildren<LevelContainer>();
+
+        /// <summary>
+        /// The pointer line that points at a spot in the world (a seed's aim: that far below it).
+        /// </summary>
+        private static string PointAt(Vector3 world, float below = 0f)
         {
-            _out.WriteLine($"{tag}: pos {b.transform.position} rot {b.transform.rotation.eulerAngles} placed {b.IsPlaced} sel {b.Selected} gizmo {(b.Gizmo ? b.Gizmo.transform.position.ToString() : "none")} hovOp {(b.Gizmo ? b.Gizmo.HoveringOperation : false)} using {b.Using} rb {(b.Rigidbody ? "yes" : "no")} active {Main.InputHandler.ActiveItem} anchor {Main.Game.CurrentLevel.Stage.CameraAnchor.transform.position}");
+            var screen = Main.MainCamera.WorldToScreenPoint(world);
+            return $"pointer {screen.x} {screen.y - below}";
+        }
+
+        private static void AssertNear(Vector3 expected, Vector3 actual) =>
+            Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"expected {expected}, was {actual}");
+
+        private static void StartSandbox() =>
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Sandbox", "wait 4");
+
+        [Fact]
+        public void BlockFromTheClumpIsPreviewedRotatedAndPlacedAtTheSnappedSpot()
+        {
+            GameRun.Start();
+            // The seed goes first, so the next item in the clump is a cube.
+            GameRun.Run("click UICamera/UISpace/Clump/Sprout", PointAt(new Vector3(2f, 0.6f, -1f), SeedAim), "wait 0.5",
+                "tap Game/GrabUse", "wait 2",
+                "tap Game/GrabNextFromClump", PointAt(new Vector3(-1.45f, 0.6f, 1.05f)), "wait 0.5");
+            var block = Assert.IsType<Block>(Main.InputHandler.ActiveItem);
+            // On the soil's 0.25 grid, resting on the soil (top at 0.6).
+            var spot = new Vector3(-1.5f, 1.1f, 1f);
+            Assert.True(block.IsPreviewingForPlacement);
+            AssertNear(spot, block.Placer.PlacePosition);
+            AssertNear(spot, block.transform.position);
+
+            GameRun.Run("tap Game/RotateProp", "frames 1");
+            var turned = Quaternion.Euler(0f, Configs.Game.BlockSnapAngle, 0f);
+            Assert.True(Quaternion.Angle(turned, block.Placer.PlaceRotation) < 0.1f);
+
+            GameRun.Run("tap Game/GrabUse", "wait 0.5");
+            Assert.True(block.IsPlaced);
+            AssertNear(spot, block.transform.position);
+            Assert.True(Quaternion.Angle(turned, block.transform.rotation) < 0.1f);
+            // Connected to the soil, which has no body: frozen.
+            Assert.Null(block.Rigidbody);
+            Assert.Contains(Island.PlayerBlocks, i => i == block);
+            Assert.DoesNotContain(Main.Clump.Items, i => i == block);
+            Assert.Equal(1f, Main.Game.GetCurrentLevelObjectCount(block.DatabaseId));
+            Assert.Same(block, Main.Game.UndoableBlock);
+            Assert.Empty(GameRun.Errors);
         }
 
         [Fact]
-        public void ProbeSandbox()
+        public void BlockOnABlockConnectsAndCarriesAPlantWhileAnOccupiedSpotIsRefused()
         {
             GameRun.Start();
-            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Sandbox", "wait 4");
-            _out.WriteLine($"sandbox {Main.Game.InSandboxMode} level {Main.Game.CurrentLevel?.LevelId}");
-            foreach (var i in Main.Clump.Items) _out.WriteLine($"clump: {i.name} {i.GetType().Name}");
-            GameRun.Run("click UICamera/UISpace/Clump/Cube", "pointer 960 540", "wait 1");
-            var block = (Block)Main.InputHandler.ActiveItem;
-            GameRun.Run("tap Game/GrabUse", "wait 1");
-            Dump("placed", block);
-            var c = Main.MainCamera.WorldToScreenPoint(block.transform.position);
-            GameRun.Run("tap Game/ReleaseItem", "wait 1", $"pointer {c.x} {c.y}", "wait 0.2", $"click {PathOf(block.transform)}", "wait 0.5");
-            Dump("after click", block);
-            var g = block.Gizmo;
-            if (g != null)
-            {
-                // move pointer over right-ish part of gizmo sphere
-                var gp = g.transform.position;
-                var r = g.transform.localScale.x;
-                foreach (var off in new[] { new Vector3(0.7f, 0, 0), new Vector3(0, 0.7f, 0), new Vector3(0,0,-0.7f), new Vector3(0.5f,0.02f,-0.3f) })
-                {
-                    var sp = Main.MainCamera.WorldToScreenPoint(gp + off * r);
-                    GameRun.Run($"pointer {sp.x} {sp.y}", "frames 2");
-                    _out.WriteLine($"hover at {off}: {g.HoveringOperation}");
-                }
-                var s0 = Main.MainCamera.WorldToScreenPoint(gp + new Vector3(0.7f, 0, 0) * r);
-                var s1 = Main.MainCamera.WorldToScreenPoint(gp + new Vector3(2.7f, 0, 0) * r);
-                GameRun.Run($"pointer {s0.x} {s0.y}", "frames 2", "press Game/GrabUse", "frames 2");
-                Dump("press", block);
-                GameRun.Run($"pointer {s1.x} {s1.y}", "frames 5");
-                Dump("dragged", block);
-                GameRun.Run("release Game/GrabUse", "frames 2");
-                Dump("released", block);
-                GameRun.Run("tap <Keyboard>/f", "wait 2");
-                Dump("focus", block);
-                GameRun.Run("tap Game/ReleaseItem", "wait 1");
-                Dump("deselected", block);
-            }
-            foreach (var e in GameRun.Errors) _out.WriteLine("ERR " + e);
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", PointAt(new Vector3(-1.45f, 0.6f, 1.05f)), "wait 0.5",
+                "tap Game/GrabUse", "wait 0.5", "tap Game/ReleaseItem", "wait 0.5");
+            var first = Island.PlayerBlocks.Single();
+
+            // In front of the first cube, the spot overlaps it.
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", PointAt(new Vector3(-1.45f, 0.6f, 0.3f)), "wait 0.5");
+            var second = Assert.IsType<Block>(Main.InputHandler.ActiveItem);
+            Assert.True(second.IsPreviewingForPlacement);
+            Assert.False(second.Placer.PlacementValid);
+            GameRun.Run("tap Game/GrabUse", "wait 0.5");
+            Assert.True(second.Held);
+            Assert.False(second.IsPlaced);
+
+            GameRun.Run(PointAt(first.transform.position + Vector3.up * 0.5f), "wait 0.5");
+            Assert.Same(first, second.Placer.PlacementSurface);
+            Assert.True(second.Placer.ShouldConnectToReferenceBlock);
+            GameRun.Run("tap Game/GrabUse", "wait 0.5");
+            Assert.True(second.IsPlaced);
+            AssertNear(first.transform.position + Vector3.up, second.transform.position);
+            // The first cube is frozen (no body to join), so the second freezes onto it.
+            Assert.Null(second.Rigidbody);
+
+            // The last item is the seed: thrown onto the top cube, it grows there.
+            GameRun.Run("tap Game/GrabNextFromClump", PointAt(second.transform.position + new Vector3(0f, 0.5f, 0.35f), SeedAim),
+                "wait 0.5", "tap Game/GrabUse", "wait 3");
+            var plant = Assert.Single(Island.Plants);
+            Assert.InRange(plant.transform.position.y, 2.6f, 2.7f);
+            Assert.True(plant.BranchCount > 0);
+            Assert.Empty(GameRun.Errors);
         }
 
-        private static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
-
         [Fact]
-        public void ProbeDrop()
+        public void BlockPutOnABlockWithABodyIsJoinedToIt()
         {
             GameRun.Start();
-            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Sandbox", "wait 4");
+            StartSandbox();
+            // A planter takes no connector: a cube put on it is dropped and keeps its body.
+            GameRun.Run("click UICamera/UISpace/Clump/Planter", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 0.5");
+            var planter = Island.PlayerBlocks.Single();
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", PointAt(planter.BoundingBox.bounds.center + Vector3.up * 0.3f),
+                "wait 0.5", "tap Game/GrabUse", "wait 1");
+            var dropped = Island.PlayerBlocks.Last();
+            Assert.NotNull(dropped.Rigidbody);
+            Assert.Null(dropped.Joint);
+
+            // The other cube, put on the dropped one.
+            GameRun.Run("tap Game/ReleaseItem", "click UICamera/UISpace/Clump/Cube",
+                PointAt(dropped.BoundingBox.bounds.center + Vector3.up * 0.5f), "wait 0.5");
+            var top = Assert.IsType<Block>(Main.InputHandler.ActiveItem);
+            Assert.Same(dropped, top.Placer.PlacementSurface);
+            GameRun.Run("tap Game/GrabUse", "wait 0.5");
+            Assert.True(top.IsPlaced);
+            var joint = Assert.IsType<FixedJoint>(top.Joint);
+            Assert.Same(dropped.Rigidbody, joint.connectedBody);
+            Assert.Equal(10000f, joint.breakForce);
+            Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
+        public void BlockDroppedOutsideTheLevelReturnsToTheClump()
+        {
+            GameRun.Start();
+            StartSandbox();
+            // Zoomed out, the island's front side shows; a planter goes on it, sticking out.
             GameRun.Run("value <Mouse>/scroll 0 -1500", "frames 1", "value <Mouse>/scroll 0 0", "wait 3");
-            _out.WriteLine($"cam after orbit {Main.MainCamera.transform.position}");
-            foreach (var pt in new[] { new Vector3(8, 0.25f, 0), new Vector3(-8, 0.25f, 0), new Vector3(0, 0.25f, -8) })
-            {
-                var sp = Main.MainCamera.WorldToScreenPoint(pt);
-                Physics.Raycast(Main.MainCamera.ScreenPointToRay(sp), out var hh, 100f, LayerMasks.BlockPlacement);
-                _out.WriteLine($"pt {pt} screen {sp} hit {hh.point} {hh.normal} {hh.collider?.name}");
-            }
-            var p = Main.MainCamera.WorldToScreenPoint(new Vector3(3, 0.25f, -8f));
-            GameRun.Run("click UICamera/UISpace/Clump/Planter", $"pointer {p.x} {p.y}", "wait 1");
-            var planter = (Block)Main.InputHandler.ActiveItem;
-            _out.WriteLine($"p {p} nearclump {Main.Clump.IsPointerNearClump(p)} clumpscreen {Main.UICamera.WorldToScreenPoint(Main.Clump.transform.position)} cam {Main.MainCamera.transform.position}");
-            for (int y = 0; y <= 1080; y += 90) { var ray = Main.MainCamera.ScreenPointToRay(new Vector3(960, y)); Physics.Raycast(ray, out var h, 100f, LayerMasks.BlockPlacement); _out.WriteLine($"y {y} -> {h.point} {h.collider?.name} near {Main.Clump.IsPointerNearClump(new Vector2(960, y))}"); }
-            _out.WriteLine($"planter preview {planter.IsPreviewingForPlacement} at {planter.Placer?.PlacePosition} valid {planter.Placer?.PlacementValid} conn {planter.Placer?.ShouldConnectToReferenceBlock} surf {planter.Placer?.PlacementSurface}");
-            GameRun.Run("tap Game/GrabUse", "wait 1", "tap Game/ReleaseItem", "wait 0.5");
-            Dump("planter", planter);
-            var bounds = planter.BoundingBox.bounds;
-            _out.WriteLine($"planter bounds {bounds.min} {bounds.max}");
-            var f = Main.MainCamera.WorldToScreenPoint(new Vector3(bounds.center.x, bounds.center.y, bounds.min.z));
-            GameRun.Run("click UICamera/UISpace/Clump/Cube", $"pointer {f.x} {f.y}", "wait 1");
-            var cube = (Block)Main.InputHandler.ActiveItem;
-            _out.WriteLine($"cube preview {cube.IsPreviewingForPlacement} at {cube.Placer?.PlacePosition} valid {cube.Placer?.PlacementValid} conn {cube.Placer?.ShouldConnectToReferenceBlock} surf {cube.Placer?.PlacementSurface}");
-            GameRun.Run("tap Game/GrabUse", "wait 0.1");
-            Dump("cube put", cube);
-            for (int i = 0; i < 6; i++) { GameRun.Run("wait 0.25"); _out.WriteLine($"cube {cube.transform.position} clump {cube.Clump} placed {cube.IsPlaced}"); }
-            foreach (var e in GameRun.Errors) _out.WriteLine("ERR " + e);
+            GameRun.Run("click UICamera/UISpace/Clump/Planter", PointAt(new Vector3(3f, 0.25f, -8f)), "wait 0.5", "tap Game/GrabUse", "wait 0.5");
+            var planter = Island.PlayerBlocks.Single();
+
+            // A cube on the planter's outer side is dropped (a planter takes no connector) over the void.
+            var outer = planter.BoundingBox.bounds;
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", PointAt(new Vector3(outer.center.x, outer.center.y, outer.min.z)), "wait 0.5");
+            var cube = Assert.IsType<Block>(Main.InputHandler.ActiveItem);
+            Assert.True(cube.Placer.PlacementValid);
+            Assert.False(cube.Placer.ShouldConnectToReferenceBlock);
+            GameRun.Run("tap Game/GrabUse");
+            Assert.True(cube.IsPlaced);
+            Assert.Contains(Island.PlayerBlocks, i => i == cube);
+
+            GameRun.Run("wait 2");
+            Assert.False(cube.IsPlaced);
+            Assert.DoesNotContain(Island.PlayerBlocks, i => i == cube);
+            Assert.Contains(Main.Clump.Items, i => i == cube);
+            Assert.Empty(GameRun.Errors);
         }
 
         [Fact]
-        public void Probe()
+        public void SelectedPropIsMovedRotatedAndFrozenWithTheGizmoAndTheCameraAnchorFollows()
         {
             GameRun.Start();
-            foreach (var i in Main.Clump.Items) _out.WriteLine($"clump: {i.name} {i.GetType().Name} {i.transform.position}");
-            GameRun.Run("click UICamera/UISpace/Clump/Cube", "pointer 960 540", "wait 1");
-            var block = Main.InputHandler.ActiveItem as Block;
-            _out.WriteLine($"active {Main.InputHandler.ActiveItem} held {block?.Held} preview {block?.IsPreviewingForPlacement} placer {block?.Placer?.PlacePosition} valid {block?.Placer?.PlacementValid} pos {block?.transform.position}");
-            GameRun.Run("tap <Keyboard>/e", "wait 0.2");
-            _out.WriteLine($"after rotate {block?.Placer?.PlaceRotation.eulerAngles} acc {block?.Placer?.AccumulatedAngle}");
-            GameRun.Run("tap Game/GrabUse", "wait 1");
-            _out.WriteLine($"after put placed {block?.IsPlaced} pos {block?.transform.position} rot {block?.transform.rotation.eulerAngles} joint {block?.Joint} cont {block?.LevelContainer?.name} undo {Main.Game.UndoableBlock}");
-            var top = Main.MainCamera.WorldToScreenPoint(block.transform.position + Vector3.up * 0.5f);
-            _out.WriteLine($"top screen {top} stat {Stats.Get(Stat.PlantOrBlockCount)} mode rb {block.Rigidbody}");
-            GameRun.Run("click UICamera/UISpace/Clump/Cube", $"pointer {top.x} {top.y}", "wait 1");
-            var b2 = Main.InputHandler.ActiveItem as Block;
-            _out.WriteLine($"b2 {b2} preview {b2?.IsPreviewingForPlacement} place {b2?.Placer?.PlacePosition} valid {b2?.Placer?.PlacementValid} conn {b2?.Placer?.ShouldConnectToReferenceBlock} surf {b2?.Placer?.PlacementSurface}");
-            GameRun.Run("pointer 960 540", "wait 0.5");
-            _out.WriteLine($"b2 over first spot: place {b2?.Placer?.PlacePosition} valid {b2?.Placer?.PlacementValid} surf {b2?.Placer?.PlacementSurface}");
-            GameRun.Run("tap Game/GrabUse", "wait 0.5");
-            _out.WriteLine($"b2 after put: held {b2?.Held} placed {b2?.IsPlaced} pos {b2?.transform.position}");
-            GameRun.Run($"pointer {top.x} {top.y}", "wait 0.5");
-            _out.WriteLine($"b2 on top: place {b2?.Placer?.PlacePosition} valid {b2?.Placer?.PlacementValid} conn {b2?.Placer?.ShouldConnectToReferenceBlock} surf {b2?.Placer?.PlacementSurface}");
-            GameRun.Run("tap Game/GrabUse", "wait 0.5");
-            _out.WriteLine($"b2 after put: held {b2?.Held} placed {b2?.IsPlaced} pos {b2?.transform.position} rb {b2.Rigidbody} stat {Stats.Get(Stat.PlantOrBlockCount)} clump {Main.Clump.Count}");
-            var top2 = Main.MainCamera.WorldToScreenPoint(b2.transform.position + new Vector3(0, 0.5f, 0.35f));
-            GameRun.Run("click UICamera/UISpace/Clump/Sprout", $"pointer {top2.x} {top2.y - 75.6f}", "wait 0.5");
-            var seed = Main.InputHandler.ActiveItem;
-            _out.WriteLine($"seed {seed} at {seed.transform.position} canput {seed.CanPut} top2 {top2}");
-            GameRun.Run("tap Game/GrabUse");
-            for (int f = 0; f < 40; f++) { GameRun.Run("frames 1"); _out.WriteLine($"seed f{f} {seed.transform.position}"); }
-            GameRun.Run("wait 3");
-            var plant = b2.LevelContainer.Plants?.FirstOrDefault();
-            _out.WriteLine($"plant {plant} at {plant?.transform.position} branches {plant?.BranchCount}");
-            foreach (var e in GameRun.Errors) _out.WriteLine("ERR " + e);
-            foreach (var l in GameRun.Log.TakeLast(30)) _out.WriteLine("LOG " + l);
+            StartSandbox();
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 0.5",
+                "tap Game/ReleaseItem", "wait 0.5", "click Sandbox/Level/Island/Cube", "wait 0.5");
+            var block = Island.PlayerBlocks.Single();
+            var start = block.transform.position;
+            Assert.True(block.Selected);
+            var gizmo = block.Gizmo;
+            Assert.NotNull(gizmo);
+            var center = gizmo.transform.position;
+            float radius = gizmo.transform.localScale.x;
+
+            // Drag the x arrow two radii to the right.
+            GameRun.Run(PointAt(center + new Vector3(0.7f, 0f, 0f) * radius), "frames 2", "press Game/GrabUse", "frames 2",
+                PointAt(center + new Vector3(2.7f, 0f, 0f) * radius), "frames 3", "release Game/GrabUse", "frames 2");
+            Assert.True(block.transform.position.x > start.x + 1f);
+            Assert.Equal(start.y, block.transform.position.y, 3);
+            Assert.Equal(start.z, block.transform.position.z, 3);
+
+            // Drag the flat ring around from its right front to its left front.
+            center = gizmo.transform.position;
+            GameRun.Run(PointAt(center + new Vector3(0.6f, 0f, -0.8f) * radius), "frames 2", "press Game/GrabUse", "frames 2",
+                PointAt(center + new Vector3(-0.6f, 0f, -0.8f) * radius), "frames 3", "release Game/GrabUse", "frames 2");
+            var euler = block.transform.rotation.eulerAngles;
+            Assert.InRange(Mathf.DeltaAngle(0f, euler.y), 30f, 90f);
+            Assert.Equal(0f, Mathf.DeltaAngle(0f, euler.x), 2);
+
+            GameRun.Run("tap Camera/FocusCameraOnSelected", "wait 3");
+            var anchor = Main.Game.CurrentLevel.Stage.CameraAnchor.transform.position;
+            Assert.Equal(block.transform.position.x, anchor.x, 2);
+            Assert.Equal(block.transform.position.z, anchor.z, 2);
+
+            // Let go: touching the soil, it is frozen where it was moved.
+            var moved = block.transform.position;
+            GameRun.Run("tap Game/ReleaseItem", "wait 1");
+            Assert.False(block.Selected);
+            Assert.Null(block.Gizmo);
+            Assert.Null(block.Rigidbody);
+            AssertNear(moved, block.transform.position);
+            Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
+        public void PropLetGoInTheAirIsNotFrozenAndFalls()
+        {
+            GameRun.Start();
+            StartSandbox();
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 0.5",
+                "tap Game/ReleaseItem", "wait 0.5", "click Sandbox/Level/Island/Cube", "wait 0.5");
+            var block = Island.PlayerBlocks.Single();
+            var start = block.transform.position;
+            var center = block.Gizmo.transform.position;
+            float radius = block.Gizmo.transform.localScale.x;
+
+            // Drag the up arrow two radii up, then let go.
+            GameRun.Run(PointAt(center + new Vector3(0.35f, 0.8f, -0.35f) * radius), "frames 2", "press Game/GrabUse", "frames 2",
+                PointAt(center + new Vector3(0.35f, 2.8f, -0.35f) * radius), "frames 3", "release Game/GrabUse", "frames 2");
+            Assert.True(block.transform.position.y > start.y + 1f);
+            GameRun.Run("tap Game/ReleaseItem", "frames 1");
+            Assert.NotNull(block.Rigidbody);
+
+            GameRun.Run("wait 1");
+            AssertNear(start, block.transform.position);
+            Assert.Empty(GameRun.Errors);
         }
     }
 }

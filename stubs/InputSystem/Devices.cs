@@ -11,6 +11,7 @@ namespace UnityEngine.InputSystem
     {
         internal Vector2 m_Value;
         internal Func<Vector2> m_Derive;
+        internal Action<Vector2> m_WriteThrough;
         internal bool m_IsVector;
         private readonly Dictionary<string, InputControl> m_Children = new Dictionary<string, InputControl>(StringComparer.OrdinalIgnoreCase);
 
@@ -41,7 +42,12 @@ namespace UnityEngine.InputSystem
             InputSystem.Evaluate();
         }
 
-        internal virtual void Write(Vector2 value) => m_Value = value;
+        /// <summary>A derived part (a vector's x or y) writes into its parent's value.</summary>
+        internal virtual void Write(Vector2 value)
+        {
+            if (m_WriteThrough != null) m_WriteThrough(value);
+            else m_Value = value;
+        }
 
         public override string ToString() => $"{GetType().Name}:{path}";
     }
@@ -240,8 +246,8 @@ namespace UnityEngine.InputSystem.Controls
         public Vector2Control()
         {
             m_IsVector = true;
-            x = Add("x", new AxisControl { m_Derive = () => new Vector2(Raw.x, 0) });
-            y = Add("y", new AxisControl { m_Derive = () => new Vector2(Raw.y, 0) });
+            x = Add("x", new AxisControl { m_Derive = () => new Vector2(Raw.x, 0), m_WriteThrough = v => Write(new Vector2(v.x, Raw.y)) });
+            y = Add("y", new AxisControl { m_Derive = () => new Vector2(Raw.y, 0), m_WriteThrough = v => Write(new Vector2(Raw.x, v.x)) });
         }
 
         public override Vector2 ReadValue() => Raw;
