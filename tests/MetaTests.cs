@@ -61,7 +61,7 @@ namespace PlantsGame.Tests
             PlantFromClump("Vine", 400);
             GameRun.Run("wait 2", "tap Game/AdvanceToNext", "wait 2");
             Assert.Equal("1-2", Main.Game.CurrentLevel.LevelId);
-            Assert.False(Main.Tutorial.gameObject.activeSelf);
+            Assert.Contains("Zoom the camera", Hint);
             Assert.Empty(GameRun.Errors);
         }
 
