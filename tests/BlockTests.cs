@@ -30,6 +30,15 @@ namespace PlantsGame.Tests
         private static void StartSandbox() =>
             GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Sandbox", "wait 4");
 
+        private static Block PlaceAndSelectACubeInTheSandbox()
+        {
+            GameRun.Start();
+            StartSandbox();
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 0.5",
+                "tap Game/ReleaseItem", "wait 0.5", "click Sandbox/Level/Island/Cube", "wait 0.5");
+            return Island.PlayerBlocks.Single();
+        }
+
         [Fact]
         public void BlockFromTheClumpIsPreviewedRotatedAndPlacedAtTheSnappedSpot()
         {
@@ -154,11 +163,7 @@ namespace PlantsGame.Tests
         [Fact]
         public void SelectedPropIsMovedRotatedAndFrozenWithTheGizmoAndTheCameraAnchorFollows()
         {
-            GameRun.Start();
-            StartSandbox();
-            GameRun.Run("click UICamera/UISpace/Clump/Cube", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 0.5",
-                "tap Game/ReleaseItem", "wait 0.5", "click Sandbox/Level/Island/Cube", "wait 0.5");
-            var block = Island.PlayerBlocks.Single();
+            var block = PlaceAndSelectACubeInTheSandbox();
             var start = block.transform.position;
             Assert.True(block.Selected);
             var gizmo = block.Gizmo;
@@ -199,11 +204,7 @@ namespace PlantsGame.Tests
         [Fact]
         public void PropLetGoInTheAirIsNotFrozenAndFalls()
         {
-            GameRun.Start();
-            StartSandbox();
-            GameRun.Run("click UICamera/UISpace/Clump/Cube", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 0.5",
-                "tap Game/ReleaseItem", "wait 0.5", "click Sandbox/Level/Island/Cube", "wait 0.5");
-            var block = Island.PlayerBlocks.Single();
+            var block = PlaceAndSelectACubeInTheSandbox();
             var start = block.transform.position;
             var center = block.Gizmo.transform.position;
             float radius = block.Gizmo.transform.localScale.x;

@@ -39,7 +39,7 @@ namespace PlantsGame.Tests
             Assert.False(Main.UI.Catalog.Visible);
             var held = (ClumpItem)Main.InputHandler.ActiveItem;
             Assert.Equal(101u, held.DatabaseId);
-            Assert.Contains(held, Main.Clump.Items);
+            Assert.Contains(Main.Clump.Items, i => i == held);
             Assert.False(planter.IsNew);
             Assert.Contains("\"new_sandbox_items\":[]", File.ReadAllText(GameRun.DataFile("game_v2")));
 

@@ -145,7 +145,7 @@ namespace PlantsGame.Tests
             Assert.Equal(2, Main.Clump.Count);
             GameRun.Run("tap Game/Undo", "wait 1");
             Assert.False(cube.IsPlaced);
-            Assert.Contains(cube, Main.Clump.Items);
+            Assert.Contains(Main.Clump.Items, i => i == cube);
             Assert.NotNull(cube.Rigidbody);
             Assert.Null(Main.Game.UndoableBlock);
 

@@ -65,7 +65,7 @@ namespace PlantsGame.Tests
             Assert.Equal(ThrowableState.Thrown, seed.State);
             GameRun.Run("wait 4");
             Assert.Equal(ThrowableState.InClump, seed.State);
-            Assert.Contains(seed, Main.Clump.Items);
+            Assert.Contains(Main.Clump.Items, i => i == seed);
             Assert.Empty(Plants());
 
             GameRun.Run("click UICamera/UISpace/Clump/Sprout", AimAt(new Vector3(1, 0.6f, 1)), "wait 0.5");
@@ -96,7 +96,7 @@ namespace PlantsGame.Tests
 
             GameRun.Run($"click {Crate}/Sprout(Clone)", "wait 1");
             Assert.Equal(SeedContainerState.Collected, crate.State);
-            Assert.Contains(seed, Main.Clump.Items);
+            Assert.Contains(Main.Clump.Items, i => i == seed);
             Assert.Contains(366u, GlobalProgress.UnlockedSeeds);
 
             // Level 1-2's cocoon gives its seed at once.
@@ -107,7 +107,7 @@ namespace PlantsGame.Tests
             seed = GameObject.Find($"{cocoonPath}/Vine(Clone)").GetComponent<Seed>();
             GameRun.Run($"click {cocoonPath}", "wait 1");
             Assert.Equal(SeedContainerState.Collected, cocoon.State);
-            Assert.Contains(seed, Main.Clump.Items);
+            Assert.Contains(Main.Clump.Items, i => i == seed);
             Assert.Contains(531u, GlobalProgress.UnlockedSeeds);
             Assert.Empty(GameRun.Errors);
         }
