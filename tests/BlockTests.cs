@@ -119,6 +119,8 @@ namespace PlantsGame.Tests
             var dropped = Island.PlayerBlocks.Last();
             Assert.NotNull(dropped.Rigidbody);
             Assert.Null(dropped.Joint);
+            // It rests on top of the planter.
+            Assert.Equal(planter.BoundingBox.bounds.max.y, dropped.BoundingBox.bounds.min.y, 3);
 
             // The other cube, put on the dropped one.
             GameRun.Run("tap Game/ReleaseItem", "click UICamera/UISpace/Clump/Cube",
@@ -130,6 +132,27 @@ namespace PlantsGame.Tests
             var joint = Assert.IsType<FixedJoint>(top.Joint);
             Assert.Same(dropped.Rigidbody, joint.connectedBody);
             Assert.Equal(10000f, joint.breakForce);
+            Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
+        public void NextConnectorStandsThePreviewedPlankOnItsEndAndItIsPlacedSo()
+        {
+            GameRun.Start();
+            StartSandbox();
+            GameRun.Run("click UICamera/UISpace/Clump/Plank", "pointer 960 540", "wait 0.5");
+            var plank = Assert.IsType<Block>(Main.InputHandler.ActiveItem);
+            var flat = plank.Placer.PlacePosition;
+
+            // The right end's connector on the soil: the plank stands up, its centre half its length above.
+            GameRun.Run("tap Game/NextConnector", "frames 1");
+            var standing = Quaternion.FromToRotation(Vector3.right, Vector3.down);
+            Assert.True(Quaternion.Angle(standing, plank.Placer.PlaceRotation) < 0.1f);
+            AssertNear(flat + Vector3.up * 0.875f, plank.Placer.PlacePosition);
+            GameRun.Run("tap Game/GrabUse", "wait 0.5");
+            Assert.True(plank.IsPlaced);
+            Assert.True(Quaternion.Angle(standing, plank.transform.rotation) < 0.1f);
+            AssertNear(flat + Vector3.up * 0.875f, plank.transform.position);
             Assert.Empty(GameRun.Errors);
         }
 

@@ -80,5 +80,25 @@ namespace PlantsGame.Tests
             Assert.Equal(GameState.Sandbox, Main.Game.State);
             Assert.Empty(GameRun.Errors);
         }
+
+        /// <summary>
+        /// Button texts are plain scene texts; the set labels show the category names from the string table.
+        /// </summary>
+        [Fact]
+        public void WindowButtonsShowTheirTextsAndSetLabelsTheLocalizedCategoryNames()
+        {
+            static string Text(string path) => GameObject.Find(path).GetComponent<TMP_Text>().text;
+            GameRun.Start();
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Settings", "wait 1");
+            Assert.Equal("General", Text("UI/Settings/Tabs/General/Label"));
+            Assert.Equal("Skip level", Text("UI/Settings/SkipLevel/Label"));
+
+            GameRun.Run("click UI/Settings/General/Language/Next", "click UI/Settings/SkipLevel", "wait 3");
+            Assert.Equal("Go to sandbox", Text("UI/UnlockedProps/GoToSandbox/Label"));
+            GameRun.Run("click UI/UnlockedProps/GoToSandbox", "wait 4", "click UICamera/UISpace/SandboxCatalogButton", "wait 1");
+            Assert.Equal("Close", Text("UI/Catalog/Close/Label"));
+            Assert.Equal("Blöcke", Text("UI/Catalog/Panel/Scroll/Viewport/Content/SetPrototype(Clone)/Label"));
+            Assert.Empty(GameRun.Errors);
+        }
     }
 }

@@ -136,6 +136,40 @@ namespace PlantsGame.Tests
             Assert.Empty(GameRun.Errors);
         }
 
+        [Fact]
+        public void APointerClickOpensTheCrateASecondCollectsItsSeedAndOneOpensTheCocoon()
+        {
+            GameRun.Start();
+            var crate = GameObject.Find(Crate).GetComponent<SeedCrate>();
+            PointerClick(crate.transform.position + Vector3.up * 0.25f);
+            Assert.Equal(SeedContainerState.Opened, crate.State);
+            Assert.True(EffectAt(crate));
+            PointerClick(GameObject.Find($"{Crate}/Sprout(Clone)").transform.position);
+            Assert.Equal(SeedContainerState.Collected, crate.State);
+            Assert.True(Main.UI.Cards.Visible);
+
+            // Level 1-2's cocoon hands its seed over as it opens.
+            GameRun.Run("click UI/Cards", "tap UI/Debug", "gui GameControlsPanel", "gui Skip", "tap UI/Debug", "wait 3",
+                "click UI/UnlockedProps/Continue", "wait 1");
+            var cocoon = GameObject.Find("Chapter1/Level 1-2/Island/SeedCocoon").GetComponent<SeedCocoon>();
+            PointerClick(cocoon.transform.position);
+            Assert.Equal(SeedContainerState.Collected, cocoon.State);
+            Assert.True(EffectAt(cocoon));
+            Assert.Empty(GameRun.Errors);
+        }
+
+        private static void PointerClick(Vector3 world)
+        {
+            var screen = Main.MainCamera.WorldToScreenPoint(world);
+            GameRun.Run($"down {screen.x} {screen.y}", $"up {screen.x} {screen.y}", "wait 1");
+        }
+
+        /// <summary>
+        /// The opening's steam or particles play where the container is.
+        /// </summary>
+        private static bool EffectAt(Component container) =>
+            Object.FindObjectsOfType<ParticleSystem>().Any(p => p.transform.position == container.transform.position);
+
         /// <summary>
         /// Gives the plants energy through the debug tools, so the vine bears its three berries.
         /// </summary>

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using FMODUnity;
 using PlantsGame.Blocks;
 using PlantsGame.Levels;
 using TMPro;
@@ -69,9 +70,14 @@ namespace PlantsGame.Tests
             Assert.Equal(1f, Main.Overworld.ZoomLevelControl);
             Scroll(1);
             Assert.Equal(0f, Main.Overworld.ZoomLevelControl);
-            GameRun.Run("wait 2", "click Overworld/PlayButton", "wait 3");
+            // The Play label stands beside the selected node, and is hidden once the overworld closes.
+            var play = GameObject.Find("Overworld/PlayButton");
+            GameRun.Run("wait 2");
+            var screen = Main.MainCamera.WorldToScreenPoint(play.transform.position);
+            GameRun.Run($"down {screen.x} {screen.y}", $"up {screen.x} {screen.y}", "wait 3");
             Assert.Equal(GameState.Playing, Main.Game.State);
             Assert.Equal("1-2", Main.Game.CurrentLevel.LevelId);
+            Assert.False(play.activeSelf);
             Assert.Empty(GameRun.Errors);
         }
 
@@ -111,6 +117,24 @@ namespace PlantsGame.Tests
         }
 
         [Fact]
+        public void TheLampLightsOnceTheProgressReachesItsRequiredProgressAndIsOffAgainAfterRestart()
+        {
+            static bool LampOn() => GameObject.Find("Chapter1/Level 1-1/Island/Lamp").GetComponent<Light>().enabled;
+
+            GameRun.Start();
+            Assert.False(LampOn());
+            ThrowAt("Sprout", new Vector3(0, 0.6f, 2));
+            GameRun.Run("wait 4");
+            Assert.True(Main.Game.LevelProgress >= 0.5f);
+            Assert.True(LampOn());
+
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Restart", "wait 3");
+            Assert.Equal(0f, Main.Game.LevelProgress);
+            Assert.False(LampOn());
+            Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
         public void AStageLeftWithoutItemsFailsAndItsRestartBringsItBackToItsStart()
         {
             GameRun.Start();
@@ -122,6 +146,11 @@ namespace PlantsGame.Tests
             }
 
             GameRun.Run("tap UI/Debug", "wait 4");
+            // Not while the seed crate is sealed.
+            Assert.Equal(LevelWinState.None, Main.Game.WinState);
+            const string crate = "Chapter1/Level 1-1/Island/SeedCrate";
+            GameRun.Run($"click {crate}", "wait 1", $"click {crate}/Sprout(Clone)", "wait 2", "click UI/Cards", "tap UI/Debug",
+                "gui Clear Clump", "tap UI/Debug", "wait 5");
             Assert.Equal(LevelWinState.Failed, Main.Game.WinState);
             Assert.Equal("Restart", MeterLabel);
 
@@ -131,6 +160,17 @@ namespace PlantsGame.Tests
             Assert.Equal(new[] { "Sprout", "Cube", "Cube" }, Main.Clump.Items.Select(i => i.name));
             Assert.DoesNotContain(Object.FindObjectsOfType<Block>(), b => b.IsPlaced);
             Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
+        public void AChapterPlaysItsStartSoundWhenEnteredAndAStageWithoutLightingLogsAnError()
+        {
+            RuntimeManager.OneShots.Clear();
+            GameRun.Start();
+            Main.Game.CurrentLevel.Stage.LightingBase = null;
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Restart", "wait 3");
+            Assert.Single(RuntimeManager.OneShots, "event:/Levels/ChapterStart");
+            Assert.Contains("Level 1-1 stage 0 has no lighting", GameRun.Errors);
         }
 
         [Fact]

@@ -20,6 +20,8 @@ namespace PlantsGame.Tests
 
         private static bool Interactable(string path) => GameObject.Find(path).GetComponent<Button>().interactable;
 
+        private static RawImage Overlay => GameObject.Find("UI/Overlay").GetComponent<RawImage>();
+
         private static string Progress() => File.ReadAllText(GameRun.DataFile("game_v2"));
 
         [Fact]
@@ -47,7 +49,10 @@ namespace PlantsGame.Tests
         public void LevelSelectOpensTheOverworldWhereTheHudButtonOpensTheMenuWithoutRestart()
         {
             GameRun.Start();
-            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/LevelSelect", "wait 3");
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/LevelSelect", "wait 0.5");
+            Assert.Equal(Color.black, Overlay.color);
+            GameRun.Run("wait 2.5");
+            Assert.False(Overlay.enabled);
             Assert.Equal(GameState.Overworld, Main.Game.State);
             Assert.True(Main.Overworld.Active);
             Assert.False(Main.UI.AnyWindowOpen);
@@ -136,7 +141,7 @@ namespace PlantsGame.Tests
             Assert.True(Visible("UI/Confirm"));
             GameRun.Run("click UI/Confirm/Cancel", "wait 1");
             Assert.True(Main.UI.SettingsWindow.Visible);
-            Assert.False(File.Exists(GameRun.DataFile("game_v2")));
+            Assert.Contains("\"unlocked_levels\":[]", Progress());
 
             GameRun.Run("click UI/Settings/UnlockEverything", "wait 1", "click UI/Confirm/OK", "wait 1");
             Assert.Contains("Unlocking everything", GameRun.Log);
@@ -159,6 +164,20 @@ namespace PlantsGame.Tests
             Assert.Equal("1-2", Main.Game.CurrentLevel.LevelId);
             Assert.Contains("\"completed_levels\":[\"1-1\"]", Progress());
             Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
+        public void AfterARestartTheGameOpensTheLevelItQuitInAndNeverALockedOne()
+        {
+            GameRun.Start();
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Settings", "wait 1", "click UI/Settings/SkipLevel", "wait 3", "quit");
+            GameRun.Start(GameRun.DataFolder);
+            Assert.Equal("1-2", Main.Game.CurrentLevel.LevelId);
+
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Settings", "wait 1", "click UI/Settings/ResetProgress", "wait 1",
+                "click UI/Confirm/OK", "wait 3", "quit");
+            GameRun.Start(GameRun.DataFolder);
+            Assert.Equal("1-1", Main.Game.CurrentLevel.LevelId);
         }
 
         [Fact]

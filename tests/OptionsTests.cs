@@ -40,6 +40,8 @@ namespace PlantsGame.Tests
                 "click UI/Settings/General/ControlHints", "submit UI/Settings/General/AutoGrabNextItem",
                 "move UI/Settings/General/EnableSelectingProps right", "wait 1");
             Assert.Equal(0.8f, Option.GlobalVolume.Value, 3);
+            RuntimeManager.GetBus("bus:/").getVolume(out var moved);
+            Assert.Equal(0.8f, moved, 3);
             Assert.False(Option.ControlHints.Value);
             Assert.False(Option.AutoGrabNextItem.Value);
             Assert.False(Option.EnableSelectingProps.Value);
@@ -114,7 +116,8 @@ namespace PlantsGame.Tests
 
             GameRun.Run("move UI/ColorPicker/_hue right", "move UI/ColorPicker/_saturation right", "wait 1");
             var custom = Assert.IsType<LightingPresetCustom>(Main.LightingSystem.Current);
-            Assert.Equal(Color.HSVToRGB(0.1f, 0.1f, 1f), custom.SunLightColorFilter);
+            // Day's sun (white at 1.2) keeps its brightness at the custom preset's 2.2.
+            Assert.True(Color.HSVToRGB(0.1f, 0.1f, 1.2f / 2.2f) == custom.SunLightColorFilter);
 
             GameRun.Run("tap UI/Cancel", "wait 1");
             Assert.False(Main.UI.ColorPicker.Window.Visible);
@@ -122,7 +125,21 @@ namespace PlantsGame.Tests
             Assert.Equal("Custom 1", Text("UI/PhotoModeSettings/Lighting/Preset/_label"));
 
             GameRun.Run("tap UI/TogglePhotoMode", "wait 1");
-            Assert.Contains("\"lighting_presets\":[{\"sun\":{\"r\":255,\"g\":245,\"b\":230", File.ReadAllText(GameRun.DataFile("game_v2")));
+            Assert.Contains("\"lighting_presets\":[{\"sun\":{\"r\":139,\"g\":134,\"b\":125", File.ReadAllText(GameRun.DataFile("game_v2")));
+        }
+
+        [Fact]
+        public void SubmitOnAColourPickerSliderClosesThePickerAndKeepsTheColour()
+        {
+            GameRun.Start();
+            GameRun.Run("tap UI/TogglePhotoMode", "wait 1", "click UI/PhotoModeSettings/Lighting/SunColor", "wait 1",
+                "move UI/ColorPicker/_saturation right", "wait 1");
+            var picked = Main.LightingSystem.Current.SunLightColorFilter;
+
+            GameRun.Run("submit UI/ColorPicker/_saturation", "wait 1");
+            Assert.False(Main.UI.ColorPicker.Window.Visible);
+            Assert.True(Main.UI.PhotoModeWindow.Window.Visible);
+            Assert.Equal(picked, Main.LightingSystem.Current.SunLightColorFilter);
         }
 
         [Fact]
@@ -131,6 +148,7 @@ namespace PlantsGame.Tests
             GameRun.Start();
             OpenSettings("tap UI/NextTab", "click UI/Settings/Controls/GrabUse/Binding", "wait 1");
             Assert.True(Main.UI.ConfirmWindow.GetComponent<UI.Window>().Visible);
+            Assert.Equal("Changed Grab / Use to LMB.", Text("UI/Confirm/_text"));
             Assert.Null(GameObject.Find("UI/Confirm/OK"));
 
             GameRun.Run("tap <Keyboard>/g", "wait 1");

@@ -70,6 +70,7 @@ namespace PlantsGame.Tests
             var slot = Assert.Single(Slots());
             Assert.Equal("Just now", Label(slot));
             Assert.Equal(300, slot.SavedGame.Thumbnail.width);
+            Assert.Same(slot.SavedGame.Thumbnail, Assert.Single(slot.GetComponentsInChildren<UnityEngine.UI.RawImage>()).texture);
             var firstTime = slot.SavedGame.Timestamp;
 
             Act(slot, "Overwrite");

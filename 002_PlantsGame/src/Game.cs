@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FMOD.Studio;
+using FMODUnity;
 using Ixbelor.Utils;
+using MEC;
 using PlantsGame.Blocks;
 using PlantsGame.Levels;
 using PlantsGame.Lighting;
@@ -52,6 +54,7 @@ namespace PlantsGame
         private bool _loadingLevel;
         private bool _stageRising;
         private EventInstance _ambientSound;
+        private Chapter _ambientChapter;
         private bool _muteAmbient;
 
         public event Action<GameState> GameStateChanged;
@@ -226,6 +229,13 @@ namespace PlantsGame
                 return;
             }
 
+            if (fade)
+            {
+                // Out again when the overworld's own opening fade would end.
+                Main.UI.FadeInOverlay(0.3f, Color.black);
+                Timing.CallDelayed(0.7f, () => Main.UI.FadeOutOverlay(0.5f));
+            }
+
             var level = CurrentLevel;
             LeaveCurrentLevel(false, false);
             // Opened first: InputHandler reads Overworld.Active when the state changes.
@@ -309,6 +319,7 @@ namespace PlantsGame
         {
             CurrentLevel = level;
             GlobalProgress.SetLastPlayedLevel(level.LevelId);
+            GlobalProgress.Save();
             UndoableBlock = null;
             Main.Clump.Clear();
             Main.Incubator.ResetEnergy();
@@ -383,6 +394,11 @@ namespace PlantsGame
         private void BeginStage(IItemDispenserData dispenserState)
         {
             var stage = CurrentLevel.Stage;
+            if (!stage.HasLightingBase)
+            {
+                Debug.LogError("Level " + CurrentLevel.LevelId + " stage " + CurrentLevel.StageIndex + " has no lighting");
+            }
+
             CurrentLevel.SetPlayableArea();
             _stageRising = CurrentLevel.InAnimation;
             CurrentLevel.ApplyVisualSettingsDefaultDuration();
@@ -566,7 +582,8 @@ namespace PlantsGame
             return !_dispenser.IsInfinite && _dispenser.RemainingBatches == 0 &&
                    !Main.Clump.ContainsSeedsOrBlocks && !Main.InputHandler.IsHoldingItem &&
                    !Main.Incubator.InfiniteEnergy && !Main.Incubator.IsReady && !Main.Incubator.HasEnergyForAnyItem() &&
-                   !CurrentLevel.GetPlayableAreaHasMustCollectSeeds() && CurrentLevel.NumFruitsInPlayableArea() == 0 &&
+                   !CurrentLevel.PlayableArea.Any(c => c.GetComponentsInChildren<SeedContainer>().Any(s => s.State != SeedContainerState.Collected)) &&
+                   CurrentLevel.NumFruitsInPlayableArea() == 0 &&
                    CurrentLevel.PlayableArea.All(c => c.Plants == null || c.Plants.All(p => p.FullyGrown || p.Energy <= 0));
         }
 
@@ -603,6 +620,12 @@ namespace PlantsGame
 
         private void StartAmbientSound(Chapter chapter)
         {
+            if (chapter != _ambientChapter)
+            {
+                _ambientChapter = chapter;
+                RuntimeManager.PlayOneShot(chapter.ChapterStartSound);
+            }
+
             if (_ambientSound.isValid())
             {
                 _ambientSound.stop(STOP_MODE.ALLOWFADEOUT);

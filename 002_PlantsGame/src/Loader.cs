@@ -41,6 +41,7 @@ namespace PlantsGame {
                 Main.StorageBackend = DefaultFileStorageBackend.Create();
 
             // Make sure option values are applied
+            Option.GlobalVolume.ValueChanged += volume => RuntimeManager.GetBus("bus:/").setVolume(volume);
             Option.Initialize(() => {
                 Bus musicBus = RuntimeManager.GetBus("bus:/");
                 float globalVolumeSetting = Option.GlobalVolume.Value;

@@ -151,8 +151,12 @@ namespace FMODUnity
 
     public static class RuntimeManager
     {
+        /// <summary>The paths of the one-shots played, for the tests to read.</summary>
+        public static readonly List<string> OneShots = new List<string>();
+
         public static void PlayOneShot(string path, Vector3 position = default)
         {
+            OneShots.Add(path);
         }
 
         public static void PlayOneShotAttached(string path, GameObject gameObject)

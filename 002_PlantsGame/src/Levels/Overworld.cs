@@ -27,6 +27,8 @@ namespace PlantsGame.Levels {
         [SerializeField]
         private TMPro.TMP_Text _label;
         [SerializeField]
+        private OverworldPlayButton _playButton;
+        [SerializeField]
         private Transform _graphParent;
         [SerializeField]
         private CinemachineVirtualCamera _navigationCamera;
@@ -127,6 +129,7 @@ namespace PlantsGame.Levels {
             _followTarget.SetParent(transform);
             _navigationCamera.Follow = _followTarget;
             _label.text = "";
+            _playButton.SetVisible(false, true);
             _cloudParticleMaterial = _clouds.GetComponent<ParticleSystemRenderer>().sharedMaterial;
             SetUIAlpha(0);
         }
@@ -181,6 +184,7 @@ namespace PlantsGame.Levels {
                 node.HideLevel(instant: true);
             }
             _nodesWithVisibleLevel.Clear();
+            _playButton.SetVisible(false, true);
             gameObject.SetActive(false);
             _overviewCamera.gameObject.SetActive(false);
             _navigationCamera.gameObject.SetActive(false);
@@ -210,6 +214,7 @@ namespace PlantsGame.Levels {
             RuntimeManager.PlayOneShot(Configs.Sound.OverworldEnterLevel);
             _nodesWithVisibleLevel.Clear();
             FadeUI(0);
+            _playButton.SetVisible(false);
             _clouds.Stop();
             Active = false;
             Stats.Set(Stat.InOverworld, false);
@@ -353,6 +358,7 @@ namespace PlantsGame.Levels {
                     SetCameraFocusOnNode(_selectedNode);
                 }
                 _selectedNode.Selected = true;
+                _playButton.MoveTo(_selectedNode);
                 _clouds.transform.position = _selectedNode.transform.position;
                 var levelInfo = _selectedNode.LevelInfo;
                 var lightingPreset = levelInfo.Chapter.OverworldLightingPreset;

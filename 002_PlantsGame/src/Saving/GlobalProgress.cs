@@ -80,7 +80,7 @@ namespace PlantsGame.Saving
             return version == 1 ? "game" : "game_v" + version.ToString();
         }
 
-        private static void Save()
+        public static void Save()
         {
             // The current app version is stamped on every write so the next load can tell which
             // build last played.

@@ -248,6 +248,7 @@ namespace PlantsGame.UI
                 {
                     leftButton.GetComponentInChildren<TMP_Text>().text = n.Result;
                     topButton.GetComponentInChildren<TMP_Text>().text = n.Result;
+                    categoryButtonSet.GetComponentInChildren<TMP_Text>().text = n.Result;
                 };
             }
         }

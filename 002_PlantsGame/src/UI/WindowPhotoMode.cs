@@ -125,7 +125,8 @@ namespace PlantsGame.UI
             _presetSelector.SetPreview(info.Preset);
 
             _showingPreset = true;
-            _sunColor.Value = info.Preset.SunLightColorFilter;
+            // Shown as the custom copy holds it (SetFrom), so an edit keeps the sun's brightness.
+            _sunColor.Value = info.Preset.SunLightColorFilter * (info.Preset.SunIntensity / _customPresets[0].SunIntensity);
             _fogColor.Value = info.Preset.FogColor;
             for (var i = 0; i < _skyColors.Length; i++)
             {

@@ -12,7 +12,7 @@ namespace UnityEngine
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         /// <summary>World axis-aligned bounds: the shape's local box through the transform.</summary>
-        public Bounds bounds => Bounds.Transform(transform.localToWorldMatrix, LocalBounds);
+        public virtual Bounds bounds => Bounds.Transform(transform.localToWorldMatrix, LocalBounds);
 
         /// <summary>The shape's box in local space.</summary>
         protected virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
@@ -37,7 +37,17 @@ namespace UnityEngine
 
         public Vector3 center { get => _center; set => _center = value; }
         public float radius { get => _radius; set => _radius = value; }
-        protected override Bounds LocalBounds => new Bounds(_center, Vector3.one * (_radius * 2f));
+
+        /// <summary>A sphere does not grow when turned: its centre, plus and minus the radius times the largest scale.</summary>
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 s = transform.lossyScale;
+                float scale = Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+                return new Bounds(transform.TransformPoint(_center), Vector3.one * (_radius * scale * 2f));
+            }
+        }
     }
 
     public class CapsuleCollider : Collider

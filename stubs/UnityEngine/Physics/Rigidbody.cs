@@ -127,6 +127,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>How near (in metres) another box counts as touching.</summary>
+        private const float Touch = 0.001f;
+
         /// <summary>How far the body's collider box can move along move before touching another solid collider's box.</summary>
         private static float FreeDistance(Rigidbody body, Vector3 move)
         {
@@ -144,8 +147,10 @@ namespace UnityEngine
                     continue;
                 Bounds grown = other.bounds;
                 grown.extents += box.extents;
-                if (grown.IntersectRay(box.center, move / length, out float distance, out int axis) && axis >= 0 && distance < free)
-                    free = distance;
+                // The ray starts a touch behind the box, so a box the body already touches still stops it.
+                if (grown.IntersectRay(box.center - move / length * Touch, move / length, out float distance, out int axis) && axis >= 0
+                    && distance - Touch < free)
+                    free = Math.Max(distance - Touch, 0f);
             }
             return free;
         }
