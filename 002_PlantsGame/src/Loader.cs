@@ -69,11 +69,7 @@ namespace PlantsGame {
             if (Main.PlayerProfile is { WaitForButtonPressToStart: true }) {
                 WaitingForPlayerToPressButton = true;
                 _buttonToStartAction.action.Enable();
-                // The handler is never removed, so a later press only clears the flag again.
-                _buttonToStartAction.action.performed += ctx => {
-                    Debug.Log($"F{Time.frameCount} Button To Start Pressed");
-                    WaitingForPlayerToPressButton = false;
-                };
+                _buttonToStartAction.action.performed += OnButtonToStartPressed;
 
                 // Should we give them a button to push and tell them to use it to make sure we don't lose progress?
                 if (Main.PlayerProfile is { SignedIn: false, ProgressIsLostIfNoPlayerSignedIn: true }) {
@@ -108,6 +104,8 @@ namespace PlantsGame {
             while (!loadOp.isDone || WaitingForPlayerToPressButton) {
                 yield return null;
             }
+            // The action is shared with the game, so only the handler goes.
+            _buttonToStartAction.action.performed -= OnButtonToStartPressed;
 
             if (_welcomePlayerLabel.gameObject.activeSelf) {
                 _welcomePlayerLabel.DOFade(0f, 0.6f);
@@ -124,6 +122,11 @@ namespace PlantsGame {
             // Unloads this startup scene after the 1 s overlay fade, which also destroys this
             // component.
             SceneManager.UnloadSceneAsync(gameObject.scene);
+
+            void OnButtonToStartPressed(InputAction.CallbackContext ctx) {
+                Debug.Log($"F{Time.frameCount} Button To Start Pressed");
+                WaitingForPlayerToPressButton = false;
+            }
         }
 
         #endregion

@@ -99,13 +99,13 @@ namespace PlantsGame.Levels {
             if (_selectedNode == null) {
                 return;
             }
-            // Pulls the camera back when it drifts more than 100 units from the selected node. The
-            // pull speed grows with the excess distance: at 150 units the focus moves 45 units per
-            // second toward the node.
+            // Pulls the camera back when it drifts more than 105 units (the 100 unit limit and a 5
+            // unit margin) from the selected node. The pull speed grows with the excess distance:
+            // at 150 units the focus moves 45 units per second toward the node.
             var toTarget = _selectedNode.transform.position - cameraFocus;
             var distanceToTarget = toTarget.magnitude;
             const float DistanceLimit = 100;
-            if (distanceToTarget > DistanceLimit) {
+            if (distanceToTarget > DistanceLimit + 5) {
                 var direction = toTarget / distanceToTarget;
                 direction *= distanceToTarget - DistanceLimit - 5;
                 cameraFocus += direction * Time.deltaTime;
@@ -267,6 +267,9 @@ namespace PlantsGame.Levels {
         }
         
         public void Zoom(float zoom) {
+            if (!Active || InTransition) {
+                return;
+            }
             // A negative zoom input zooms out, toward level 2, the overview.
             if (zoom < 0) {
                 SetZoomLevel(_zoomLevel + 1);

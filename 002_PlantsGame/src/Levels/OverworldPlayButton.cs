@@ -23,11 +23,11 @@ namespace PlantsGame.Levels
 		}
 		public void MoveTo(OverworldNode node)
 		{
-			// Stops any fade already running on the label so two sequences never fight over its
-			// alpha.
+			// Stops any fade or move already running on the label so two sequences never fight over
+			// its alpha and position.
 			DOTween.Kill(_text);
 
-			Sequence sequence = DOTween.Sequence();
+			Sequence sequence = DOTween.Sequence().SetTarget(_text);
 			// An already visible label fades out before it jumps; a hidden one is switched on and
 			// fades in at the new place.
 			if (gameObject.activeSelf)
@@ -55,6 +55,8 @@ namespace PlantsGame.Levels
 		{
 			if (instant)
 			{
+				DOTween.Kill(_text);
+				_text.alpha = visible ? 1.0f : 0.0f;
 				gameObject.SetActive(visible);
 			}
 			else
