@@ -231,6 +231,12 @@ namespace PlantsGame.Tests
             Assert.Contains("Started file write " + file, GameRun.Log);
             Assert.Contains("1920x1080 at 30 fps", File.ReadAllText(file));
             Assert.True(Main.UI.PhotoModeWindow.Window.Visible);
+
+            // The square size is recorded as chosen, not at the window's size.
+            File.Delete(file);
+            GameRun.Run("click UI/PhotoModeSettings/Tabs/Camera", "move UI/PhotoModeSettings/Camera/RecordingAspectRatio right",
+                "tap PhotoMode/Record", "wait 1", "tap UI/Cancel", "wait 1");
+            Assert.Contains("720x720 at 30 fps", File.ReadAllText(Directory.GetFiles(Media("Movies")).Single()));
             Assert.Empty(GameRun.Errors);
         }
 

@@ -25,8 +25,8 @@ namespace PlantsGame
             // A 1920x1080 window gives (1920+1080)/1600 = 1.875.
             var scale = ((float)Screen.width + Screen.height) / 1600;
             GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one * scale);
-            sp.x -= Width / 2f;
-            sp.y -= 40;
+            sp.x -= Width / 2f * scale;
+            sp.y -= 40 * scale;
 
             // The GUI matrix multiplies positions by scale, so undo it here.
             sp /= scale;

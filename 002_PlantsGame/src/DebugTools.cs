@@ -387,7 +387,7 @@ namespace PlantsGame
 
         private IEnumerable<Block> _visibleBlocks;
 
-        private string _searchText;
+        private string _searchText = "";
         private Vector2 _blockSpawnScrollPosition;
 
         public BlockSpawnPanel()

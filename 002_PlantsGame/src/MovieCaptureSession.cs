@@ -85,6 +85,8 @@ namespace PlantsGame
       // The file is not ready straight after stopping. On iPhone, sharing waits on IsFileReady in
       // a coroutine.
       _captureBase.StopCapture(false);
+      // Stopped before writing began: there is no file to save or share.
+      if (_fileWritingHandler == null) return;
       
       Debug.Log("Saving Recording at " + _fileWritingHandler.Path);
       

@@ -48,7 +48,7 @@ namespace RenderHeads.Media.AVProMovieCapture
     /// <summary>
     /// QueueStartCapture creates &lt;folder&gt;/&lt;FilenamePrefix&gt;[-yyyy-MM-dd_HH-mm-ss].mp4, folder = OutputFolderPath
     /// (Absolute) or persistentDataPath/OutputFolderPath (RelativeToPeristentData); StopCapture fills it with a
-    /// text placeholder and passes the file to FileWritingAction.
+    /// text placeholder (of the window size unless CameraRenderResolution is Custom) and passes the file to FileWritingAction.
     /// </summary>
     public class CaptureBase : MonoBehaviour
     {
@@ -114,7 +114,8 @@ namespace RenderHeads.Media.AVProMovieCapture
             if (_capturePath == null) return;
             var path = _capturePath;
             _capturePath = null;
-            var size = ResolutionDownScale == DownScale.Custom ? ResolutionDownscaleCustom : CameraRenderCustomResolution;
+            var render = CameraRenderResolution == Resolution.Custom ? CameraRenderCustomResolution : new Vector2(Screen.width, Screen.height);
+            var size = ResolutionDownScale == DownScale.Custom ? ResolutionDownscaleCustom : render;
             File.WriteAllText(path, $"movie capture placeholder: {size.x}x{size.y} at {FrameRate} fps\n");
             FileWritingAction?.Invoke(new FileWritingHandler(path));
         }

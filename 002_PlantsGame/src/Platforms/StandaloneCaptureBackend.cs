@@ -140,6 +140,7 @@ namespace PlantsGame.Platforms
             }
             else
             {
+                _capture.CameraRenderResolution = CaptureBase.Resolution.Custom;
                 _capture.CameraRenderCustomResolution = renderResolution;
                 _capture.ResolutionDownScale = CaptureBase.DownScale.Original;
             }

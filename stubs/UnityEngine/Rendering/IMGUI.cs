@@ -1,5 +1,5 @@
 // Stand-in for Unity's immediate-mode GUI and Gizmos (UnityEngine): draws nothing; a button or toggle whose label the
-// host queued with GUI.HostPress reports one press the next time it is drawn.
+// host queued with GUI.HostPress reports one press the next time it is drawn; a text field, as Unity's, takes no null text.
 using System;
 using System.Collections.Generic;
 
@@ -164,7 +164,7 @@ namespace UnityEngine
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
         public static void Label(Texture image, params GUILayoutOption[] options) { }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => GUI.TakePress(text) ? !value : value;
-        public static string TextField(string text, params GUILayoutOption[] options) => text;
+        public static string TextField(string text, params GUILayoutOption[] options) => text ?? throw new ArgumentNullException(nameof(text));
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
         public static GUILayoutOption Width(float width) => new GUILayoutOption();
         public static GUILayoutOption Height(float height) => new GUILayoutOption();
