@@ -45,8 +45,7 @@ namespace PlantsGame
 				if (value == _actualProgress) return;
 
 				// Increases animate at once and stamp LastProgressIncrease. A decrease is only
-				// noticed within 10 seconds of AllowProgressDecrease, and even then the ring
-				// tweens back to the previous actual value.
+				// shown within 10 seconds of AllowProgressDecrease.
 				if (value > DisplayedProgress)
 				{
 					LastProgressIncrease = Time.time;
@@ -55,7 +54,7 @@ namespace PlantsGame
 				}
 				else if (value < DisplayedProgress && Time.time - _allowProgressDecreaseStartingAt < 10f)
 				{
-					TweenProgress(_actualProgress, 0.2f);
+					TweenProgress(value, 0.2f);
 				}
 
 				// Reaching 1 starts the completion animation on every set that lands at or above 1

@@ -50,10 +50,10 @@ namespace PlantsGame
 		/// </summary>
 		public void To(float target, float duration = 0f)
 		{
-			// A zero or negative duration sets the value immediately without stopping a running
-			// tween, so that tween will overwrite it on its next frame.
+			// A zero or negative duration stops a running tween and sets the value immediately.
 			if (duration <= 0f)
 			{
+				if (_coroutine != null) _owner.StopCoroutine(_coroutine);
 				_setter(target);
 				return;
 			}
