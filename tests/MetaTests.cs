@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using PlantsGame.Achievements;
 using PlantsGame.Saving;
 using TMPro;
@@ -85,6 +87,13 @@ namespace PlantsGame.Tests
         public void AnAchievementCompletesThroughTheProfileOnceAndReportsPartialProgress()
         {
             GameRun.Start();
+            // Gardener gets a second requirement (a copy of FirstSprout's), met by the first
+            // plant: its percentage is reported only once the second has been checked.
+            var all = Configs.Achievements.All;
+            var requirements = (List<AchievementRequirement>)typeof(Achievement).GetField("_requirements", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(all.Single(a => a.name == "Gardener"));
+            requirements.Add((AchievementRequirement)typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(all.Single(a => a.name == "FirstSprout").Requirements.Single(), null));
             PlantFromClump("Sprout");
             Assert.Contains("YAY YOU'VE UNLOCKED AN ACHIEVEMENT:FirstSprout", GameRun.Log);
             Assert.Contains("Achievement Gardener: 1 of 5", GameRun.Log);

@@ -50,7 +50,7 @@ namespace PlantsGame.Achievements
             // An achievement with no requirements can never complete.
             if (_requirements == null || _requirements.Count == 0) return false;
 
-            if (_requirements.All(r => r.CheckSatisfied())) return true;
+            if (_requirements.Count(r => r.CheckSatisfied()) == _requirements.Count) return true;
 
             // Progress is only reported when it increases, so drops do not lower the value already
             // recorded.
@@ -65,7 +65,7 @@ namespace PlantsGame.Achievements
 
         /// <summary>
         /// Reads the cached Satisfied flags, so CheckSatisfied must already have run on every
-        /// requirement, as CheckRequirements' All call does when none fail first.
+        /// requirement, as CheckRequirements' Count call does.
         /// </summary>
         private bool GetPartialProgressAmount(out float current, out float total)
         {
