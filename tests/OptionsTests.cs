@@ -35,7 +35,10 @@ namespace PlantsGame.Tests
         [Fact]
         public void OnOffAndSliderOptionsChangeAndAreReadBackOnTheNextStart()
         {
-            GameRun.Start();
+            // An empty prefs.json reads as no options set.
+            var folder = Directory.CreateTempSubdirectory("plantsgame").FullName;
+            File.WriteAllText(Path.Combine(folder, "prefs.json"), "");
+            GameRun.Start(folder);
             OpenSettings("move UI/Settings/General/GlobalVolume/_slider left", "move UI/Settings/General/GlobalVolume/_slider left",
                 "click UI/Settings/General/ControlHints", "submit UI/Settings/General/AutoGrabNextItem",
                 "move UI/Settings/General/EnableSelectingProps right", "wait 1");

@@ -45,10 +45,10 @@ namespace PlantsGame.PlayerOptions
             {
                 try
                 {
-                    // A corrupt or unreadable file starts empty prefs. The next Set or DeleteKey
-                    // then overwrites the file.
+                    // A corrupt, unreadable or empty file starts empty prefs. The next Set or
+                    // DeleteKey then overwrites the file.
                     _prefs = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(
-                        Main.StorageBackend.ReadAllText(PrefsFilename));
+                        Main.StorageBackend.ReadAllText(PrefsFilename)) ?? new Dictionary<string, string>();
                 }
                 catch (Exception e)
                 {
