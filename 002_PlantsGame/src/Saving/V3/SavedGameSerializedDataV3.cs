@@ -360,6 +360,7 @@ namespace PlantsGame.Saving.V3
 
         public ObjectDataV3(IStatefulLevelObjectData sceneObjectWithStateData)
         {
+			_objectId = sceneObjectWithStateData.ObjectId;
             _lightOn = sceneObjectWithStateData.LightOn;
 			_seedContainerState = (byte)sceneObjectWithStateData.SeedContainerState;
 		}
