@@ -77,6 +77,10 @@ namespace PlantsGame
 									{
 										_thumbnail = img;
 									}
+									else
+									{
+										UnityEngine.Object.Destroy(img);
+									}
 								}
 							}
 						}
@@ -227,9 +231,10 @@ namespace PlantsGame
 		}
 
 		/// <summary>
-		/// Object.Destroy in a finalizer runs on the GC thread, outside Unity's main thread.
+		/// Destroys the thumbnail on the main thread; SavedGames calls it when a save replaces this
+		/// one.
 		/// </summary>
-		~SavedGameFile()
+		public void Dispose()
 		{
 			if (_thumbnail != null)
 			{

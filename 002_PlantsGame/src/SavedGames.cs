@@ -77,6 +77,8 @@ namespace PlantsGame
 		{
 			if (_savedGameFiles == null)
 				_savedGameFiles = new Dictionary<string, SavedGameFile>();
+			if (_savedGameFiles.TryGetValue(file.FullName, out var replaced))
+				replaced.Dispose();
 			_savedGameFiles[file.FullName] = file;
 		}
 
