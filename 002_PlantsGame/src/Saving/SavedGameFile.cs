@@ -85,6 +85,10 @@ namespace PlantsGame.Saving
                                     {
                                         _thumbnail = texture;
                                     }
+                                    else
+                                    {
+                                        UnityEngine.Object.Destroy(texture);
+                                    }
                                 }
                             }
                         }
