@@ -40,7 +40,7 @@ namespace Ixbelor.AssetPipeline
         {
             // Matches the whole name: the basename alone or with one suffix, e.g. "Rock" or
             // "Rock_002".
-            return new Regex(@"^" + basename + VariantSuffixRegex + @"?$");
+            return new Regex(@"^" + Regex.Escape(basename) + VariantSuffixRegex + @"?$");
         }
 
         public static string GetBasename(string meshName)
