@@ -221,6 +221,17 @@ namespace PlantsGame.Tests
         }
 
         [Fact]
+        public void APlantThatGainsEnergyGlows()
+        {
+            GameRun.Start();
+            GameRun.Run("click UICamera/UISpace/Clump/Sprout", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 5",
+                "tap UI/Debug", "frames 2", "gui PlantsPanel", "frames 2", "gui Add Energy to Plants", "frames 6");
+            var renderers = Assert.Single(Plants()).GetComponentsInChildren<Renderer>();
+            Assert.Contains(renderers, r => r.name == "Leaf");
+            Assert.All(renderers, r => Assert.True(r.sharedMaterial.IsKeywordEnabled("_EMISSION")));
+        }
+
+        [Fact]
         public void ABirdSittingOnTheLevelFliesOffWhenClicked()
         {
             GameRun.Start();

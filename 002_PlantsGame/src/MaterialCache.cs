@@ -71,7 +71,7 @@ namespace PlantsGame {
                     opaqueMat.name = $"{_plantOpaqueMaterial.name} Em:{factorA:0.00}";
                     foliageMat = Instantiate(_plantFoliageMaterial);
                     foliageMat.SetColor(EmissionColor, factorA * Configs.Game.PlantEnergyGainHighlightColor);
-                    opaqueMat.EnableKeyword("_EMISSION");
+                    foliageMat.EnableKeyword("_EMISSION");
                     foliageMat.name = $"{_plantFoliageMaterial.name} Em:{factorA:0.00}";
                 }
                 else {
