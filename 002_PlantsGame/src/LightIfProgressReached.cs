@@ -63,7 +63,8 @@ namespace PlantsGame
 							_light.intensity = 0;
 							_light.DOIntensity(originalIntensity, 1.5f).SetEase(Ease.InBounce);
 						}
-						else if (_lightBeam)
+
+						if (_lightBeam)
 						{
 							var originalIntensity = _lightBeam.intensityGlobal;
 							_lightBeam.intensityGlobal = 0;
