@@ -37,6 +37,8 @@ namespace PlantsGame
 
     public void SetTo(ILightingPreset preset)
     {
+      // A running fade is stopped, or its next step would overwrite the preset set here.
+      Timing.KillCoroutines(_mixRoutineHandle);
       _activePreset = preset;
       ApplyToGame(_activePreset);
       UpdateReflections();
@@ -50,6 +52,12 @@ namespace PlantsGame
     public void FadeTo(ILightingPreset target, float duration)
     {
       if (_activePreset == target) return;
+      // With no preset to blend from, the target is set at once.
+      if (_activePreset == null)
+      {
+        SetTo(target);
+        return;
+      }
 
       // The active preset becomes the mixer at once, so a fade started mid-fade blends from the
       // current look.
