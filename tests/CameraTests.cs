@@ -129,10 +129,15 @@ namespace PlantsGame.Tests
 
             GameRun.Run("press PhotoMode/SaveViewpoint", "tap PhotoMode/ViewpointA", "release PhotoMode/SaveViewpoint");
             var stored = photo.position;
-            GameRun.Run("press <Keyboard>/d", "wait 1", "release <Keyboard>/d", "wait 1");
+            var storedAngles = photo.eulerAngles;
+            GameRun.Run("press <Keyboard>/d", "wait 1", "release <Keyboard>/d", "pointer 1220 610", "wait 1");
             Assert.True(Vector3.Distance(stored, photo.position) > 0.5f);
             GameRun.Run("tap PhotoMode/ViewpointA", "wait 2.5");
             Assert.Equal(0, Vector3.Distance(stored, photo.position), 3);
+            // The next look turns on from the viewpoint.
+            GameRun.Run("pointer 1230 615");
+            Assert.Equal(storedAngles.x - 5, photo.eulerAngles.x, 3);
+            Assert.Equal(storedAngles.y + 10, photo.eulerAngles.y, 3);
 
             GameRun.Run("tap PhotoMode/ToggleHideUI", "wait 0.5");
             Assert.True(Main.UI.PhotoModeWindow.Window.Visible);

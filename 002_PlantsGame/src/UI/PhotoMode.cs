@@ -189,6 +189,9 @@ namespace PlantsGame.UI
 
                 photoCamTr.DOMove(vp.Position, 2);
                 photoCamTr.DORotateQuaternion(vp.Rotation, 2);
+                // Later looks start from the stored orientation, with the pitch read as -180 to 180
+                // for the clamp.
+                _lookAngles = new Vector2(Mathf.DeltaAngle(0, vp.Rotation.eulerAngles.x), vp.Rotation.eulerAngles.y);
                 // Only the field of view jumps at once. Position and rotation ease over 2 seconds.
                 _photoModeCamera.m_Lens.FieldOfView = vp.FieldOfView;
             }
