@@ -59,6 +59,8 @@ namespace PlantsGame
         // At full brightness the blocks are cleared so the shared material is drawn unmodified.
         if (Math.Abs(value - 1f) > .001f)
         {
+          // Cleared first, so the glow colour set for the glow renderer does not reach the tube body.
+          _propertyBlock.Clear();
           _propertyBlock.SetColor(_EmissionColor, value * _originalEmissionColor);
           _renderer.SetPropertyBlock(_propertyBlock);
 
