@@ -40,7 +40,8 @@ namespace PlantsGame
             OrbitRange = anchor.OrbitRange;
             OrbitAngle = 0;
             // Setting OrbitDistanceCurrent too means no zoom easing after a snap.
-            OrbitDistanceCurrent = OrbitDistance = anchor.GetInitialCameraDistance(_fov, _aspectRatio);
+            OrbitDistance = anchor.GetInitialCameraDistance(_fov, _aspectRatio);
+            OrbitDistanceCurrent = OrbitDistance;
             HeightOffset = anchor.InitialViewHeightOffset;
 
             _cameraAnchor = anchor;

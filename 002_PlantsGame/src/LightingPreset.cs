@@ -191,6 +191,13 @@ namespace PlantsGame
 			{
 				new(1, 0)
 			});
+
+			// The preview is built again from the new sky on its next read.
+			if (_previewTexture != null)
+			{
+				DestroyImmediate(_previewTexture);
+				_previewTexture = null;
+			}
 		}
 	}
 }

@@ -96,6 +96,9 @@ namespace PlantsGame.Lighting
             SkyColors = new  Gradient();
             // A single alpha key of 1 makes the gradient fully opaque.
             SkyColors.SetKeys(colorKeys , new []{new GradientAlphaKey(1, 0)});
+            // A preview already built is drawn again from the new sky.
+            if (_previewTexture != null)
+                this.DrawTexture(_previewTexture);
         }
 
 
