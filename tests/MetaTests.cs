@@ -68,6 +68,24 @@ namespace PlantsGame.Tests
         }
 
         [Fact]
+        public void TheSeedAndBlockStepsEndWhenTheirItemIsClearedFromTheClump()
+        {
+            GameRun.Start();
+            GameRun.Run($"click {Crate}", $"click {Crate}/Sprout(Clone)", "wait 1", "click UI/Cards/Close", "wait 3");
+            Assert.Contains("Grab the seed", Hint);
+            GameRun.Run("tap UI/Debug", "gui GameControlsPanel", "gui BlockSpawnPanel", "gui Clear Clump", "gui (None) Cube",
+                "tap UI/Debug", "wait 8");
+            Assert.Contains("Grab a block", Hint);
+
+            // The held block is cleared too: the camera step follows.
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", "wait 1");
+            Assert.Contains("Place the block", Hint);
+            GameRun.Run("tap UI/Debug", "gui Clear Clump", "tap UI/Debug", "wait 6");
+            Assert.Contains("Turn the camera", Hint);
+            Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
         public void TheHintIconFollowsARebindingAndTheControlHintsOptionTurnsHintsOff()
         {
             GameRun.Start();

@@ -56,9 +56,8 @@ namespace PlantsGame.Tutorial
                 {
                     tutorial.ShowHintAtTarget(_seed.transform, _hintIconGrabFromClump, _hintTextGrabFromClump);
 
-                    // If the seed is destroyed during this wait, its Held check reads a destroyed
-                    // object.
-                    yield return Timing.WaitUntilTrue(() => _seed.Held);
+                    // Also ends if the seed is destroyed.
+                    yield return Timing.WaitUntilTrue(() => _seed == null || _seed.Held);
 
                     tutorial.HideHint();
                 }

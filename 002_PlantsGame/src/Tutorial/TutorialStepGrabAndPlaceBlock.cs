@@ -47,8 +47,8 @@ namespace PlantsGame.Tutorial
 
                 yield return Timing.WaitForSeconds(.5f);
                 tutorial.ShowHintAtTarget(_target, _hintIconPlace, _hintTextPlace);
-                // Dereferences _block, which is taken from the active item just above.
-                yield return Timing.WaitUntilTrue(() => _block.Held == false);
+                // Also ends if the block is destroyed.
+                yield return Timing.WaitUntilTrue(() => _block == null || _block.Held == false);
 
                 tutorial.HideHint();
             }

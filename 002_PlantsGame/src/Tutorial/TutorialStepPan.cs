@@ -17,9 +17,9 @@ namespace PlantsGame.Tutorial
             tutorial.ShowPanHint();
             // Captured after the hint appears, so rotation during the delay does not count.
             float initialPan = game.CameraController.OrbitAngle;
-            // DeltaAngle is signed and lies in [-180, 180], so only rotation in the positive
-            // direction advances; a value above 180 could never be reached.
-            while (Mathf.DeltaAngle(initialPan, game.CameraController.OrbitAngle) < MinPanAngle)
+            // DeltaAngle lies in [-180, 180], so rotation either way advances; a value above 180
+            // could never be reached.
+            while (Mathf.Abs(Mathf.DeltaAngle(initialPan, game.CameraController.OrbitAngle)) < MinPanAngle)
                 yield return Timing.WaitForSeconds(0.2f);
         }
 
