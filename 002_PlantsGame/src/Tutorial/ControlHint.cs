@@ -353,15 +353,7 @@ namespace PlantsGame.Tutorial
 				
 			if (Main.InputHandler != null)
 			{
-				Main.InputHandler.BindingChanged += action =>
-				{
-					// Rebuilds only when the rebound action is the one this hint shows.
-					if (HintIcon?.SelectedAction == action)
-					{
-						HintIcon.Refresh();
-						Refresh();
-					}
-				};	
+				Main.InputHandler.BindingChanged += HandleBindingChanged;
 				Main.InputHandler.InputDeviceChanged += HandleInputDeviceChanged;
 			}
 
@@ -370,10 +362,32 @@ namespace PlantsGame.Tutorial
 			
 			// Hints that are always shown ignore changes to the control-hints option.
 			if (_visiblityLevel != ControlHintVisiblityLevel.AlwaysShow)
-				PlayerOptions.Option.ControlHints.ValueChanged += v =>
-				{
-					Refresh();
-				};
+				PlayerOptions.Option.ControlHints.ValueChanged += HandleControlHintsChanged;
+		}
+
+		private void OnDestroy()
+		{
+			if (Main.InputHandler != null)
+			{
+				Main.InputHandler.BindingChanged -= HandleBindingChanged;
+				Main.InputHandler.InputDeviceChanged -= HandleInputDeviceChanged;
+			}
+			PlayerOptions.Option.ControlHints.ValueChanged -= HandleControlHintsChanged;
+		}
+
+		private void HandleBindingChanged(InputAction action)
+		{
+			// Rebuilds only when the rebound action is the one this hint shows.
+			if (HintIcon?.SelectedAction == action)
+			{
+				HintIcon.Refresh();
+				Refresh();
+			}
+		}
+
+		private void HandleControlHintsChanged(bool value)
+		{
+			Refresh();
 		}
 
 		protected void OnEnable()

@@ -80,7 +80,7 @@ namespace PlantsGame.Tutorial
 
         public override string ToString()
         {
-            return $"Collect Seed from {CollectFrom.name} and plant on {PlantOn.name}";
+            return $"Collect Seed from {CollectFrom?.name} and plant on {PlantOn?.name}";
         }
     }
 }

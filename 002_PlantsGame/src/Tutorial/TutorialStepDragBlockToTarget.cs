@@ -18,9 +18,8 @@ namespace PlantsGame.Tutorial {
 
 			if (_block != null && !_block.IsPlaced) {
 				tutorial.ShowDragHint (_block.transform, Target);
-				// Unlike the seed step, this waits only on placement and does not check whether
-				// the block still exists.
-				yield return Timing.WaitUntilTrue (() => _block.IsPlaced);
+				// Also ends if the block is destroyed.
+				yield return Timing.WaitUntilTrue (() => _block == null || _block.IsPlaced);
 			}
 		}
 		public override string ToString () => $"Drag Block ({_block?.name}) to {Target}";
