@@ -455,7 +455,7 @@ namespace PlantsGame.Tutorial
 				_builder.Append("  ");
 			
 			// Offset is in em with at most two decimals, e.g. 0.125 is written as "0.13em".
-			_builder.AppendFormat("<voffset={0:0.##}em>{1}</voffset>", offset, text);
+			_builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "<voffset={0:0.##}em>{1}</voffset>", offset, text);
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace PlantsGame.Tutorial
             {
                 yield return Timing.WaitForSeconds(.5f);
                 _block = game.FirstBlockOnClump;
-                if (attempts++ > 6)
+                if (_block == null && attempts++ > 6)
                 {
                     yield break;
                 }
