@@ -48,7 +48,19 @@ namespace PlantsGame.Tests
         [Fact]
         public void LevelSelectOpensTheOverworldWhereTheHudButtonOpensTheMenuWithoutRestart()
         {
-            GameRun.Start();
+            // The HUD is not shown while the game loads its first level.
+            var hudWhileLoading = false;
+            Action check = () => hudWhileLoading |= Main.UI != null && Main.Game.State == GameState.Loading && Main.UI.HUD.gameObject.activeSelf;
+            Engine.EndOfFrame += check;
+            try
+            {
+                GameRun.Start();
+            }
+            finally
+            {
+                Engine.EndOfFrame -= check;
+            }
+            Assert.False(hudWhileLoading);
             GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/LevelSelect", "wait 0.5");
             Assert.Equal(Color.black, Overlay.color);
             GameRun.Run("wait 2.5");

@@ -49,7 +49,8 @@ namespace PlantsGame.UI
 			Main.InputHandler.SelectedItemChanged += RefreshUndoButtonVisibility;
 
 			Refresh();
-			SetVisible(true, instant: true);
+			// Applies the state Refresh chose at once, without a fade.
+			SetVisible(Visible, instant: true);
 		}
 
 		public void SetVisible(bool value, bool instant = false)
