@@ -25,6 +25,11 @@ namespace PlantsGame.UI
             UpdateVisibility();
         }
 
+        private void OnDestroy()
+        {
+            Main.InputHandler.InputDeviceConnected -= UpdateVisibility;
+        }
+
         private void UpdateVisibility()
         {
             if (!Application.isPlaying)

@@ -93,6 +93,11 @@ namespace PlantsGame.UI
             Main.InputHandler.EnableGamepadScrolling = false;
         }
 
+        private void OnDestroy()
+        {
+            Game.ScreenSizeChanged -= HandleScreenSizeChanged;
+        }
+
         public bool OnSelect(ISelectionSource source, BaseEventData eventData)
         {
             _lastSelected = source.gameObject;
