@@ -39,8 +39,12 @@ namespace PlantsGame.UI
 
 		public void Awake()
 		{
-			SetUp();
-			Bind();
+			// A component made from code gets its setting after Awake, through the setter.
+			if (_setting != null)
+			{
+				SetUp();
+				Bind();
+			}
 		}
 
 		/// <summary>
