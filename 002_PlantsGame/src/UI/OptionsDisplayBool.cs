@@ -28,6 +28,7 @@ namespace PlantsGame.UI {
         [SerializeField] Color _unselectedColor;
 
         private bool _isOn = false;
+        private OptionBool _boundSetting;
         public event Action<bool> ValueChanged;
         
         private bool IsOn {
@@ -80,8 +81,19 @@ namespace PlantsGame.UI {
         }
 
         protected override void Bind() {
-            this.Setting.ValueChanged += v => this.IsOn = v;
-            this.ValueChanged += v => this.Setting.Value = v;
+            // A setting assigned again takes the setting handler over from the old one; the
+            // display's own handler writes to the current setting, so it is added only once.
+            if(this._boundSetting != null) {
+                this._boundSetting.ValueChanged -= SetIsOn;
+            } else {
+                this.ValueChanged += v => this.Setting.Value = v;
+            }
+            this._boundSetting = this.Setting;
+            this.Setting.ValueChanged += SetIsOn;
+        }
+
+        private void SetIsOn(bool value) {
+            this.IsOn = value;
         }
 
         protected override void SetUp() {

@@ -11,6 +11,7 @@ namespace PlantsGame.UI {
     /// </summary>
     public class OptionsDisplayFloat : OptionsDisplay<OptionFloat> {
         [SerializeField] private Slider _slider;
+        private OptionFloat _boundSetting;
         
         public event Action<float> ValueChanged;
     
@@ -30,20 +31,31 @@ namespace PlantsGame.UI {
         }
 
         protected override void Bind() {
-            // Setting may be unassigned; the slider then still works and raises ValueChanged, but
-            // stores nothing.
-            if(this.Setting) {
-                this.Setting.ValueChanged += f => this._slider.value = f;
+            // Setting may be cleared after binding; the slider then still works and raises
+            // ValueChanged, but stores nothing. A setting assigned again takes the setting handler
+            // over from the old one; the slider listener acts on the current setting, so it is
+            // added only once.
+            if(this._boundSetting != null) {
+                this._boundSetting.ValueChanged -= SetSliderValue;
+            } else {
+                // This listener runs for every slider change, including ones written back from
+                // Setting, so the click sound plays on those too.
+                this._slider.onValueChanged.AddListener(v => {
+                    RuntimeManager.PlayOneShot(Sound.ButtonClickSound);
+                    if(this.Setting) {
+                        this.Setting.Value = v;
+                    }
+                    ValueChanged?.Invoke(v);
+                });
             }
-            // This listener runs for every slider change, including ones written back from
-            // Setting, so the click sound plays on those too.
-            this._slider.onValueChanged.AddListener(v => {
-                RuntimeManager.PlayOneShot(Sound.ButtonClickSound);
-                if(this.Setting) {
-                    this.Setting.Value = v;
-                }
-                ValueChanged?.Invoke(v);
-            });
+            this._boundSetting = this.Setting;
+            if(this.Setting) {
+                this.Setting.ValueChanged += SetSliderValue;
+            }
+        }
+
+        private void SetSliderValue(float value) {
+            this._slider.value = value;
         }
 
         protected override void SetUp() {

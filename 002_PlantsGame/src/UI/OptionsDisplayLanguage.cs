@@ -25,6 +25,7 @@ namespace PlantsGame.UI {
         [SerializeField] private TMP_Text _display;
         
         private int _index;
+        private OptionLanguage _boundSetting;
         public event Action<string> ValueChanged;
 
         private int Index {
@@ -76,18 +77,29 @@ namespace PlantsGame.UI {
         }
 
         protected override void Bind() {
-            this.ValueChanged += v => this.Setting.Value = v;
+            // A setting assigned again takes the setting handler over from the old one; the other
+            // handlers act on the current setting, so they are added only once.
+            if(this._boundSetting != null) {
+                this._boundSetting.ValueChanged -= SetIndexFromCode;
+            } else {
+                this.ValueChanged += v => this.Setting.Value = v;
+                this._buttonNext.onClick.AddListener(() => {
+                    RuntimeManager.PlayOneShot(Sound.ButtonClickSound);
+                    this.Index++;
+                });
+                this._buttonPrev.onClick.AddListener(() => {
+                    RuntimeManager.PlayOneShot(Sound.ButtonClickSound);
+                    this.Index--;
+                });
+            }
+            this._boundSetting = this.Setting;
+            this.Setting.ValueChanged += SetIndexFromCode;
+        }
+
+        private void SetIndexFromCode(string code) {
             // Writes the field directly instead of Index so a change coming from Setting does not
             // raise ValueChanged and write back. IndexOf starts its search at 0.
-            this.Setting.ValueChanged += code => this._index = this.Setting.Locales.IndexOf(l => l.Identifier.Code == code, 0);
-            this._buttonNext.onClick.AddListener(() => {
-                RuntimeManager.PlayOneShot(Sound.ButtonClickSound);
-                this.Index++;
-            });
-            this._buttonPrev.onClick.AddListener(() => {
-                RuntimeManager.PlayOneShot(Sound.ButtonClickSound);
-                this.Index--;
-            });
+            this._index = this.Setting.Locales.IndexOf(l => l.Identifier.Code == code, 0);
         }
     }
 }

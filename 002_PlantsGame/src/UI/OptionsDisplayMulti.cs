@@ -26,6 +26,7 @@ namespace PlantsGame.UI {
         private LocalizedString _currentOptionLocalizedDescription;
 
         private int _index;
+        private OptionMulti _boundSetting;
         public event Action<int> ValueChanged;
 
         private int Index {
@@ -124,17 +125,28 @@ namespace PlantsGame.UI {
 
         protected override void Bind() {
             // Setting and display update each other; Index raises ValueChanged only on a real
-            // change, which ends the round trip.
-            this.Setting.ValueChanged += v => this.OptionValue = v;
-            this.ValueChanged += v => this.Setting.Value = v;
-            this._buttonNext.onClick.AddListener(() => {
-                RuntimeManager.PlayOneShot(Sound.ButtonClickSound);
-                this.Index++;
-            });
-            this._buttonPrev.onClick.AddListener(() => {
-                RuntimeManager.PlayOneShot(Sound.ButtonClickSound);
-                this.Index--;
-            });
+            // change, which ends the round trip. A setting assigned again takes the setting
+            // handler over from the old one; the other handlers act on the current setting, so
+            // they are added only once.
+            if(this._boundSetting != null) {
+                this._boundSetting.ValueChanged -= SetOptionValue;
+            } else {
+                this.ValueChanged += v => this.Setting.Value = v;
+                this._buttonNext.onClick.AddListener(() => {
+                    RuntimeManager.PlayOneShot(Sound.ButtonClickSound);
+                    this.Index++;
+                });
+                this._buttonPrev.onClick.AddListener(() => {
+                    RuntimeManager.PlayOneShot(Sound.ButtonClickSound);
+                    this.Index--;
+                });
+            }
+            this._boundSetting = this.Setting;
+            this.Setting.ValueChanged += SetOptionValue;
+        }
+
+        private void SetOptionValue(int value) {
+            this.OptionValue = value;
         }
     }
 }
