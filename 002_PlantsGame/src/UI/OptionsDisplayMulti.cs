@@ -36,19 +36,22 @@ namespace PlantsGame.UI {
                 // Wraps like the language selector: with 4 options, -1 becomes 3. An empty Options
                 // list divides by zero.
                 value = (value + count) % count;
-                // The old description subscription is removed on every set and the new one added
-                // after the change, so exactly one description drives the label, even when the
-                // index is unchanged.
-                if(this._currentOptionLocalizedDescription != null) {
-                    this._currentOptionLocalizedDescription.StringChanged -= UpdateOptionDescription;
-                }
                 if(this._index != value) {
                     this._index = value;
                     // The event carries OptionValue, which reads the index just stored.
                     this.ValueChanged?.Invoke(this.OptionValue);
                 }
+                // The old description subscription is removed on every set, after the change, whose
+                // round trip through Setting sets the index again, and the new one added while
+                // enabled (OnEnable adds it otherwise), so exactly one description drives the
+                // label, even when the index is unchanged.
+                if(this._currentOptionLocalizedDescription != null) {
+                    this._currentOptionLocalizedDescription.StringChanged -= UpdateOptionDescription;
+                }
                 this._currentOptionLocalizedDescription = this.Setting.Options[value].LocalizedDescription;
-                this._currentOptionLocalizedDescription.StringChanged += UpdateOptionDescription;
+                if(this.isActiveAndEnabled) {
+                    this._currentOptionLocalizedDescription.StringChanged += UpdateOptionDescription;
+                }
             }
         }
 

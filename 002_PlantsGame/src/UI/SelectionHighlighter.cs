@@ -86,6 +86,8 @@ namespace PlantsGame.UI
 
         public void Hide()
         {
+            // A running move would carry the frame toward the root's centre once it is reparented.
+            _moveAndResizeTween?.Kill();
             // Moves back under the UI root so the highlight is not disabled or destroyed together
             // with its last target.
             transform.SetParent(Main.UI.transform, true);
