@@ -52,7 +52,7 @@ namespace PlantsGame
             _playableArea?.Any(l => l.HasCollectableSeeds) ?? false;
 
         public bool GetPlayableAreaHasFruits() =>
-            _playableArea.Any(l => l.GetHasFruits());
+            _playableArea?.Any(l => l.GetHasFruits()) ?? false;
 
         public int TotalBranchesInPlayableArea => _playableArea?.Sum(l => l.TotalPlantBranches) ?? 0;
 

@@ -458,6 +458,7 @@ namespace PlantsGame
 			// Destroy all player(hand) blocks
 			foreach (Block block in _playerBlocks)
 			{
+				_interactiveBlocks?.Remove(block);
 				Destroy(block.gameObject);
 			}
 

@@ -179,7 +179,7 @@ namespace PlantsGame.Levels {
         }
 
         public int NumFruitsInPlayableArea() {
-            return _playableArea.Sum(l => l.GetNumFruits());
+            return _playableArea?.Sum(l => l.GetNumFruits()) ?? 0;
         }
 
         public void FocusCameraAnchorOnSelectedBlock() {
