@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using FMODUnity;
 using PlantsGame.Blocks;
 using PlantsGame.Levels;
@@ -159,6 +161,43 @@ namespace PlantsGame.Tests
             Assert.Equal(0, Main.Game.CurrentLevel.StageIndex);
             Assert.Equal(new[] { "Sprout", "Cube", "Cube" }, Main.Clump.Items.Select(i => i.name));
             Assert.DoesNotContain(Object.FindObjectsOfType<Block>(), b => b.IsPlaced);
+            Assert.Empty(GameRun.Errors);
+        }
+
+        /// <summary>
+        /// A restart drops the player's blocks from the level's updates; a level left, or a
+        /// preview hidden at once, while its stage rises stops the rise and animates the hiding.
+        /// </summary>
+        [Fact]
+        public void ARestartDropsThePlayersBlocksAndALevelLeftMidRiseHidesCleanly()
+        {
+            GameRun.Start();
+            var island = GameObject.Find("Chapter1/Level 1-1/Island").GetComponent<LevelContainer>();
+            PlaceCube();
+            // The second batch brings a planter.
+            GameRun.Run("tap UI/Debug", "gui GameControlsPanel", "gui Clear Clump", "tap UI/Debug", "wait 1",
+                "click UICamera/UISpace/Clump/Planter", "pointer 700 540", "wait 1", "tap Game/GrabUse", "wait 0.5",
+                "tap Game/ReleaseItem", "wait 0.5");
+            Assert.Contains(island.PlayerBlocks, b => b.IsInteractive);
+            var interactive = (List<Block>)typeof(LevelContainer)
+                .GetField("_interactiveBlocks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(island);
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/Restart", "wait 0.2");
+            Assert.Empty(interactive);
+
+            // Completing 1-1 (debug skip) while it rises: it hides, animated.
+            var level = GameObject.Find("Chapter1/Level 1-1").GetComponent<Level>();
+            GameRun.Run("tap UI/Debug", "gui Skip", "tap UI/Debug");
+            Assert.True(level.InAnimation);
+            GameRun.Run("wait 3");
+            Assert.False(level.InAnimation);
+
+            // The overworld opens at 1-2 and raises 1-1 beside it; the sandbox is entered while
+            // it rises.
+            GameRun.Run("click UI/UnlockedProps/Continue", "tap UI/Menu", "wait 1", "click UI/MainMenu/LevelSelect", "wait 1.6",
+                "tap UI/Menu", "wait 0.4");
+            Assert.True(level.InAnimation);
+            GameRun.Run("click UI/MainMenu/Sandbox", "wait 1");
+            Assert.DoesNotContain(GameRun.Log, l => l.StartsWith("DOTween"));
             Assert.Empty(GameRun.Errors);
         }
 

@@ -137,12 +137,13 @@ namespace PlantsGame
         }
 
         /// <summary>
-        /// Leaves AllItemsDispensed unchanged, so a dispenser that has finished stays finished.
+        /// Starts again from the first set; only an empty source stays finished.
         /// </summary>
         public void Reset()
         {
             _currentSetIndex = 0;
             _currentBatchRepeat = 0;
+            AllItemsDispensed = _itemSource.IsEmpty;
             _buffer.Clear();
         }
 

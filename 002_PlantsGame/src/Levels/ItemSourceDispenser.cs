@@ -35,7 +35,7 @@ namespace PlantsGame.Levels {
         public int BatchRepeat => _currentBatchRepeat;
 
         public bool MoveNext() {
-            // Once AllItemsDispensed is set it stays set; neither Reset nor SetState clears it.
+            // Once AllItemsDispensed is set it stays set until Reset; SetState does not clear it.
             if (_currentBatchIndex >= _itemSource.ItemQueue.Count || AllItemsDispensed) {
                 AllItemsDispensed = true;
 
@@ -80,6 +80,7 @@ namespace PlantsGame.Levels {
         public void Reset() {
             _currentBatchIndex = 0;
             _currentBatchRepeat = 0;
+            AllItemsDispensed = _itemSource.IsEmpty;
         }
 
         public void Dispose() {

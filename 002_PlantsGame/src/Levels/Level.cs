@@ -241,6 +241,8 @@ namespace PlantsGame.Levels {
 
             if (_state != LevelState.Hidden) {
                 if (instant) {
+                    // A running stage tween would go on writing to the stage that is cleared here.
+                    DOTween.Kill(this);
                     gameObject.SetActive(false);
                     GoToStage(-1);
                 } else {
@@ -437,11 +439,11 @@ namespace PlantsGame.Levels {
         }
 
         private void AnimateStage(float endValue, float duration, TweenCallback onComplete = null) {
-            InAnimation = true;
-
             // Kills any running stage tween first, and with it that tween's completion callback,
-            // so two tweens never fight over AnimProgress.
+            // so two tweens never fight over AnimProgress. Its OnKill clears InAnimation, so the
+            // flag is set after.
             DOTween.Kill(this);
+            InAnimation = true;
             // The getter and setter read Stage when each frame runs, so changing the stage
             // mid-tween animates the new one, and a null stage throws.
             DOTween.To(() => Stage.AnimProgress, v => Stage.AnimProgress = v, endValue, duration)

@@ -553,10 +553,11 @@ namespace PlantsGame.Levels
                 }
             }
 
-            // Only player blocks are destroyed. Static blocks stay, and interactive ones are just
-            // reset.
+            // Only player blocks are destroyed, and leave the interactive list. Static blocks stay,
+            // and interactive ones are just reset.
             foreach (var block in _playerBlocks)
             {
+                _interactiveBlocks?.Remove(block);
                 Destroy(block.gameObject);
             }
             
