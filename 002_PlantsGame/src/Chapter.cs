@@ -182,6 +182,10 @@ namespace PlantsGame
             {
                 RuntimeManager.AttachInstanceToGameObject(_riseSound, Level.transform, (Rigidbody)null);
                 _riseSound.start();
+                // The first stage's riser plays on to its end (see TransitionRoutine) and is then
+                // freed.
+                if (Level.Stage.Index < 1)
+                    _riseSound.release();
             }
 
             // Fly to new stage
@@ -326,6 +330,7 @@ namespace PlantsGame
             {
                 foreach (var envelope in _playableArea)
                 {
+                    envelope.BoundsChanged -= HandleBoundsChanged;
                     envelope.BoundsChanged += HandleBoundsChanged;
                     envelope.HasFocus = true;
                 }

@@ -370,13 +370,16 @@ namespace PlantsGame.Levels {
 
             // The first stage uses a separate rise sound. Only later stages get a stop followed by
             // the completion one-shot, timed 0.1 s before the rise ends; the first-stage sound is
-            // left to finish by itself.
+            // released at once, so it finishes by itself and is then freed.
             if (FMODUtils.TryCreateInstance(
                     StageIndex >= 1
                         ? Configs.Sound.LevelAdditionalStageRises
                         : Configs.Sound.LevelFirstStageRises, out var riseSound)) {
                 RuntimeManager.AttachInstanceToGameObject(riseSound, transform);
                 riseSound.start();
+                if (StageIndex < 1) {
+                    riseSound.release();
+                }
             }
 
             if (StageIndex >= 1) {
