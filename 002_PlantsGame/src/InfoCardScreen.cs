@@ -21,6 +21,7 @@ namespace PlantsGame
         private InfoCard _selectedCard;
         private InfoCard _revealingCard;
         private bool _allowCardInteraction;
+        private CoroutineHandle _allowCardInteractionHandle;
         public float HandRadius = 10;
         public float HandOverlapAngle = 10;
         public float HandCardVerticalTilt = 10;
@@ -200,7 +201,9 @@ namespace PlantsGame
         private void DisallowInteraction(float delay)
         {
             _allowCardInteraction = false;
-            Timing.CallDelayed(delay, () => { _allowCardInteraction = true; });
+            // Only the latest lock ends it, so an earlier shorter one cannot unlock it early.
+            Timing.KillCoroutines(_allowCardInteractionHandle);
+            _allowCardInteractionHandle = Timing.CallDelayed(delay, () => { _allowCardInteraction = true; });
         }
 
         private void ShowCards()

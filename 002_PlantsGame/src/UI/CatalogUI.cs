@@ -367,7 +367,7 @@ namespace PlantsGame.UI
                 }
             }
 
-            TryFindCategoryButtonSet("Random", out PropButtonSet randomCategoryButtonSet);
+            if (TryFindCategoryButtonSet("Random", out PropButtonSet randomCategoryButtonSet))
             {
                 PropButton randomButton = Pools.PropButton.Get(null);
                 randomButton.SetRandomButton();

@@ -194,9 +194,8 @@ namespace PlantsGame.UIObjects {
 						Transfer(_hiddenEnergy, e => _hiddenEnergy = e, _gameConfig.IncubatorEnergyPerBlip, SeedEnergy, e => SeedEnergy = e, Incubating.EnergyCost);
 					}
 					else {
-						// Incubating is dereferenced here even when it is null. This assumes a
-						// seed is set whenever particles arrive.
-						Transfer(_hiddenEnergy, e => _hiddenEnergy = e, _gameConfig.IncubatorEnergyPerBlip, SurplusEnergy, e => SurplusEnergy = e, Incubating.EnergyCost);
+						// With no seed set, surplus takes the energy without a cap, as in Update.
+						Transfer(_hiddenEnergy, e => _hiddenEnergy = e, _gameConfig.IncubatorEnergyPerBlip, SurplusEnergy, e => SurplusEnergy = e, Incubating ? Incubating.EnergyCost : int.MaxValue);
 					}
 				}
 
