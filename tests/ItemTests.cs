@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using FMODUnity;
 using PlantsGame.Blocks;
 using PlantsGame.Plants;
 using PlantsGame.UIObjects;
@@ -48,6 +49,19 @@ namespace PlantsGame.Tests
             Assert.True(Main.UI.Cards.Visible);
             GameRun.Run("tap UI/Cancel", "wait 1");
             Assert.False(Main.UI.Cards.Visible);
+
+            // Locking the seeds pools the sprout's button; the sprout, taken again as the cards slide out, reuses it.
+            GameRun.Run("tap UI/OpenCardsGamepad", "wait 1", "tap UI/Cancel", "tap UI/Debug", "frames 2", "gui GameControlsPanel",
+                "frames 2", "gui Lock All Seeds", "gui GameControlsPanel", "gui PlantsPanel", "frames 2", "gui Sprout", "tap UI/Debug", "wait 3");
+            Assert.True(Main.UI.Cards.Visible);
+            Assert.True(Main.UI.Cards.gameObject.activeSelf);
+            Assert.NotNull(GameObject.Find("UI/Cards/Panel/Reveal/Sprout"));
+
+            // Holding Reveal, a click on the card reveals it once.
+            GameRun.Run("click UI/Cards", "wait 1", "tap UI/ToggleCards", "wait 1", "press <Gamepad>/buttonNorth");
+            RuntimeManager.OneShots.Clear();
+            GameRun.Run($"click {CardButtons}Button Sprout", "release <Gamepad>/buttonNorth", "wait 2");
+            Assert.Single(RuntimeManager.OneShots, Configs.Sound.CardFlyIn);
             Assert.Empty(GameRun.Errors);
         }
 

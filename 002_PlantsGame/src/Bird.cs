@@ -250,7 +250,7 @@ namespace PlantsGame {
 			if (State == BirdState.FlyingFindingLandingSpot || State == BirdState.Sitting) return;
 
 			if (IsVisible()) {
-				RuntimeManager.PlayOneShot(Configs.Sound.BirdCaw, default(Vector3));
+				RuntimeManager.PlayOneShot(Configs.Sound.BirdCaw, transform.position);
 			}
 
 			State = BirdState.FlyingFindingLandingSpot;

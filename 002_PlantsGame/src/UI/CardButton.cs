@@ -96,8 +96,8 @@ namespace PlantsGame.UI
 
                 name = "Button " + cardPrefab.name;
                 _button = GetComponent<Button>();
-                // Each call with a prefab adds another listener, so initializing the same button
-                // twice would call OnCardClicked twice per click.
+                // Removed first, so a reused button still calls OnCardClicked once per click.
+                _button.onClick.RemoveListener(HandleClicked);
                 _button.onClick.AddListener(HandleClicked);
             }
             else

@@ -322,6 +322,9 @@ namespace PlantsGame.UI
             // position left by the last close, so only the revealed card shows.
             if (!Visible)
             {
+                // A slide-out still running is completed first, so its end neither deactivates
+                // the window later nor leaves the list part-way on screen.
+                DOTween.Kill(_movingParent, true);
                 gameObject.SetActive(true);
                 Visible = true;
                 Opened?.Invoke(this);

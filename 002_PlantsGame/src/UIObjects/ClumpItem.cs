@@ -139,7 +139,7 @@ namespace PlantsGame.UIObjects
                 // Item keeps its current distance to the camera
                 Clump!.UISpace.MoveToUISpace(transform);
                 // Syncs the Rigidbody to the moved transform so physics does not pull it back.
-                Rigidbody.transform.position = transform.position;
+                Rigidbody.position = transform.position;
             }
             else
             {

@@ -18,6 +18,7 @@ namespace PlantsGame.UIObjects
         private CoroutineHandle _animHandle;
         private Animator _animator;
         private Outline[] _outlines;
+        private System.Action<UnityEngine.InputSystem.InputAction.CallbackContext> _gamepadStarted, _gamepadCanceled;
 
         private void Awake()
         {
@@ -30,18 +31,28 @@ namespace PlantsGame.UIObjects
 
             if (_gamepadOpenCatalogAction?.action != null)
             {
-                _gamepadOpenCatalogAction.action.started += ctx =>
+                _gamepadOpenCatalogAction.action.started += _gamepadStarted = ctx =>
                 {
                     // Overwrite restarts the delay on each press, so quick repeated presses never
                     // stack coroutines.
                     _animHandle = Timing.RunCoroutineSingleton(DoOpenAnim(), _animHandle, SingletonBehavior.Overwrite);
                 };
-                _gamepadOpenCatalogAction.action.canceled += ctx =>
+                _gamepadOpenCatalogAction.action.canceled += _gamepadCanceled = ctx =>
                 {
                     // Releasing the action stops a pending animation and closes it immediately.
                     Timing.KillCoroutines(_animHandle);
                     _animator.SetBool(Open, false);
                 };
+            }
+        }
+
+        private void OnDestroy()
+        {
+            // The action outlives this button, so its handlers go with the button.
+            if (_gamepadOpenCatalogAction?.action != null)
+            {
+                _gamepadOpenCatalogAction.action.started -= _gamepadStarted;
+                _gamepadOpenCatalogAction.action.canceled -= _gamepadCanceled;
             }
         }
 
