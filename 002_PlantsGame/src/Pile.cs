@@ -253,6 +253,7 @@ namespace PlantsGame
       }
 
       _pileItems.Clear();
+      _clickCatcher.enabled = false;
     }
 
     private void Clear<T>()

@@ -313,6 +313,9 @@ namespace PlantsGame.UI
 
         private void RevealCard(CardButton cardButton, bool firstTimeAppear)
         {
+            // A card still revealed goes back into the list first.
+            ReturnRevealingCard();
+
             // Selecting the window itself sends submit and cancel here while the card is revealed.
             EventSystem.current.SetSelectedGameObject(gameObject);
             _revealingCard = cardButton;

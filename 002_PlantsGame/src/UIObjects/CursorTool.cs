@@ -55,6 +55,7 @@ namespace PlantsGame.UIObjects
             FMODUnity.RuntimeManager.PlayOneShot(Configs.Sound.ToolGrab);
             transform.DOKill();
             _cursorSpeed = Vector2.zero;
+            _previousCursorPosition = Main.InputHandler.MousePosition;
             return CursorHoldMode.MoveItemTowardsCursor;
         }
 
@@ -107,7 +108,7 @@ namespace PlantsGame.UIObjects
             
             itemTransform.position = position;
             // Must be set after the speed update, otherwise the next frame's delta is wrong. The
-            // first move after a grab measures its delta from the last stored position.
+            // first move after a grab measures its delta from the cursor position at the grab.
             _previousCursorPosition = cursorPosition;
 
             return holdMode;

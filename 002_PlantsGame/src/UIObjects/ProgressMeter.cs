@@ -58,7 +58,8 @@ namespace PlantsGame.UIObjects
                 }
             }
         }
-        private float _displayedProgress;
+        // Not zero at first, so the write of zero in Awake runs the setter.
+        private float _displayedProgress = -1;
         private float _allowProgressDecreaseUntil;
         private Color _originalRingColor;
         private Color _originalDecoRingColor;
