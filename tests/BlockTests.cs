@@ -225,6 +225,31 @@ namespace PlantsGame.Tests
         }
 
         [Fact]
+        public void PropSelectedWithoutAKeyboardGetsNoGizmoAndIsLetGoAsWithOne()
+        {
+            GameRun.Start();
+            StartSandbox();
+            // A planter takes no connector: a cube put on it is dropped and keeps its body.
+            GameRun.Run("click UICamera/UISpace/Clump/Planter", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 0.5");
+            var planter = Island.PlayerBlocks.Single();
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", PointAt(planter.BoundingBox.bounds.center + Vector3.up * 0.3f),
+                "wait 0.5", "tap Game/GrabUse", "wait 1", "tap Game/ReleaseItem", "wait 0.5");
+            var cube = Island.PlayerBlocks.Last();
+            Assert.NotNull(cube.Rigidbody);
+
+            UnityEngine.InputSystem.InputSystem.RemoveDevice(UnityEngine.InputSystem.Keyboard.current);
+            GameRun.Run("click Sandbox/Level/Island/Cube", "wait 0.5");
+            Assert.True(cube.Selected);
+            Assert.Null(cube.Gizmo);
+
+            // Let go: touching the planter, it is frozen as with the gizmo.
+            GameRun.Run("tap Game/ReleaseItem", "wait 1");
+            Assert.False(cube.Selected);
+            Assert.Null(cube.Rigidbody);
+            Assert.Empty(GameRun.Errors);
+        }
+
+        [Fact]
         public void PropLetGoInTheAirIsNotFrozenAndFalls()
         {
             var block = PlaceAndSelectACubeInTheSandbox();

@@ -244,6 +244,8 @@ namespace PlantsGame.Blocks
                 Pools.BlockPlacementPreviewer.Release(Placer);
                 Placer = null;
             }
+
+            SetHighlighted(false);
         }
 
         private bool _didPlayPlacedCollisionSound;
@@ -652,7 +654,7 @@ namespace PlantsGame.Blocks
 
         public override void OnDeselect()
         {
-            if (Gizmo != null)
+            if (Mode == BlockMode.PlacedSelected)
             {
                 SetNormalShader();
 
@@ -674,9 +676,12 @@ namespace PlantsGame.Blocks
                     Mode = BlockMode.Placed;
                 }
 
-                Gizmo.Detach();
-                Pools.TransformGizmo.Release(Gizmo);
-                Gizmo = null;
+                if (Gizmo != null)
+                {
+                    Gizmo.Detach();
+                    Pools.TransformGizmo.Release(Gizmo);
+                    Gizmo = null;
+                }
                 Main.Birds.StartleBirds(default(Vector3), float.PositiveInfinity);
             }
         }
