@@ -12,6 +12,7 @@ namespace PlantsGame
 	{
 		public ParticleSystem RainDropParticles;
 		private EventInstance _rainSound;
+		private CoroutineHandle _cloudBehaviour;
 		public Vector3 TargetPosition { get; set; }
 		public event Action<float> GaveEnergyToPlants;
 
@@ -24,12 +25,14 @@ namespace PlantsGame
 
 		private void OnEnable()
 		{
-			// A new cycle starts on each enable, which matters for pooled clouds that are reused.
-			Timing.RunCoroutine(CloudBehaviour());
+			// A new cycle starts on each enable, which matters for pooled clouds that are reused;
+			// the cycle of an earlier use ends in OnDisable.
+			_cloudBehaviour = Timing.RunCoroutine(CloudBehaviour());
 		}
 
 		private void OnDisable()
 		{
+			Timing.KillCoroutines(_cloudBehaviour);
 			if (_rainSound.isValid())
 			{
 				_rainSound.stop(STOP_MODE.ALLOWFADEOUT);

@@ -139,7 +139,6 @@ namespace PlantsGame.Blocks
             switch (value)
             {
                 case SeedContainerState.Closed:
-                    RefreshAimAssistStatus();
                     GetComponent<Renderer>().enabled = true;
                     GetComponent<Collider>().enabled = true;
                     CreateAndInitSeed();
@@ -157,8 +156,10 @@ namespace PlantsGame.Blocks
                 default:
                     throw new ArgumentOutOfRangeException(nameof(value), value, null);
             }
-            // Assigned last, so a throwing default branch leaves State unchanged.
+            // Assigned last, so a throwing default branch leaves State unchanged; aim assist is
+            // refreshed after it, since CanHover reads the new state.
             State = value;
+            RefreshAimAssistStatus();
         }
 
         private void Open()

@@ -399,13 +399,12 @@ namespace PlantsGame.Input
                         _overworldActions.Disable();
                         EnableLeftStickNavigateMenus = false;
                         break;
-                    // Overworld leaves _photoModeActions as it was; entering Overworld from
-                    // PhotoMode would keep photo actions enabled.
                     case InputHandlerControlMode.Overworld:
                         _uiActions.Enable();
                         _menuActions.Disable();
                         _gameActions.Disable();
                         _cameraActions.Enable();
+                        _photoModeActions.Disable();
                         _overworldActions.Enable();
                         EnableLeftStickNavigateMenus = false;
                         break;

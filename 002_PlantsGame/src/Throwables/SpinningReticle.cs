@@ -119,13 +119,18 @@ namespace PlantsGame.Throwables
 
         public void Pop()
         {
+            // An earlier pop or hide tween is killed, so a pending hide cannot deactivate or
+            // release the reticle shown again.
+            transform.DOKill();
             transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
             transform.DOScale(1f, 0.25f).SetEase(Ease.OutCubic);
         }
 
         public void Hide(GameObjectPool<SpinningReticle> releaseToPool = null)
         {
-            // Deactivates and returns to the pool only after the shrink tween finishes.
+            // Deactivates and returns to the pool only after the shrink tween finishes; an earlier
+            // tween is killed, so a repeated hide releases the reticle once.
+            transform.DOKill();
             transform.DOScale(0.75f, 0.15f).OnComplete(() =>
             {
                 gameObject.SetActive(false);
