@@ -213,6 +213,7 @@ namespace PlantsGame.Throwables
 
                             if (plantAttached)
                             {
+                                Main.Game.GameStateChanged -= CheckGameStateChanged;
                                 yield break;
                             }
 
@@ -257,8 +258,8 @@ namespace PlantsGame.Throwables
                 Main.Clump.Add(this, UIObjects.Clump.InitialPosition.BelowClump);
             }
 
-            // Unsubscribes only when the flight ends without sprouting; a sprouted seed exits
-            // through the earlier yield break.
+            // A flight that ends without sprouting unsubscribes here; a sprouted seed did so
+            // before its yield break.
             Main.Game.GameStateChanged -= CheckGameStateChanged;
         }
 

@@ -120,15 +120,15 @@ namespace PlantsGame.Throwables
 
         public void TweenFillLevel(float fillLevel)
         {
-            // Kills tweens targeting this component. The tween below is not given this as target,
-            // so whether this stops an earlier fill tween depends on DOTween's target handling.
+            // Kills tweens targeting this component, so an earlier fill tween stops; the tween
+            // below is given this as target for that.
             DOTween.Kill(this);
             DOTween.To(
                 () => this.FillLevel,
                 (f) => this.FillLevel = f,
                 fillLevel,
                 0.1f
-            );
+            ).SetTarget(this);
         }
     }
 }
