@@ -39,6 +39,21 @@ namespace PlantsGame.Tests
             return Island.PlayerBlocks.Single();
         }
 
+        /// <summary>
+        /// Starts the sandbox and drops a cube on a planter, which takes no connector: the cube
+        /// keeps its body.
+        /// </summary>
+        private static (Block planter, Block cube) DropACubeOnAPlanterInTheSandbox()
+        {
+            GameRun.Start();
+            StartSandbox();
+            GameRun.Run("click UICamera/UISpace/Clump/Planter", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 0.5");
+            var planter = Island.PlayerBlocks.Single();
+            GameRun.Run("click UICamera/UISpace/Clump/Cube", PointAt(planter.BoundingBox.bounds.center + Vector3.up * 0.3f),
+                "wait 0.5", "tap Game/GrabUse", "wait 1");
+            return (planter, Island.PlayerBlocks.Last());
+        }
+
         [Fact]
         public void BlockFromTheClumpIsPreviewedRotatedAndPlacedAtTheSnappedSpot()
         {
@@ -109,14 +124,7 @@ namespace PlantsGame.Tests
         [Fact]
         public void BlockPutOnABlockWithABodyIsJoinedToIt()
         {
-            GameRun.Start();
-            StartSandbox();
-            // A planter takes no connector: a cube put on it is dropped and keeps its body.
-            GameRun.Run("click UICamera/UISpace/Clump/Planter", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 0.5");
-            var planter = Island.PlayerBlocks.Single();
-            GameRun.Run("click UICamera/UISpace/Clump/Cube", PointAt(planter.BoundingBox.bounds.center + Vector3.up * 0.3f),
-                "wait 0.5", "tap Game/GrabUse", "wait 1");
-            var dropped = Island.PlayerBlocks.Last();
+            var (planter, dropped) = DropACubeOnAPlanterInTheSandbox();
             Assert.NotNull(dropped.Rigidbody);
             Assert.Null(dropped.Joint);
             // It rests on top of the planter.
@@ -227,14 +235,8 @@ namespace PlantsGame.Tests
         [Fact]
         public void PropSelectedWithoutAKeyboardGetsNoGizmoAndIsLetGoAsWithOne()
         {
-            GameRun.Start();
-            StartSandbox();
-            // A planter takes no connector: a cube put on it is dropped and keeps its body.
-            GameRun.Run("click UICamera/UISpace/Clump/Planter", "pointer 960 540", "wait 0.5", "tap Game/GrabUse", "wait 0.5");
-            var planter = Island.PlayerBlocks.Single();
-            GameRun.Run("click UICamera/UISpace/Clump/Cube", PointAt(planter.BoundingBox.bounds.center + Vector3.up * 0.3f),
-                "wait 0.5", "tap Game/GrabUse", "wait 1", "tap Game/ReleaseItem", "wait 0.5");
-            var cube = Island.PlayerBlocks.Last();
+            var (_, cube) = DropACubeOnAPlanterInTheSandbox();
+            GameRun.Run("tap Game/ReleaseItem", "wait 0.5");
             Assert.NotNull(cube.Rigidbody);
 
             UnityEngine.InputSystem.InputSystem.RemoveDevice(UnityEngine.InputSystem.Keyboard.current);
