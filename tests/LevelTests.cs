@@ -80,6 +80,13 @@ namespace PlantsGame.Tests
             Assert.Equal(GameState.Playing, Main.Game.State);
             Assert.Equal("1-2", Main.Game.CurrentLevel.LevelId);
             Assert.False(play.activeSelf);
+
+            // The overworld opened again before the way into a level has finished stays open.
+            GameRun.Run("tap UI/Menu", "wait 1", "click UI/MainMenu/LevelSelect", "wait 3", "tap Overworld/GoToLevel",
+                "wait 0.3", "tap UI/Menu", "wait 0.3", "click UI/MainMenu/LevelSelect", "wait 3");
+            Assert.True(Main.Overworld.gameObject.activeSelf);
+            Assert.True(Node("1-2").Selected);
+            Assert.False(Node("1-1").Selected);
             Assert.Empty(GameRun.Errors);
         }
 

@@ -223,11 +223,15 @@ namespace PlantsGame.Levels {
             var levelInfo = _selectedNode.LevelInfo;
             Main.Game.GoToLevel(levelInfo, null);
             // Input stays blocked and the object stays active for 1.5 seconds so the fades and
-            // camera change can finish.
+            // camera change can finish, unless the overworld was opened again meanwhile.
             Timing.CallDelayed(1.5f, () => {
+                if (Active) {
+                    return;
+                }
                 InTransition = false;
                 gameObject.SetActive(false);
             });
+            _selectedNode.Selected = false;
             _selectedNode = null;
             Closed?.Invoke();
         }
