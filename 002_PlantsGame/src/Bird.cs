@@ -86,18 +86,18 @@ namespace PlantsGame {
 			}
 		}
 
-		public void UpdateFlying(float turnSpeed, float acceleration) {
+		public void UpdateFlying(float turnWeight, float accelerationWeight) {
 			var position = transform.position;
 			var normalizedSpeed = BirdFlockSettings.VerticalVelocityFlapSpeed.Evaluate(Velocity.y);
 			FlyingAnimator.SetFloat(Speed, normalizedSpeed);
 			FlyingAnimator.SetFloat(Flap, 1);
 
 			if (State == BirdState.FlyingLanding) {
-				var landingSpot = _landingSpot - position;
-				var landingSpotDistance = landingSpot.magnitude;
+				var toLandingSpot = _landingSpot - position;
+				var landingSpotDistance = toLandingSpot.magnitude;
 				// Divides by the distance to normalise; a bird exactly on the landing spot would
 				// get a NaN direction, but it switches to Sitting once it is within one unit.
-				FlightDirection = landingSpot / landingSpotDistance;
+				FlightDirection = toLandingSpot / landingSpotDistance;
 				float maxSpeed;
 
 				if (landingSpotDistance < 6.0f) {
@@ -108,7 +108,7 @@ namespace PlantsGame {
 					maxSpeed = BirdFlockSettings.MaxSpeedDown;
 				}
 
-				Velocity = Vector3.LerpUnclamped(Velocity, FlightDirection * maxSpeed, turnSpeed);
+				Velocity = Vector3.LerpUnclamped(Velocity, FlightDirection * maxSpeed, turnWeight);
 
 				// Within one unit the bird snaps into Sitting and a 0.7 second tween finishes the
 				// move; the model swap to sitting happens only when that tween is killed or
@@ -132,11 +132,11 @@ namespace PlantsGame {
 				var velocityMagnitude = Velocity.magnitude;
 
 				if (velocityMagnitude > 0.0f) {
-					var velocityDirection = Vector3.SlerpUnclamped(Velocity / velocityMagnitude, FlightDirection, turnSpeed);
+					var velocityDirection = Vector3.SlerpUnclamped(Velocity / velocityMagnitude, FlightDirection, turnWeight);
 					// Remap maps a straight-up heading (y = 1) to MaxSpeedUp and straight down (y
 					// = -1) to MaxSpeedDown, so with the defaults a level heading aims for 8.
 					var maxSpeed = velocityDirection.y.Remap(1.0f, -1.0f, BirdFlockSettings.MaxSpeedUp, BirdFlockSettings.MaxSpeedDown);
-					var speed = Mathf.LerpUnclamped(velocityMagnitude, maxSpeed, acceleration);
+					var speed = Mathf.LerpUnclamped(velocityMagnitude, maxSpeed, accelerationWeight);
 					Velocity = velocityDirection * speed;
 				} else {
 					Velocity = FlightDirection;
@@ -147,13 +147,13 @@ namespace PlantsGame {
 
 			if (Velocity.sqrMagnitude > 0.0f) {
 				var upVector = transform.up;
-				var lookVector = Quaternion.LookRotation(Velocity, upVector);
-				var rotation = lookVector.eulerAngles;
+				var lookRotation = Quaternion.LookRotation(Velocity, upVector);
+				var rotation = lookRotation.eulerAngles;
 				// Eases the roll a little towards zero each frame so banking fades out instead of
 				// snapping level.
 				rotation.z = Mathf.LerpAngle(rotation.z, 0.0f, 0.01f);
-				var lerpedLookVector = Quaternion.Euler(rotation);
-				transform.rotation = lerpedLookVector;
+				var lerpedRotation = Quaternion.Euler(rotation);
+				transform.rotation = lerpedRotation;
 			}
 
 			if (IsVisible()) {
@@ -218,30 +218,29 @@ namespace PlantsGame {
 		}
 
 		public void AddAttractorForce() {
-			// Despite the name, this vector points from the bird towards the attractor.
-			var awayFromAttractor = _attractorPoint - Position;
+			var towardsAttractor = _attractorPoint - Position;
 			// Y value is ignored since we want the birds to stay at their height
-			if (Mathf.Abs(awayFromAttractor.y) < 5.0f) {
-				awayFromAttractor.y = 0.0f;
+			if (Mathf.Abs(towardsAttractor.y) < 5.0f) {
+				towardsAttractor.y = 0.0f;
 			}
 
-			var distance = awayFromAttractor.magnitude;
+			var distance = towardsAttractor.magnitude;
 			// A bird standing exactly on the attractor would make this divide by zero.
-			awayFromAttractor /= distance;
+			towardsAttractor /= distance;
 
 			if (distance > BirdFlockSettings.MinAttractorDistance) {
 				var distanceAfterMin = distance - BirdFlockSettings.MinAttractorDistance;
 				// While the direction always points straight towards the attractor,
 				// the stength of the attraction slowly increases with distance
 				var strengthIncrease = 1.0f + distanceAfterMin * BirdFlockSettings.AttractorStrengthSlope;
-				var attractorForce = awayFromAttractor * (BirdFlockSettings.AttractorStrength * strengthIncrease);
+				var attractorForce = towardsAttractor * (BirdFlockSettings.AttractorStrength * strengthIncrease);
 				_directionAccumulator += attractorForce;
 			}
 		}
 
 		public void ComputeDirection() {
-			var velocity = _alignmentAccumulator.normalized * BirdFlockSettings.AlignmentStrength;
-			_directionAccumulator += velocity;
+			var alignment = _alignmentAccumulator.normalized * BirdFlockSettings.AlignmentStrength;
+			_directionAccumulator += alignment;
 			FlightDirection = _directionAccumulator.normalized;
 		}
 
@@ -356,12 +355,12 @@ namespace PlantsGame {
 		}
 
 		private bool IsVisible() {
-			var screenPos = _camera.WorldToViewportPoint(transform.position);
-			return screenPos.z > 0
-			       && screenPos.x > -0.1f
-			       && screenPos.y > -0.1f
-			       && screenPos.x < 1.1f
-			       && screenPos.y < 1.1f;
+			var viewportPos = _camera.WorldToViewportPoint(transform.position);
+			return viewportPos.z > 0
+			       && viewportPos.x > -0.1f
+			       && viewportPos.y > -0.1f
+			       && viewportPos.x < 1.1f
+			       && viewportPos.y < 1.1f;
 		}
 
 		private IEnumerator<float> AttemptLanding() {
@@ -378,7 +377,7 @@ namespace PlantsGame {
 
 				Debug.DrawLine(futureOrigin, futureOrigin + directionToCenter * 10, color: Color.blue, duration: 1);
 				var hit = Physics.SphereCast(futureOrigin, 0.4f, directionToCenter, out var hitInfo, 20f,
-					layerMask: (int) (LayerMasks.BirdsCannotSitInside), queryTriggerInteraction: QueryTriggerInteraction.Collide);
+					layerMask: LayerMasks.BirdsCannotSitInside, queryTriggerInteraction: QueryTriggerInteraction.Collide);
 				// Only accepts block surfaces that are nearly horizontal (normal y above 0.8).
 				if (hit && hitInfo.collider.gameObject.layer == Layers.Blocks && hitInfo.normal.y > 0.8f) {
 					_landingSpot = hitInfo.point;

@@ -188,14 +188,14 @@ namespace PlantsGame
                 bird.ResetAccumulator();
             }
 
-            for (var b1 = 0; b1 < _birds.Count; b1++)
+            for (var i = 0; i < _birds.Count; i++)
             {
-                var bird1 = _birds[b1];
+                var bird1 = _birds[i];
                 // Each pair is visited once and both birds get the force, the second with the
                 // direction reversed.
-                for (var b2 = b1 + 1; b2 < _birds.Count; b2++)
+                for (var j = i + 1; j < _birds.Count; j++)
                 {
-                    var bird2 = _birds[b2];
+                    var bird2 = _birds[j];
                     var diff = bird2.Position - bird1.Position;
                     var dist = diff.magnitude;
                     if (dist >= BirdFlockSettings.InfluenceDistance)

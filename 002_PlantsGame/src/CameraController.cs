@@ -273,12 +273,12 @@ namespace PlantsGame
         public void SetToClosestPosition(Transform otherCameraTransform)
         {
             Vector3 toCameraPosition = CameraAnchor.transform.InverseTransformPoint(otherCameraTransform.position);
-            Vector2 fromGrid = toCameraPosition.XZ();
+            Vector2 horizontalOffset = toCameraPosition.XZ();
 
             // Negated because the gameplay camera sits at -Z of the focus, looking toward +Z.
-            OrbitAngle = Mathf.Atan2(-fromGrid.x, -fromGrid.y) * Mathf.Rad2Deg;
+            OrbitAngle = Mathf.Atan2(-horizontalOffset.x, -horizontalOffset.y) * Mathf.Rad2Deg;
 
-            float horizontalDistance = fromGrid.magnitude;
+            float horizontalDistance = horizontalOffset.magnitude;
 
             float xRad = _focus.localEulerAngles.x * Mathf.Deg2Rad;
             OrbitDistance = OrbitDistanceCurrent = horizontalDistance / Mathf.Cos(xRad);

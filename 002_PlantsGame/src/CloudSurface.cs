@@ -81,10 +81,10 @@ namespace PlantsGame
             foreach (var pin in pins)
             {
                 var position = pin.transform.position;
-                var (x, y) = CoordOf(position);
+                var (x, z) = CoordOf(position);
                 // Pin heights are stored relative to min.y, which is zero here since min.y is
                 // never changed.
-                pinsPositionsOnHeightMap.Add((x, y, position.y - min.y));
+                pinsPositionsOnHeightMap.Add((x, z, position.y - min.y));
             }
             
             _heightmap = new float[_xDim * _zDim];
@@ -104,11 +104,11 @@ namespace PlantsGame
                             continue;
                         }
                         
-                        var mX_pZ = x > 0 ? Get(x - 1, z) : 0;
-                        var pX_pZ = x < _xDim - 1 ? Get(x + 1, z) : 0;
-                        var pX_mZ = z > 0 ? Get(x, z - 1) : 0;
-                        var pX_pZ2 = z < _zDim - 1 ? Get(x, z + 1) : 0;
-                        var average = (mX_pZ + pX_pZ + pX_pZ2 + pX_mZ) * 0.25f;
+                        var heightMinusX = x > 0 ? Get(x - 1, z) : 0;
+                        var heightPlusX = x < _xDim - 1 ? Get(x + 1, z) : 0;
+                        var heightMinusZ = z > 0 ? Get(x, z - 1) : 0;
+                        var heightPlusZ = z < _zDim - 1 ? Get(x, z + 1) : 0;
+                        var average = (heightMinusX + heightPlusX + heightPlusZ + heightMinusZ) * 0.25f;
                         
                         Set(x, z, average);
                         
@@ -123,9 +123,9 @@ namespace PlantsGame
                                 var current = Get(x, z);
                                 // Example: with range 3, a cell 1.5 cells from a pin samples the
                                 // falloff curve at 0.5.
-                                var val = length / FixedPointFalloffRange;
-                                var heightScale = Mathf.Lerp(current, pinHeight, FixedPointFalloff.Evaluate(val));
-                                Set(x, z, heightScale);
+                                var normalizedDistance = length / FixedPointFalloffRange;
+                                var pulledHeight = Mathf.Lerp(current, pinHeight, FixedPointFalloff.Evaluate(normalizedDistance));
+                                Set(x, z, pulledHeight);
                             }
                         }
                     }
@@ -191,9 +191,9 @@ namespace PlantsGame
             return _heightmap[x + z * _xDim];
         }
 
-        void Set(int x, int z, float val)
+        void Set(int x, int z, float height)
         {
-            _heightmap[x + z * _xDim] = val;
+            _heightmap[x + z * _xDim] = height;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace PlantsGame
     /// </summary>
     public class DebugTools : MonoBehaviour
     {
-        private readonly List<IDebugPanel> _debuggables = new();
+        private readonly List<IDebugPanel> _panels = new();
         private readonly List<IDebugPanel> _expandedPanels = new();
 
         public GUISkin GUISkin;
@@ -91,15 +91,15 @@ namespace PlantsGame
             var x = Screen.width / scale - ActionsPanelWidth - Margin;
 
             GUILayout.BeginArea(new Rect(x, Margin, ActionsPanelWidth, height));
-            for (var i = 0; i < _debuggables.Count; i++)
+            for (var i = 0; i < _panels.Count; i++)
                 using (new GUILayout.VerticalScope("box"))
                 {
-                    var debuggable = _debuggables[i];
+                    var panel = _panels[i];
                     // Clicking a header toggles it: Remove returns false when it was closed, and
                     // then it is added.
-                    if (GUILayout.Button(debuggable.GetType().Name, HeaderButtonStyle))
-                        if (!_expandedPanels.Remove(debuggable))
-                            _expandedPanels.Add(debuggable);
+                    if (GUILayout.Button(panel.GetType().Name, HeaderButtonStyle))
+                        if (!_expandedPanels.Remove(panel))
+                            _expandedPanels.Add(panel);
                 }
 
             GUILayout.EndArea();
@@ -125,7 +125,7 @@ namespace PlantsGame
 
         public void RegisterPanel(IDebugPanel panel)
         {
-            _debuggables.Add(panel);
+            _panels.Add(panel);
         }
 
         /// <summary>
@@ -242,11 +242,11 @@ namespace PlantsGame
 
         public void DrawDebugPanel()
         {
-            var temporaryTexture = Main.CoverageCamera.targetTexture;
-            if (temporaryTexture != null)
+            var coverageTexture = Main.CoverageCamera.targetTexture;
+            if (coverageTexture != null)
             {
                 // Draws the whole coverage texture as a strip a quarter of its height.
-                GUI.DrawTexture(GUILayoutUtility.GetRect(220, 110 / 4f), temporaryTexture);
+                GUI.DrawTexture(GUILayoutUtility.GetRect(220, 110 / 4f), coverageTexture);
                 var rect = GUILayoutUtility.GetRect(110, 110);
                 rect.width = rect.height;
                 var angles = Configs.Game.CoverageCameraAngles;
@@ -255,7 +255,7 @@ namespace PlantsGame
                 var angle = Time.frameCount / 10 % angles;
                 // Graphics.DrawTexture is only valid while repainting, so layout events skip it.
                 if (Event.current.type == EventType.Repaint)
-                    Graphics.DrawTexture(rect, temporaryTexture,
+                    Graphics.DrawTexture(rect, coverageTexture,
                         new Rect((float) angle / angles, 0, 1.0f / angles, 1.0f), 0, 0, 0, 0,
                         _scoreTextureMaterial);
             }
@@ -345,13 +345,13 @@ namespace PlantsGame
                     rb.isKinematic = false;
                     if (UnityEngine.Random.value < 0.1f)
                     {
-                        var chain = rb.gameObject.AddComponent<SpringJoint>();
-                        chain.autoConfigureConnectedAnchor = true;
-                        var found = rbs[UnityEngine.Random.Range(0, rbs.Count)];
+                        var spring = rb.gameObject.AddComponent<SpringJoint>();
+                        spring.autoConfigureConnectedAnchor = true;
+                        var randomBody = rbs[UnityEngine.Random.Range(0, rbs.Count)];
                         // A spring that picked its own body keeps no connected body, so it anchors
                         // to a fixed point in the world.
-                        if (rb != found)
-                            chain.connectedBody = found;
+                        if (rb != randomBody)
+                            spring.connectedBody = randomBody;
                     }
                 }
             });
@@ -369,8 +369,8 @@ namespace PlantsGame
             if (Main.Game.CurrentLevel != null)
             {
                 GUILayout.Label("OBJECT COUNTS:");
-                foreach (var i in Main.Game.CurrentLevel.PlantAndBlockCounts)
-                    GUILayout.Label($"{i.Key}: {i.Value}");
+                foreach (var entry in Main.Game.CurrentLevel.PlantAndBlockCounts)
+                    GUILayout.Label($"{entry.Key}: {entry.Value}");
             }
         }
     }

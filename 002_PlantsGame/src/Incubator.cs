@@ -58,9 +58,9 @@ namespace PlantsGame
                 // Ring fill runs from 0.25 to 15/16 while charging and jumps to 1 only when full,
                 // snapped to sixteenths; at t = 0.5 the value is about 0.59, which rounds to 9/16.
                 var t = value / _gameConfig.IncubatorEnergyNeededForSeed;
-                var z = t >= 1f ? 1f : Mathf.Lerp(0.25f, 15f / 16, t);
+                var fill = t >= 1f ? 1f : Mathf.Lerp(0.25f, 15f / 16, t);
                 RingFillRenderer.material.SetFloat(Fill,
-                    Mathf.Round(z * 16f) / 16f);
+                    Mathf.Round(fill * 16f) / 16f);
                 // The prototype grows from 30% to full size, lifted by a tenth of its scale so it
                 // sits on the capsule.
                 var scale = Mathf.Lerp(0.3f, 1f, t);
@@ -191,15 +191,15 @@ namespace PlantsGame
         /// </summary>
         private void OnParticleTrigger()
         {
-            int num = EnergyParticleSystem.GetTriggerParticles(
+            int enteredCount = EnergyParticleSystem.GetTriggerParticles(
                 ParticleSystemTriggerEventType.Enter, _energyParticles);
-            if (num > 0)
+            if (enteredCount > 0)
             {
                 // The return value is not checked: Overwrite restarts the fill even while one is
                 // running.
                 FillEnergy();
 
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < enteredCount; i++)
                 {
                     ParticleSystem.Particle particle = _energyParticles[i];
                     particle.velocity = Vector3.zero;
@@ -233,13 +233,13 @@ namespace PlantsGame
             {
                 CreateSeed();
 
-                float num = _gameConfig.IncubatorEnergyNeededForSeed -
+                float missing = _gameConfig.IncubatorEnergyNeededForSeed -
                             SeedEnergy;
-                if (num > 0f)
+                if (missing > 0f)
                 {
-                    float num2 = Mathf.Min(num, RainEnergy);
-                    SeedEnergy += num2;
-                    RainEnergy -= num2;
+                    float transfer = Mathf.Min(missing, RainEnergy);
+                    SeedEnergy += transfer;
+                    RainEnergy -= transfer;
                 }
             }
         }
@@ -258,18 +258,18 @@ namespace PlantsGame
                 SingletonBehavior.Abort);
 
             // At least one particle is emitted for any positive amount; the count rounds up.
-            int num = Mathf.CeilToInt(amount *
+            int particleCount = Mathf.CeilToInt(amount *
                                       _gameConfig.WidgetParticlesPerEnergyPoint);
             // The fruit's world position is mapped into UI space, then into this object's local
             // space, because the particles are emitted there.
-            Vector3 position2 = transform.InverseTransformPoint(
+            Vector3 localEmitPosition = transform.InverseTransformPoint(
                 _uiSpace.TransformToUISpace(position));
 
-            while (num-- > 0)
+            while (particleCount-- > 0)
             {
                 var emitParams = new ParticleSystem.EmitParams
                 {
-                    position = position2 + Random.onUnitSphere * 0.5f,
+                    position = localEmitPosition + Random.onUnitSphere * 0.5f,
                     velocity = Random.onUnitSphere *
                                EnergyParticleSystem.main.startSpeed.constant
                 };
@@ -346,14 +346,14 @@ namespace PlantsGame
         /// </summary>
         private bool FillSeedEnergy(float speed)
         {
-            float num = _gameConfig.IncubatorEnergyNeededForSeed - SeedEnergy;
-            if (num > 0f)
+            float missing = _gameConfig.IncubatorEnergyNeededForSeed - SeedEnergy;
+            if (missing > 0f)
             {
-                float num2 =
+                float transfer =
                     Mathf.Min(
-                        new float[] { _surplusEnergy, num, speed });
-                SeedEnergy += num2 + 0.00001f;
-                _surplusEnergy -= num2;
+                        new float[] { _surplusEnergy, missing, speed });
+                SeedEnergy += transfer + 0.00001f;
+                _surplusEnergy -= transfer;
                 return true;
             }
 
@@ -364,13 +364,13 @@ namespace PlantsGame
         {
             // Once the orb is full, nothing moves, but the coroutine keeps looping while surplus
             // stays above zero.
-            float num = _gameConfig.RainOrbMaxEnergy - RainEnergy;
-            if (num > 0f)
+            float missing = _gameConfig.RainOrbMaxEnergy - RainEnergy;
+            if (missing > 0f)
             {
-                float num2 = Mathf.Min(
-                    new float[] { _surplusEnergy, num, speed });
-                RainEnergy += num2 + 0.00001f;
-                _surplusEnergy -= num2;
+                float transfer = Mathf.Min(
+                    new float[] { _surplusEnergy, missing, speed });
+                RainEnergy += transfer + 0.00001f;
+                _surplusEnergy -= transfer;
             }
         }
 

@@ -217,11 +217,11 @@ namespace PlantsGame
 
         public void MoveFromIncubator()
         {
-            var parent = transform;
+            var cardTransform = transform;
             // After reparenting, localPosition reads the current pose in the card screen's space,
             // so the path starts just above where the card is now.
-            parent.SetParent(CardScreen.transform);
-            var cardPosition = parent.localPosition;
+            cardTransform.SetParent(CardScreen.transform);
+            var cardPosition = cardTransform.localPosition;
             var path = new[]
             {
                 cardPosition + new Vector3(0f, 1f, 0f),

@@ -43,9 +43,9 @@ namespace PlantsGame {
             // Make sure option values are applied
             Option.GlobalVolume.ValueChanged += volume => RuntimeManager.GetBus("bus:/").setVolume(volume);
             Option.Initialize(() => {
-                Bus musicBus = RuntimeManager.GetBus("bus:/");
+                Bus masterBus = RuntimeManager.GetBus("bus:/");
                 float globalVolumeSetting = Option.GlobalVolume.Value;
-                musicBus.setVolume(globalVolumeSetting);
+                masterBus.setVolume(globalVolumeSetting);
             });
 
             // Start Splash Screen

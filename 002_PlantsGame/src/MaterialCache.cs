@@ -63,16 +63,16 @@ namespace PlantsGame {
                 Material foliageMat;
                 // Step 0 reuses the original materials with no emission; steps 1..6 get copies
                 // whose emission is i/6 of the highlight colour, e.g. step 3 gives 0.5.
-                if (i > 0f) {
-                    float factorA = ((float)i / (PlantHighlightMaterialSteps - 1f));
+                if (i > 0) {
+                    float emissionFactor = (i / (PlantHighlightMaterialSteps - 1f));
                     opaqueMat = Instantiate(_plantOpaqueMaterial);
-                    opaqueMat.SetColor(EmissionColor, factorA * Configs.Game.PlantEnergyGainHighlightColor);
+                    opaqueMat.SetColor(EmissionColor, emissionFactor * Configs.Game.PlantEnergyGainHighlightColor);
                     opaqueMat.EnableKeyword("_EMISSION");
-                    opaqueMat.name = $"{_plantOpaqueMaterial.name} Em:{factorA:0.00}";
+                    opaqueMat.name = $"{_plantOpaqueMaterial.name} Em:{emissionFactor:0.00}";
                     foliageMat = Instantiate(_plantFoliageMaterial);
-                    foliageMat.SetColor(EmissionColor, factorA * Configs.Game.PlantEnergyGainHighlightColor);
+                    foliageMat.SetColor(EmissionColor, emissionFactor * Configs.Game.PlantEnergyGainHighlightColor);
                     foliageMat.EnableKeyword("_EMISSION");
-                    foliageMat.name = $"{_plantFoliageMaterial.name} Em:{factorA:0.00}";
+                    foliageMat.name = $"{_plantFoliageMaterial.name} Em:{emissionFactor:0.00}";
                 }
                 else {
                     opaqueMat = _plantOpaqueMaterial;

@@ -23,15 +23,15 @@ namespace PlantsGame {
                 }
 
                 var  mesh               = meshFilter.sharedMesh;
-                Material[] rendTransformSharedMats = meshRenderer.sharedMaterials;
+                Material[] rendererMaterials = meshRenderer.sharedMaterials;
                 // refTransform is applied after world space, so passing a world-to-local matrix
                 // gives vertices relative to that object.
                 Matrix4x4  rendTransform           = refTransform * meshRenderer.transform.localToWorldMatrix;
-                for (int i = 0; i < rendTransformSharedMats.Length; i++) {
+                for (int i = 0; i < rendererMaterials.Length; i++) {
                     // Counted once per material, so a mesh with several submeshes is counted
                     // several times; that overestimate only makes 32-bit indices more likely.
                     totalVertexCount += mesh.vertexCount;
-                    Material submeshMaterial = rendTransformSharedMats[i];
+                    Material submeshMaterial = rendererMaterials[i];
                     allMaterials.Add(submeshMaterial);
                     combineInstances.Add(new CombineInstance {
                         mesh        = mesh,

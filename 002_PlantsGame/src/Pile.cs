@@ -76,10 +76,10 @@ namespace PlantsGame
           continue;
         }
 
-        var force = transform.position - rb.position;
-        var distance = force.magnitude;
+        var toCenter = transform.position - rb.position;
+        var distance = toCenter.magnitude;
         // An item exactly at the centre gives a zero distance and a NaN direction.
-        var direction = force / distance;
+        var direction = toCenter / distance;
         if (distance > _gameConfig.PileTeleportDistance)
         {
           var pos = transform.position - direction * _gameConfig.PileTeleportDistance;

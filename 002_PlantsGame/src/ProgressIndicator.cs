@@ -81,10 +81,10 @@ namespace PlantsGame
 					// full.
 					if (value > 0f && value < 1f)
 					{
-						var u = value;
-						u = Mathf.Lerp(0.075f, 0.925f, u);
-						_neonRingMaterial.SetFloat(_Fill, u);
-						_ringGlowMaterial.SetFloat(_Fill, Mathf.Min(1f, u + 0.05f));
+						var fill = value;
+						fill = Mathf.Lerp(0.075f, 0.925f, fill);
+						_neonRingMaterial.SetFloat(_Fill, fill);
+						_ringGlowMaterial.SetFloat(_Fill, Mathf.Min(1f, fill + 0.05f));
 					}
 					else
 					{

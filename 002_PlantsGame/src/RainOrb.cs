@@ -22,11 +22,11 @@ namespace PlantsGame
 		{
 			set
 			{
-				var vector4 = _fillMaterial.GetVector(SurfaceNormal);
+				var surfaceNormal = _fillMaterial.GetVector(SurfaceNormal);
 				// Fill 0..1 moves the shader cut plane across the mesh's vertical extent, from
 				// -half-height to +half-height.
-				vector4.w = Mathf.Lerp(-_fillMeshSize, _fillMeshSize, value);
-				_fillMaterial.SetVector(SurfaceNormal, vector4);
+				surfaceNormal.w = Mathf.Lerp(-_fillMeshSize, _fillMeshSize, value);
+				_fillMaterial.SetVector(SurfaceNormal, surfaceNormal);
 			}
 		}
 
@@ -75,18 +75,18 @@ namespace PlantsGame
 			// A spent orb or one still in an incubator does not follow the pointer.
 			if (Charge <= 0 || InIncubator) return;
 			var height = Screen.height;
-			var vector = (Vector3) pointerData.position;
+			var pointerPosition = (Vector3) pointerData.position;
 			// Compensate for some stupid behavior in the UI system; what's below doesn't
 			// project correctly unless the z position is relative to the parent.
-			vector.z = Pile.transform.localPosition.z;
-			vector = Pile.UISpace.UICamera.ScreenToWorldPoint(vector);
-			Rigidbody.MovePosition(vector);
+			pointerPosition.z = Pile.transform.localPosition.z;
+			pointerPosition = Pile.UISpace.UICamera.ScreenToWorldPoint(pointerPosition);
+			Rigidbody.MovePosition(pointerPosition);
 			if (Game.Main.State == GameState.NormalPlay)
 			{
 				// Find the target point for the rain cloud
-				var start = Game.Main.MainCamera.ScreenPointToRay(
+				var ray = Game.Main.MainCamera.ScreenPointToRay(
 					(Vector3) (pointerData.position + new Vector2(0, height * 0.1f)));
-				if (Physics.SphereCast(start, 0.2f, out var hitInfo, 100f, LayerMasks.Blocks))
+				if (Physics.SphereCast(ray, 0.2f, out var hitInfo, 100f, LayerMasks.Blocks))
 				{
 					if (_reticle == null)
 					{
