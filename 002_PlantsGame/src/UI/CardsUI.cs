@@ -468,8 +468,7 @@ namespace PlantsGame.UI
 
             List<CardButton> CreateCardList()
             {
-                var list = new List<CardButton>();
-                return list;
+                return new List<CardButton>();
             }
         }
 

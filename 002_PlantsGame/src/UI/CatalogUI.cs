@@ -358,8 +358,8 @@ namespace PlantsGame.UI
 
             foreach (SandboxProp prop in Configs.SandboxCatalog.Items)
             {
-                // Props whose Category2 matches no set are not shown.
-                if (prop.IsValid && prop.IsValid && (TryFindCategoryButtonSet(prop.Category2, out PropButtonSet buttonSet)))
+                // Props whose CategoryId matches no set are not shown.
+                if (prop.IsValid && (TryFindCategoryButtonSet(prop.CategoryId, out PropButtonSet buttonSet)))
                 {
                     PropButton button = Pools.PropButton.Get(null);
                     button.SetItem(prop, !prop.IsUnlockedNow);

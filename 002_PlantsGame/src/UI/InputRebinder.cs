@@ -207,8 +207,7 @@ namespace PlantsGame.UI
 				return;
 			}
 
-			var isCompositeBinding = action.bindings[bindingIndex].isComposite;
-			if (isCompositeBinding)
+			if (action.bindings[bindingIndex].isComposite)
 			{
 				// Rebinding a composite starts at its first part; the completion handler then
 				// moves on to each next part.

@@ -55,7 +55,7 @@ namespace PlantsGame.UI
 		{
 			if (Setting?.Description != null)
 			{
-				Setting.Description.StringChanged += UpdateDesription;
+				Setting.Description.StringChanged += UpdateDescription;
 			}
 		}
 
@@ -63,11 +63,11 @@ namespace PlantsGame.UI
 		{
 			if (Setting?.Description != null)
 			{
-				Setting.Description.StringChanged -= UpdateDesription;
+				Setting.Description.StringChanged -= UpdateDescription;
 			}
 		}
 
-		void UpdateDesription(string value)
+		void UpdateDescription(string value)
 		{
 			if (_label != null)
 			{

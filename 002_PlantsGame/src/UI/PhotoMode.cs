@@ -464,10 +464,9 @@ namespace PlantsGame.UI
             if (!CanLook) return;
             var delta = new Vector3(move.x, upDown, move.y);
             
-            var tgtMove = delta;
             // From ExpDecay
             var t = 1 - Mathf.Pow(0.0009999871f, Time.deltaTime);
-            _moveSpeed = Vector3.LerpUnclamped(_moveSpeed, tgtMove, t);
+            _moveSpeed = Vector3.LerpUnclamped(_moveSpeed, delta, t);
             
             delta = _moveSpeed * (Time.deltaTime * Option.FlySpeed.Value);
             

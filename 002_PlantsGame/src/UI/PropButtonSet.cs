@@ -41,10 +41,10 @@ namespace PlantsGame.UI
 
 				if (!value)
 				{
-					var currentObj = EventSystem.current.currentSelectedGameObject;
+					var selectedObject = EventSystem.current.currentSelectedGameObject;
 					// If the set hides while it holds the selected button, the catalog is told so
 					// that selection doesn't stay on an inactive object.
-					if (currentObj != null && transform.IsAncestorOf(currentObj))
+					if (selectedObject != null && transform.IsAncestorOf(selectedObject))
 						GetComponentInParent<CatalogUI>().OnDeactivateSelectedButton();
 				}
 			}

@@ -30,92 +30,92 @@ namespace PlantsGame.UI
 		{
 			// The vertex state travels by ref through the helpers, which share one running vertex
 			// index.
-			var a = new MeshData { rr = this, vh = vh };
+			var meshData = new MeshData { rr = this, vh = vh };
 
-			a.vh.Clear();
+			meshData.vh.Clear();
 			// Fully transparent images emit no geometry at all.
 			if (color.a == 0f)
 				return;
 
-			a.vert = UIVertex.simpleVert;
-			a.vertCount = 0;
+			meshData.vert = UIVertex.simpleVert;
+			meshData.vertCount = 0;
 
 			var rect = GetPixelAdjustedRect();
-			a.outerMinX = rect.xMin;
+			meshData.outerMinX = rect.xMin;
 			// The small offsets on the y values nudge the bottom edge up a little.
-			a.outerMinY = rect.yMin + 0.001f;
+			meshData.outerMinY = rect.yMin + 0.001f;
 			float maxX = rect.xMax;
 			float maxY = rect.yMax;
-			a.outerWidth = rect.width;
-			a.outerHeight = rect.height;
+			meshData.outerWidth = rect.width;
+			meshData.outerHeight = rect.height;
 
-			float innerMinX = a.outerMinX + Radius;
-			float innerMinY = a.outerMinY + Radius + 0.001f;
+			float innerMinX = meshData.outerMinX + Radius;
+			float innerMinY = meshData.outerMinY + Radius + 0.001f;
 			float innerMaxX = maxX - Radius;
 			float innerMaxY = maxY - Radius;
 
 			if (Outline)
 			{
 				// In outline mode only the two side strips are drawn, leaving the middle empty.
-				AddRect(a.outerMinX, innerMinY, a.outerMinX + Thickness, innerMaxY, ref a);
-				AddRect(maxX - Thickness, innerMinY, maxX, innerMaxY, ref a);
+				AddRect(meshData.outerMinX, innerMinY, meshData.outerMinX + Thickness, innerMaxY, ref meshData);
+				AddRect(maxX - Thickness, innerMinY, maxX, innerMaxY, ref meshData);
 			}
 
 			else
-				AddRect(a.outerMinX, innerMinY, maxX, innerMaxY, ref a);
+				AddRect(meshData.outerMinX, innerMinY, maxX, innerMaxY, ref meshData);
 
 			// Top band. In outline mode it is only Thickness tall.
-			AddRect(innerMinX, Outline ? maxY - Thickness : innerMaxY, innerMaxX, maxY, ref a);
+			AddRect(innerMinX, Outline ? maxY - Thickness : innerMaxY, innerMaxX, maxY, ref meshData);
 
 			if (Outline)
 			{
 				// Ring corners with an inner radius of Radius - Thickness. Thickness should not
 				// exceed Radius, or the ring turns inside out.
-				AddQuadrant(innerMaxX, innerMaxY, Radius, Radius - Thickness, 4, 0, 0.5f * Mathf.PI, ref a);
-				AddQuadrant(innerMinX, innerMaxY, Radius, Radius - Thickness, 4, 0.5f * Mathf.PI, Mathf.PI, ref a);
+				AddQuadrant(innerMaxX, innerMaxY, Radius, Radius - Thickness, 4, 0, 0.5f * Mathf.PI, ref meshData);
+				AddQuadrant(innerMinX, innerMaxY, Radius, Radius - Thickness, 4, 0.5f * Mathf.PI, Mathf.PI, ref meshData);
 			}
 			else
 			{
-				AddQuarterCircle(innerMaxX, innerMaxY, Radius, 4, 0, 0.5f * Mathf.PI, ref a);
-				AddQuarterCircle(innerMinX, innerMaxY, Radius, 4, 0.5f * Mathf.PI, Mathf.PI, ref a);
+				AddQuarterCircle(innerMaxX, innerMaxY, Radius, 4, 0, 0.5f * Mathf.PI, ref meshData);
+				AddQuarterCircle(innerMinX, innerMaxY, Radius, 4, 0.5f * Mathf.PI, Mathf.PI, ref meshData);
 			}
 
-			AddRect(innerMinX, a.outerMinY, innerMaxX, Outline ? a.outerMinY + Thickness : innerMinY, ref a);
+			AddRect(innerMinX, meshData.outerMinY, innerMaxX, Outline ? meshData.outerMinY + Thickness : innerMinY, ref meshData);
 
 			if (Outline)
 			{
-				AddQuadrant(innerMinX, innerMinY, Radius, Radius - Thickness, 4, Mathf.PI, 1.5f * Mathf.PI, ref a);
-				AddQuadrant(innerMaxX, innerMinY, Radius, Radius - Thickness, 4, 1.5f * Mathf.PI, 2 * Mathf.PI, ref a);
+				AddQuadrant(innerMinX, innerMinY, Radius, Radius - Thickness, 4, Mathf.PI, 1.5f * Mathf.PI, ref meshData);
+				AddQuadrant(innerMaxX, innerMinY, Radius, Radius - Thickness, 4, 1.5f * Mathf.PI, 2 * Mathf.PI, ref meshData);
 			}
 			else
 			{
-				AddQuarterCircle(innerMinX, innerMinY, Radius, 4, Mathf.PI, 1.5f * Mathf.PI, ref a);
-				AddQuarterCircle(innerMaxX, innerMinY, Radius, 4, 1.5f * Mathf.PI, 2 * Mathf.PI, ref a);
+				AddQuarterCircle(innerMinX, innerMinY, Radius, 4, Mathf.PI, 1.5f * Mathf.PI, ref meshData);
+				AddQuarterCircle(innerMaxX, innerMinY, Radius, 4, 1.5f * Mathf.PI, 2 * Mathf.PI, ref meshData);
 			}
 		}
 
-		private int AddVert(float x, float y, ref MeshData a)
+		private int AddVert(float x, float y, ref MeshData meshData)
 		{
-			a.vert.position.x = x;
-			a.vert.position.y = y;
-			a.vert.color = color;
+			meshData.vert.position.x = x;
+			meshData.vert.position.y = y;
+			meshData.vert.color = color;
 			// UVs are mapped from the outer rect into uvRect, so the texture spans the whole
 			// shape, corners included.
-			a.vert.uv0.x = Mathf.LerpUnclamped(uvRect.xMin, uvRect.xMax, (x - a.outerMinX) / a.outerWidth);
-			a.vert.uv0.y = Mathf.LerpUnclamped(uvRect.yMin, uvRect.yMax, (y - a.outerMinY) / a.outerHeight);
-			a.vh.AddVert(a.vert);
-			return a.vertCount++;
+			meshData.vert.uv0.x = Mathf.LerpUnclamped(uvRect.xMin, uvRect.xMax, (x - meshData.outerMinX) / meshData.outerWidth);
+			meshData.vert.uv0.y = Mathf.LerpUnclamped(uvRect.yMin, uvRect.yMax, (y - meshData.outerMinY) / meshData.outerHeight);
+			meshData.vh.AddVert(meshData.vert);
+			return meshData.vertCount++;
 		}
 
-		private int AddRect(float minX, float minY, float maxX, float maxY, ref MeshData a)
+		private int AddRect(float minX, float minY, float maxX, float maxY, ref MeshData meshData)
 		{
-			int v0 = AddVert(minX, minY, ref a);
-			int v1 = AddVert(minX, maxY, ref a);
-			int v2 = AddVert(maxX, maxY, ref a);
-			int v3 = AddVert(maxX, minY, ref a);
+			int v0 = AddVert(minX, minY, ref meshData);
+			int v1 = AddVert(minX, maxY, ref meshData);
+			int v2 = AddVert(maxX, maxY, ref meshData);
+			int v3 = AddVert(maxX, minY, ref meshData);
 
-			a.vh.AddTriangle(v0, v1, v2);
-			a.vh.AddTriangle(v2, v3, v0);
+			meshData.vh.AddTriangle(v0, v1, v2);
+			meshData.vh.AddTriangle(v2, v3, v0);
 			return v0;
 		}
 
@@ -124,26 +124,26 @@ namespace PlantsGame.UI
 		/// by zero.
 		/// </summary>
 		private void AddQuarterCircle(float centerX, float centerY, float radius, int numVerts, float startAngle,
-			float endAngle, ref MeshData a)
+			float endAngle, ref MeshData meshData)
 		{
-			float angle = (endAngle - startAngle) / (numVerts - 1);
+			float angleStep = (endAngle - startAngle) / (numVerts - 1);
 			float currAngle = startAngle;
-			int iCenter = AddVert(centerX, centerY, ref a);
+			int iCenter = AddVert(centerX, centerY, ref meshData);
 
 			int last = AddVert(
 				centerX + Mathf.Cos(currAngle) * radius,
 				centerY + Mathf.Sin(currAngle) * radius,
-				ref a);
+				ref meshData);
 
 			for (int i = 1; i < numVerts; i++)
 			{
-				currAngle += angle;
+				currAngle += angleStep;
 				int p = AddVert(
 					centerX + Mathf.Cos(currAngle) * radius,
 					centerY + Mathf.Sin(currAngle) * radius,
-					ref a);
+					ref meshData);
 
-				a.vh.AddTriangle(iCenter, last, p);
+				meshData.vh.AddTriangle(iCenter, last, p);
 				last = p;
 			}
 		}
@@ -153,39 +153,39 @@ namespace PlantsGame.UI
 		/// each.
 		/// </summary>
 		private void AddQuadrant(float centerX, float centerY, float outerRadius, float innerRadius, int numVerts,
-			float startAngle, float endAngle, ref MeshData a)
+			float startAngle, float endAngle, ref MeshData meshData)
 		{
-			float angle = (endAngle - startAngle) / (numVerts - 1);
+			float angleStep = (endAngle - startAngle) / (numVerts - 1);
 			float currAngle = startAngle;
 			float cos = Mathf.Cos(currAngle);
 			float sin = Mathf.Sin(currAngle);
 
 			int iOuter = AddVert(
 				centerX + cos * outerRadius, centerY + sin * outerRadius,
-				ref a);
+				ref meshData);
 
 			int iInner = AddVert(
 				centerX + cos * innerRadius, centerY + sin * innerRadius,
-				ref a);
+				ref meshData);
 
 			for (int i = 1; i < numVerts; i++)
 			{
-				currAngle += angle;
+				currAngle += angleStep;
 				cos = Mathf.Cos(currAngle);
 				sin = Mathf.Sin(currAngle);
 
-				int p = AddVert(
+				int nextOuter = AddVert(
 					centerX + cos * outerRadius, centerY + sin * outerRadius,
-					ref a);
+					ref meshData);
 
-				int pi = AddVert(
+				int nextInner = AddVert(
 					centerX + cos * innerRadius, centerY + sin * innerRadius,
-					ref a);
+					ref meshData);
 
-				a.vh.AddTriangle(iInner, iOuter, p);
-				a.vh.AddTriangle(p, pi, iInner);
-				iOuter = p;
-				iInner = pi;
+				meshData.vh.AddTriangle(iInner, iOuter, nextOuter);
+				meshData.vh.AddTriangle(nextOuter, nextInner, iInner);
+				iOuter = nextOuter;
+				iInner = nextInner;
 			}
 		}
 	}

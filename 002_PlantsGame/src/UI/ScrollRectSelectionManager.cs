@@ -242,8 +242,8 @@ namespace PlantsGame.UI
         public void ScrollToTop(RectTransform target, bool instant = false, Action onComplete = null)
         {
             // The margin leaves 20 units of space above the target once it is scrolled to the top.
-            var normalized = _scrollRect.content.transform.InverseTransformPoint(target.position).y + ScrollToMargin;
-            ScrollTo(normalized, instant, onComplete);
+            var scrollTarget = _scrollRect.content.transform.InverseTransformPoint(target.position).y + ScrollToMargin;
+            ScrollTo(scrollTarget, instant, onComplete);
         }
 
         public void ScrollIntoFocus(RectTransform target, bool instant = false)

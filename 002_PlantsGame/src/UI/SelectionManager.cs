@@ -36,20 +36,20 @@ namespace PlantsGame.UI
         /// <summary>
         /// Delegate, name it nicely
         /// </summary>
-        /// <param name="man">The manager that should respond to this</param>
+        /// <param name="manager">The manager that should respond to this</param>
         /// <param name="source">The source for their query</param>
         /// <returns>Whether to keep bubbling or not; we early exit on false</returns>
-        public delegate bool Bubblable(ISelectionManager man, ISelectionSource source, BaseEventData eventData);
+        public delegate bool Bubblable(ISelectionManager manager, ISelectionSource source, BaseEventData eventData);
         /// <summary>
         /// Small helper for determing the targeted method
         /// </summary>
-        public static bool OnSelect(ISelectionManager t, ISelectionSource s, BaseEventData ed) => t.OnSelect(s, ed);
+        public static bool OnSelect(ISelectionManager manager, ISelectionSource source, BaseEventData eventData) => manager.OnSelect(source, eventData);
         /// <summary>
         /// The pointer calls drop the event data to fit one common delegate shape.
         /// </summary>
-        public static bool OnPointerEnter(ISelectionManager t, ISelectionSource s, BaseEventData _) => t.OnPointerEnter(s);
-        public static bool OnPointerExit(ISelectionManager t, ISelectionSource s, BaseEventData _) => t.OnPointerExit(s);
-        public static bool OnPointerUp(ISelectionManager t, ISelectionSource s, BaseEventData _) => t.OnPointerUp(s);
+        public static bool OnPointerEnter(ISelectionManager manager, ISelectionSource source, BaseEventData _) => manager.OnPointerEnter(source);
+        public static bool OnPointerExit(ISelectionManager manager, ISelectionSource source, BaseEventData _) => manager.OnPointerExit(source);
+        public static bool OnPointerUp(ISelectionManager manager, ISelectionSource source, BaseEventData _) => manager.OnPointerUp(source);
 
         // Reused list cache
         private static readonly List<ISelectionManager> TempSelectionManagersList = new();

@@ -20,7 +20,7 @@ namespace PlantsGame.UI
         [SerializeField] private Color _overlayColor = new Color(0f, 0f, 0f, 0.5f);
 
         private CanvasGroup _canvasGroup;
-        private VisibilityTweener _visibility;
+        private VisibilityTweener _visibilityTweener;
         private bool _pointerOver;
 
         public event Action<IWindow> Opened;
@@ -39,17 +39,17 @@ namespace PlantsGame.UI
         {
             get
             {
-                if (_visibility == null)
+                if (_visibilityTweener == null)
                 {
                     _canvasGroup = GetComponent<CanvasGroup>();
-                    _visibility = new VisibilityTweener(this, () => Visibility, v => Visibility = v, Visible)
+                    _visibilityTweener = new VisibilityTweener(this, () => Visibility, v => Visibility = v, Visible)
                     {
                         DurationIn = 0.2f,
                         DurationOut = 0.15f,
                     };
                 }
 
-                return _visibility;
+                return _visibilityTweener;
             }
         }
 

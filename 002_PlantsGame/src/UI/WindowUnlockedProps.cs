@@ -41,10 +41,10 @@ namespace PlantsGame.UI
 		{
 			// Every button gets the same time-based value, so all props spin in step at 30 units
 			// per second of game time.
-			float speed = Time.time * 30f;
+			float spinAngle = Time.time * 30f;
 			
 			foreach (PropButton b in _buttons)
-				b.Spin(speed);
+				b.Spin(spinAngle);
 		}
 
 		public void Add(SandboxProp item)
