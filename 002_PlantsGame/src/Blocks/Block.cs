@@ -552,13 +552,13 @@ namespace PlantsGame.Blocks
         public void SetPreviewValid(bool isValid)
         {
             // Shared materials are tinted, so every renderer using them changes colour too.
-            var normalColor = isValid ? _gameConfig.PreviewValidColor : _gameConfig.PreviewInvalidColor;
+            var previewColor = isValid ? _gameConfig.PreviewValidColor : _gameConfig.PreviewInvalidColor;
             foreach (var material in Renderer.sharedMaterials)
             {
-                material.SetColor(Color, normalColor);
+                material.SetColor(Color, previewColor);
             }
 
-            _outlines?.SetColor(normalColor);
+            _outlines?.SetColor(previewColor);
         }
 
         /// <summary>

@@ -67,11 +67,11 @@ namespace PlantsGame.Blocks
                         _light.enabled = true;
                         if (!instant)
                         {
-                            var i = _light.intensity;
+                            var lightIntensity = _light.intensity;
                             _light.intensity = 0;
                             // Reads the target intensity before zeroing it, so the fade returns to
                             // the authored value.
-                            _light.DOIntensity(i, 0.5f).SetEase(Ease.InBounce);
+                            _light.DOIntensity(lightIntensity, 0.5f).SetEase(Ease.InBounce);
                         }
                     }
 

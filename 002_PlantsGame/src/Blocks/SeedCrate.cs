@@ -45,11 +45,11 @@ namespace PlantsGame.Blocks
 
             if (_debris != null)
             {
-                CreateDebris2();
+                CreateDebris();
             }
         }
 
-        private void CreateDebris2()
+        private void CreateDebris()
         {
             if (_debris != null)
             {

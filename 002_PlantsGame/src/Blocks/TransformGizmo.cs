@@ -102,7 +102,7 @@ namespace PlantsGame.Blocks
                         }
                         break;
                     case Operations.Rotate:
-                        var position3 = transform.position;
+                        var gizmoPosition = transform.position;
                         // When the view is nearly edge-on to the ring (|cos| ≤ 0.2, about 78° or
                         // more from the axis), a camera-facing plane pushed back by the gizmo
                         // radius replaces the ring plane, which would give unstable hits. It must
@@ -110,15 +110,15 @@ namespace PlantsGame.Blocks
                         var rotationGizmoPlane = Mathf.Abs(Vector3.Dot(ray.direction, _transformAxis)) > 0.2f
                             ? new Plane(_transformAxis, transform.position)
                             : new Plane(ray.direction, this.transform.position - ray.direction * transform.localScale.x);
-                        if (rotationGizmoPlane.Raycast(ray, out var dist2))
+                        if (rotationGizmoPlane.Raycast(ray, out var ringPlaneDist))
                         {
-                            var point = ray.GetPoint(dist2);
-                            Debug.DrawLine(_rotationInitialVector, position3);
-                            Debug.DrawRay(position3, _transformAxis * 2);
-                            Debug.DrawLine(point, position3);
+                            var point = ray.GetPoint(ringPlaneDist);
+                            Debug.DrawLine(_rotationInitialVector, gizmoPosition);
+                            Debug.DrawRay(gizmoPosition, _transformAxis * 2);
+                            Debug.DrawLine(point, gizmoPosition);
                             // The angle is measured from the grab point and applied to the start
                             // rotation, so error does not build up over frames.
-                            var angle = Vector3.SignedAngle(_rotationInitialVector - position3, point - position3, _transformAxis);
+                            var angle = Vector3.SignedAngle(_rotationInitialVector - gizmoPosition, point - gizmoPosition, _transformAxis);
                             // Changes under half a degree are ignored.
                             if (Mathf.Abs(angle) > 0.5f)
                             {
@@ -168,45 +168,45 @@ namespace PlantsGame.Blocks
                     if (Mathf.Abs(localHit.y) < 0.2f)
                     {
                         //Top
-                        HoverOperation(Operations.Rotate, up, 1);
+                        HoverOperation(Operations.Rotate, up, AxisY);
                     }
                     else if (Mathf.Abs(localHit.x) < 0.2f)
                     {
                         //Latitude
-                        HoverOperation(Operations.Rotate, right, 0);
+                        HoverOperation(Operations.Rotate, right, AxisX);
                     }
                     else if (Mathf.Abs(localHit.z) < 0.2f)
                     {
                         //Longitude
-                        HoverOperation(Operations.Rotate, forward, 2);
+                        HoverOperation(Operations.Rotate, forward, AxisZ);
                     }
                     else
                     {
-                        var position2 = transform.position;
-                        var camFacingPlane = new Plane(camToGizmo, position2);
+                        var gizmoPosition = transform.position;
+                        var camFacingPlane = new Plane(camToGizmo, gizmoPosition);
                         camFacingPlane.Raycast(ray, out var camFacingPlaneDist);
-                        var camFacingPlaneHitDir = (ray.GetPoint(camFacingPlaneDist) - position2).normalized;
-                        var forwardPlaneHit = Vector3.ProjectOnPlane(right * axisScale.x, camFacingPlane.normal).normalized;
+                        var camFacingPlaneHitDir = (ray.GetPoint(camFacingPlaneDist) - gizmoPosition).normalized;
+                        var rightPlaneHit = Vector3.ProjectOnPlane(right * axisScale.x, camFacingPlane.normal).normalized;
                         // Outside the rings the hit direction on the camera-facing plane is
                         // matched to each camera-facing projected axis within about 37°; a miss
                         // clears the operation.
-                        if (Vector3.Dot(camFacingPlaneHitDir, forwardPlaneHit) > 0.8f)
+                        if (Vector3.Dot(camFacingPlaneHitDir, rightPlaneHit) > 0.8f)
                         {
-                            HoverOperation(Operations.Translate, right, 0);
+                            HoverOperation(Operations.Translate, right, AxisX);
                         }
                         else
                         {
                             var upPlaneHit = Vector3.ProjectOnPlane(up * axisScale.y, camFacingPlane.normal).normalized;
                             if (Vector3.Dot(camFacingPlaneHitDir, upPlaneHit) > 0.8f)
                             {
-                                HoverOperation(Operations.Translate, up, 1);
+                                HoverOperation(Operations.Translate, up, AxisY);
                             }
                             else
                             {
-                                var forwardPlaneHit2 = Vector3.ProjectOnPlane(forward * axisScale.z, camFacingPlane.normal).normalized;
-                                if (Vector3.Dot(camFacingPlaneHitDir, forwardPlaneHit2) > 0.8f)
+                                var forwardPlaneHit = Vector3.ProjectOnPlane(forward * axisScale.z, camFacingPlane.normal).normalized;
+                                if (Vector3.Dot(camFacingPlaneHitDir, forwardPlaneHit) > 0.8f)
                                 {
-                                    HoverOperation(Operations.Translate, forward, 2);
+                                    HoverOperation(Operations.Translate, forward, AxisZ);
                                 }
                                 else
                                 {
@@ -300,7 +300,7 @@ namespace PlantsGame.Blocks
         /// The axis index picks which colour channel is brightened; the world axis is kept for the
         /// next drag.
         /// </summary>
-        private void HoverOperation(Operations operation, Vector3 worldTransformAxis, int axis = -1)
+        private void HoverOperation(Operations operation, Vector3 worldTransformAxis, int axis = AxisNone)
         {
             switch (operation)
             {
@@ -323,11 +323,11 @@ namespace PlantsGame.Blocks
             _operation = operation;
         }
 
-        private void SetColors(Material gizmoMaterial, int axis = -1)
+        private void SetColors(Material gizmoMaterial, int axis = AxisNone)
         {
-            gizmoMaterial.SetColor(ColorR, axis == 0 ? Highlight(AxisColorX) : AxisColorX);
-            gizmoMaterial.SetColor(ColorG, axis == 1 ? Highlight(AxisColorY) : AxisColorY);
-            gizmoMaterial.SetColor(ColorB, axis == 2 ? Highlight(AxisColorZ) : AxisColorZ);
+            gizmoMaterial.SetColor(ColorR, axis == AxisX ? Highlight(AxisColorX) : AxisColorX);
+            gizmoMaterial.SetColor(ColorG, axis == AxisY ? Highlight(AxisColorY) : AxisColorY);
+            gizmoMaterial.SetColor(ColorB, axis == AxisZ ? Highlight(AxisColorZ) : AxisColorZ);
         }
 
         private static Color Highlight(Color color)

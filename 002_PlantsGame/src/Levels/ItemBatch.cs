@@ -28,8 +28,7 @@ namespace PlantsGame.Levels {
         public bool HasItems => Contents.Any(item => item.Count > 0 && item.Prefab != null);
 
         public override string ToString() {
-            string batch = "Batch of: " + string.Join(", ", Contents.Select(c => c.ToString()));
-            return batch;
+            return "Batch of: " + string.Join(", ", Contents.Select(c => c.ToString()));
         }
     }
 }

@@ -42,14 +42,14 @@ namespace PlantsGame.Levels {
         /// Counts the batches still to come. For example, with counts [2,3] at index 0 after one
         /// repeat, this gives 2-1+3 = 4.
         /// </summary>
-        public int GetRemainingBatches(int setIndex, int currentBatchRepeat) {
-            if (setIndex >= ItemQueue.Count) {
+        public int GetRemainingBatches(int batchIndex, int currentBatchRepeat) {
+            if (batchIndex >= ItemQueue.Count) {
                 return 0;
             }
 
-            int result = ItemQueue[setIndex].BatchCount - currentBatchRepeat;
+            int result = ItemQueue[batchIndex].BatchCount - currentBatchRepeat;
 
-            for (int i = setIndex + 1; i < ItemQueue.Count; i++) {
+            for (int i = batchIndex + 1; i < ItemQueue.Count; i++) {
                 result += ItemQueue[i].BatchCount;
             }
 

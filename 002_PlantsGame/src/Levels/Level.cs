@@ -110,20 +110,20 @@ namespace PlantsGame.Levels {
             }
         }
 
-        private void HandleObjectAdded(IHasDatabaseId obj) {
+        private void HandleObjectAdded(IHasDatabaseId plantOrBlock) {
             // Counts every add of each id. A removal assumes a matching add was counted earlier
             // and would throw for an unseen id.
-            if (_plantAndBlockCount.TryGetValue(obj.DatabaseId, out int count)) {
-                _plantAndBlockCount[obj.DatabaseId] = count + 1;
+            if (_plantAndBlockCount.TryGetValue(plantOrBlock.DatabaseId, out int count)) {
+                _plantAndBlockCount[plantOrBlock.DatabaseId] = count + 1;
             } else {
-                _plantAndBlockCount[obj.DatabaseId] = 1;
+                _plantAndBlockCount[plantOrBlock.DatabaseId] = 1;
             }
 
             Stats.Increment(Stat.PlantOrBlockCount);
         }
 
-        private void HandleObjectRemoved(IHasDatabaseId obj) {
-            _plantAndBlockCount[obj.DatabaseId]--;
+        private void HandleObjectRemoved(IHasDatabaseId plantOrBlock) {
+            _plantAndBlockCount[plantOrBlock.DatabaseId]--;
             Stats.Decrement(Stat.PlantOrBlockCount);
         }
 
@@ -146,14 +146,14 @@ namespace PlantsGame.Levels {
             if (_allLevelContainers.Count == 1 && contents.Count == 1) {
                 _allLevelContainers[0].Load(contents.First());
             } else {
-                foreach (var contents2 in contents) {
+                foreach (var containerData in contents) {
                     var levelContainer =
-                        _allLevelContainers.FirstOrDefault(l => l.ContainerId == contents2.ContainerId);
+                        _allLevelContainers.FirstOrDefault(l => l.ContainerId == containerData.ContainerId);
 
                     if (levelContainer) {
-                        levelContainer.Load(contents2);
+                        levelContainer.Load(containerData);
                     } else {
-                        Debug.LogError("Loading failed. Did not find LevelContainer " + contents2.ContainerId);
+                        Debug.LogError("Loading failed. Did not find LevelContainer " + containerData.ContainerId);
                     }
                 }
             }
@@ -196,8 +196,8 @@ namespace PlantsGame.Levels {
 
             var count = 0;
 
-            foreach (LevelContainer level in _playableArea) {
-                count += level.GetTotalPlantBranches();
+            foreach (LevelContainer container in _playableArea) {
+                count += container.GetTotalPlantBranches();
             }
 
             return count;
@@ -366,7 +366,7 @@ namespace PlantsGame.Levels {
 
         public void DoStageAnimation() {
             InAnimation = true;
-            float riseSpeed = Configs.Game.LevelTransitionDuration;
+            float riseDuration = Configs.Game.LevelTransitionDuration;
 
             // The first stage uses a separate rise sound. Only later stages get a stop followed by
             // the completion one-shot, timed 0.1 s before the rise ends; the first-stage sound is
@@ -383,7 +383,7 @@ namespace PlantsGame.Levels {
             }
 
             if (StageIndex >= 1) {
-                Timing.CallDelayed(riseSpeed - 0.1f, () => {
+                Timing.CallDelayed(riseDuration - 0.1f, () => {
                     if (riseSound.isValid()) {
                         riseSound.stop(STOP_MODE.ALLOWFADEOUT);
                         riseSound.release();
@@ -394,7 +394,7 @@ namespace PlantsGame.Levels {
                 });
             }
 
-            AnimateStage(1f, riseSpeed);
+            AnimateStage(1f, riseDuration);
         }
 
         /// <summary>

@@ -611,13 +611,13 @@ namespace PlantsGame.Levels
             else
             {
                 var index = 0;
-                foreach (var so in statefulObjectsData)
+                foreach (var objectData in statefulObjectsData)
                 {
                     if (index >= _statefulObjects.Count)
                     {
                         break;
                     }
-                    _statefulObjects[index].Load(so);
+                    _statefulObjects[index].Load(objectData);
                 
                     index++;
                 }
@@ -640,22 +640,22 @@ namespace PlantsGame.Levels
             // Plants whose DatabaseId is not in the database are skipped without a log.
             if (GameDBs.Plants.TryGet(plantData.DatabaseId, out var plant))
             {
-                var nextTransform = transform;
-                var position = nextTransform.TransformPoint(plantData.LocalPosition);
-                var rotation = nextTransform.rotation * plantData.LocalRotation;
-                var go = Instantiate(plant, position, rotation, nextTransform);
+                var containerTransform = transform;
+                var position = containerTransform.TransformPoint(plantData.LocalPosition);
+                var rotation = containerTransform.rotation * plantData.LocalRotation;
+                var plantInstance = Instantiate(plant, position, rotation, containerTransform);
                 try
                 {
-                    go.InitWithData(plantData);
-                    AddPlant(go);
+                    plantInstance.InitWithData(plantData);
+                    AddPlant(plantInstance);
                 }
                 catch (Exception e)
                 {
                     // A plant that fails to initialise is logged and destroyed instead of being
                     // added.
-                    Debug.LogError($"Failed to load {go}");
+                    Debug.LogError($"Failed to load {plantInstance}");
                     Debug.LogException(e);
-                    Destroy(go.gameObject);
+                    Destroy(plantInstance.gameObject);
                 }
             }
         }
@@ -664,14 +664,14 @@ namespace PlantsGame.Levels
         {
             if (GameDBs.Blocks.TryGet(blockData.DatabaseId, out var blockTemplate))
             {
-                var nextTransform = transform;
-                var position = nextTransform.TransformPoint(blockData.LocalPosition);
-                var rotation = nextTransform.rotation * blockData.LocalRotation;
-                var go = blockTemplate.GetRuntimeInstance(position, rotation, nextTransform);
-                go.Load(blockData, this);
+                var containerTransform = transform;
+                var position = containerTransform.TransformPoint(blockData.LocalPosition);
+                var rotation = containerTransform.rotation * blockData.LocalRotation;
+                var block = blockTemplate.GetRuntimeInstance(position, rotation, containerTransform);
+                block.Load(blockData, this);
                 // Loaded blocks are frozen before they are registered.
-                go.Freeze();
-                AddBlock(go);
+                block.Freeze();
+                AddBlock(block);
             }
         }
     }

@@ -15,7 +15,7 @@ namespace PlantsGame.Levels {
         [SerializeField] Bounds _firstStageBounds;
         [SerializeField] List<LevelInfo> _connectsTo;
 
-        string _displayName;
+        string _internalName;
         string _displayCode;
 
         public string Title => _title;
@@ -34,11 +34,11 @@ namespace PlantsGame.Levels {
             get {
                 // The cached name is reused only while playing; in the editor it is rebuilt each
                 // call so renames and reindexing show up at once.
-                if (!string.IsNullOrEmpty(_displayName) && Application.isPlaying) {
-                    return _displayName;
+                if (!string.IsNullOrEmpty(_internalName) && Application.isPlaying) {
+                    return _internalName;
                 }
 
-                return _displayName = $"{_chapter.Index + 1}-{_indexInChapter + 1} {_title}";
+                return _internalName = $"{_chapter.Index + 1}-{_indexInChapter + 1} {_title}";
             }
         }
 

@@ -370,9 +370,9 @@ namespace PlantsGame.Levels {
                 var levelInfo = _selectedNode.LevelInfo;
                 var lightingPreset = levelInfo.Chapter.OverworldLightingPreset;
                 if (lightingPreset != null) {
-                    var particleSystem = _clouds.main;
+                    var cloudsMain = _clouds.main;
                     // Clouds take the sky tint of the level's chapter, slightly brightened.
-                    particleSystem.startColor = lightingPreset.SkyColor(0.5f) * 1.2f;
+                    cloudsMain.startColor = lightingPreset.SkyColor(0.5f) * 1.2f;
                     Main.LightingSystem.FadeTo(lightingPreset, 1f);
                 }
                 if (_zoomLevel == 0) {

@@ -52,7 +52,7 @@ namespace PlantsGame.Sandbox
         public ClumpItem ClumpItem => _prefab != null ? _prefab.GetComponent<ClumpItem>() : null;
         public uint DatabaseId => ClumpItem.DatabaseId;
         public string Name => _prefab.name;
-        public int Category2 => _category;
+        public int CategoryId => _category;
         public LevelPointer UnlockedIn => _unlockedIn;
 
         public bool IsValid => ClumpItem != null;
