@@ -318,7 +318,7 @@ namespace PlantsGame.Input
         /// The argument is ignored; all four multipliers are read again from options, giving -1
         /// when inverted and 1 otherwise.
         /// </summary>
-        private void UpdateStickInversion(bool obj)
+        private void UpdateStickInversion(bool value)
         {
             _gamepadInvertCameraHorizontal = Option.GamepadInvertCameraHorizontal.Value ? -1 : 1;
             _gamepadInvertCameraVertical = Option.GamepadInvertCameraVertical.Value ? -1 : 1;
@@ -326,7 +326,7 @@ namespace PlantsGame.Input
             _gamepadInvertPhotoModeVertical = Option.GamepadInvertPhotoModeVertical.Value ? -1 : 1;
         }
 
-        private void HandleInputDeviceChanged(InputDevice arg1, InputDeviceChange arg2)
+        private void HandleInputDeviceChanged(InputDevice device, InputDeviceChange change)
         {
             FindConnectedDevices();
         }
@@ -771,8 +771,8 @@ namespace PlantsGame.Input
             }
 
             bool rotatingProp = false;
-            var rp = _controls.Game.RotateProp;
-            float rotateProp = rp.ReadValue<float>();
+            var rotatePropAction = _controls.Game.RotateProp;
+            float rotateProp = rotatePropAction.ReadValue<float>();
             if (rotateProp.NotZero() && IsHoldingItem)
             {
                 if (ActiveItem is Block block && block.IsPreviewingForPlacement)
@@ -782,9 +782,9 @@ namespace PlantsGame.Input
                     // turn at all, so a quick tap gives exactly one snap step.
                     rotateProp = Mathf.Clamp(rotateProp, -1f, 1f);
 
-                    if (rp.activeControl.device is Mouse)
+                    if (rotatePropAction.activeControl.device is Mouse)
                         rotateProp *= _gameConfig.BlockSnapAngle;
-                    else if (rp.WasPerformedThisFrame())
+                    else if (rotatePropAction.WasPerformedThisFrame())
                     {
                         rotateProp *= _gameConfig.BlockSnapAngle;
                         _startRotatePropTime = Time.time;
@@ -1181,9 +1181,9 @@ namespace PlantsGame.Input
             }
 
             // Else simulate virtual mouse left click.
-            _virtualMouse.CopyState(out MouseState _mouseState);
-            _mouseState.WithButton(MouseButton.Left, isPressed);
-            InputState.Change(_virtualMouse, _mouseState);
+            _virtualMouse.CopyState(out MouseState mouseState);
+            mouseState.WithButton(MouseButton.Left, isPressed);
+            InputState.Change(_virtualMouse, mouseState);
         }
 
         private void HandleGrabUsePerformed(InputAction.CallbackContext ctx)

@@ -59,7 +59,7 @@ namespace PlantsGame.Localization
             }
 
             // Weeks round up: 8 days reads as 2 weeks, and 7 days as 1.
-            return Strings.TimeWeeksAgo.GetLocalizedString(Math.Ceiling((double)(days / 7f)));
+            return Strings.TimeWeeksAgo.GetLocalizedString(Math.Ceiling(days / 7f));
         }
     }
 }

@@ -224,7 +224,7 @@ namespace PlantsGame.Tutorial
 
 			// Only bindings in the current device's control scheme group are turned into icons.
 			var bindingMask =
-				InputBinding.MaskByGroup(_deviceType == ControlDeviceType.KeyboardAndMouse ? "Keyboard And Mouse" : "Gamepad");
+				InputBinding.MaskByGroup(_deviceType == ControlDeviceType.KeyboardAndMouse ? InputHandler.KeyboardAndMouse : InputHandler.Gamepad);
 			
 			string sprites = null;
 			for (int i = 0; i < SelectedAction.bindings.Count; i++)

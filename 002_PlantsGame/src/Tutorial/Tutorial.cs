@@ -212,13 +212,13 @@ namespace PlantsGame.Tutorial
         /// The target is set last, after visibility and text, and its screen values start at zero
         /// until the next LateUpdate computes them.
         /// </summary>
-        public void ShowHintAtTarget(Transform target, IconSelector action, LocalizedString hintText)
+        public void ShowHintAtTarget(Transform target, IconSelector icon, LocalizedString hintText)
         {
             _hintActive = true;
             _visibility.SetVisible(true);
             _circle.gameObject.SetActive(true);
             _iconLocation = TutorialIconLocation.AtTarget;
-            _hint.HintIcon = action;
+            _hint.HintIcon = icon;
             _hint.HintText = hintText;
             _target.Set(target);
         }
@@ -288,11 +288,9 @@ namespace PlantsGame.Tutorial
                     break;
                 case TutorialIconLocation.AtSource:
                 case TutorialIconLocation.AtTarget:
-                    // Treats enum value 0 as the source, so this relies on the numeric values of
-                    // TutorialIconLocation.
-                    var b = (int) _iconLocation == 0 ? _source : _target;
-                    var offset = b.ScreenPosition;
-                    var hintDist = b.ScreenSize * .6f;
+                    var anchor = _iconLocation == TutorialIconLocation.AtSource ? _source : _target;
+                    var offset = anchor.ScreenPosition;
+                    var hintDist = anchor.ScreenSize * .6f;
 
                     // Sets the angle from height: 40 degrees at the bottom, 0 at the middle and
                     // -40 at the top, so the hint leans toward the screen centre.

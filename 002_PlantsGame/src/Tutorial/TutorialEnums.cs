@@ -3,7 +3,7 @@ using System;
 namespace PlantsGame.Tutorial
 {
     /// <summary>
-    /// Where the tutorial draws its hint. Tutorial treats value 0 as the source.
+    /// Where the tutorial draws its hint.
     /// </summary>
     public enum TutorialIconLocation
     {

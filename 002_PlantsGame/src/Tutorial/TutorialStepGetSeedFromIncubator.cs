@@ -21,13 +21,13 @@ namespace PlantsGame.Tutorial
 
             // Records the count before the delay; if the player takes a seed during the delay, no
             // hint is shown.
-            var createdSeeds = incubator.NumberOfSeedsTaken;
+            var seedsTakenBefore = incubator.NumberOfSeedsTaken;
             yield return Timing.WaitForSeconds(Delay);
 
-            if (createdSeeds == incubator.NumberOfSeedsTaken)
+            if (seedsTakenBefore == incubator.NumberOfSeedsTaken)
             {
                 tutorial.ShowHintAtTarget(incubator.Item.transform, HintIcon, HintText);
-                yield return Timing.WaitUntilTrue(() => incubator.NumberOfSeedsTaken > createdSeeds);
+                yield return Timing.WaitUntilTrue(() => incubator.NumberOfSeedsTaken > seedsTakenBefore);
             }
         }
     }

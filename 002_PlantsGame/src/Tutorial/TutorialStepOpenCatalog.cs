@@ -14,8 +14,7 @@ namespace PlantsGame.Tutorial
         {
             // Shown only to players who have opened the catalog fewer than two times; otherwise
             // the step ends at once.
-            var showCatalogBtn = Stats.Get(Stat.OpenedCatalog) < 2;
-            if (showCatalogBtn)
+            if (Stats.Get(Stat.OpenedCatalog) < 2)
             {
                 tutorial.ShowHint(TutorialIconLocation.ScreenLeft, HintIcon, HintText);
                 yield return Timing.WaitUntilTrue(() => Main.UI.Catalog.Visible);
