@@ -141,8 +141,8 @@ namespace PlantsGame.Lighting
             // lost.
             for (int i = 0; i < SkyColorKeyLocs.Length; i++)
             {
-                var fInd = SkyColorKeyLocs[i];
-                _skyColorKeys[i].color = other.SkyColor(fInd);
+                var keyLocation = SkyColorKeyLocs[i];
+                _skyColorKeys[i].color = other.SkyColor(keyLocation);
             }
             _gradientCache.SetKeys(_skyColorKeys, SingleAlphaKey);
             RefreshPreviewTexture();

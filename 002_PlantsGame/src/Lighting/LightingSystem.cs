@@ -110,8 +110,7 @@ namespace PlantsGame.Lighting
             transform.rotation = Quaternion.Euler(_sunVerticalAngle, SunDirection, 0f);
             SunLight.intensity = preset.SunIntensity;
             FillSkyColorTexture(preset);
-            var f = preset.FogColor;
-            Shader.SetGlobalColor(FogColor, f);
+            Shader.SetGlobalColor(FogColor, preset.FogColor);
             // X is a fixed lower fog bound of -3.25; Y is the preset's fog height.
             var fogVerticalFadeRange = new Vector4(-3.25f, preset.FogHeight);
             Shader.SetGlobalVector(FogVerticalFadeRange, fogVerticalFadeRange);

@@ -40,10 +40,10 @@ namespace PlantsGame.PlayerOptions
                 {
                     // If no language option is set use the default system language
                     // which should already be started in the currently selected locale.
-                    LocalizationSettings.SelectedLocaleAsync.Completed += h2 =>
+                    LocalizationSettings.SelectedLocaleAsync.Completed += handle =>
                     {
                         // Set the option
-                        Value = h2.Result.Identifier.Code;
+                        Value = handle.Result.Identifier.Code;
                     };
                 }
                 else

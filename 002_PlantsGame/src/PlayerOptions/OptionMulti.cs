@@ -27,12 +27,12 @@ namespace PlantsGame.PlayerOptions
 
             // Value is the fallback for a missing key. LoadValue sets it to DefaultValue just
             // before calling Load.
-            var valueOption = Prefs.GetInt(PrefsKey, Value);
-            if (_options.Any(o => o.Value == valueOption)) return valueOption;
+            var storedValue = Prefs.GetInt(PrefsKey, Value);
+            if (_options.Any(o => o.Value == storedValue)) return storedValue;
 
             var availableOptions = ListUtils.StringJoin(_options.Select(o => o.ToString()), ",");
             Debug.LogWarning(string.Format(
-                "{0} loaded value {1}, not found in options: {2}", Name, valueOption, availableOptions));
+                "{0} loaded value {1}, not found in options: {2}", Name, storedValue, availableOptions));
             // A stored value no longer listed, such as 3 when the options are 0, 1 and 2, falls
             // back to the first option rather than DefaultValue.
             return _options[0].Value;

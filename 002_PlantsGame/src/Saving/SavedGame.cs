@@ -106,7 +106,7 @@ namespace PlantsGame.Saving
             var existingAutoSaves = GetAutoSaves();
             if (existingAutoSaves.Count < NumAutoSaves)
             {
-                Save("autosave", false);
+                Save(SavedGameFile.AutoSaveFilename, false);
                 return;
             }
 
@@ -115,7 +115,7 @@ namespace PlantsGame.Saving
             SaveAndOverwrite(fileToOverwrite);
         }
 
-        public static SavedGameFile SaveNew(string displayName = "cloud-gardens")
+        public static SavedGameFile SaveNew(string displayName = SavedGameFile.DefaultName)
         {
             return Save(displayName, false);
         }
@@ -149,8 +149,7 @@ namespace PlantsGame.Saving
 		private static SavedGameFile Save(string displayName, bool allowOverwrite)
         {
             var screenshot = Main.Game.GetScreenshotTexture(300, 300);
-			var result = SavedGameFile.CreateV3(Main.Game, screenshot, displayName, allowOverwrite);
-            return result;
+			return SavedGameFile.CreateV3(Main.Game, screenshot, displayName, allowOverwrite);
 		}
 
 		/// <summary>
@@ -195,9 +194,9 @@ namespace PlantsGame.Saving
 
     internal readonly struct StatefulLevelObjectData : IStatefulLevelObjectData
     {
-        public StatefulLevelObjectData(uint sceneId = 0, bool lightOn = false, SeedContainerState containerState = SeedContainerState.Closed)
+        public StatefulLevelObjectData(uint objectId = 0, bool lightOn = false, SeedContainerState containerState = SeedContainerState.Closed)
         {
-            ObjectId = sceneId;
+            ObjectId = objectId;
             LightOn = lightOn;
             SeedContainerState = containerState;
         }

@@ -124,11 +124,11 @@ namespace PlantsGame.Saving
             {
                 if (_version == 2)
                 {
-                    using (var memoryStream = new StreamReader(archive.GetEntry(DataFilename).Open(), Encoding.UTF8))
+                    using (var reader = new StreamReader(archive.GetEntry(DataFilename).Open(), Encoding.UTF8))
                     {
                         // V2 data is read with JsonUtility and V3 with Newtonsoft, so each version
                         // must stay with its serializer.
-                        return JsonUtility.FromJson<SavedGameSerializedDataV2>(memoryStream.ReadToEnd());
+                        return JsonUtility.FromJson<SavedGameSerializedDataV2>(reader.ReadToEnd());
                     }
                 }
 
@@ -136,9 +136,9 @@ namespace PlantsGame.Saving
                 {
                     SavedGameSerializedDataV3 result;
 
-                    using (var memoryStream = new StreamReader(archive.GetEntry(DataFilename).Open(), Encoding.UTF8))
+                    using (var reader = new StreamReader(archive.GetEntry(DataFilename).Open(), Encoding.UTF8))
                     {
-                        result = JsonConvert.DeserializeObject<SavedGameSerializedDataV3>(memoryStream.ReadToEnd());
+                        result = JsonConvert.DeserializeObject<SavedGameSerializedDataV3>(reader.ReadToEnd());
                     }
 
                     // The binary part is optional, so V3 archives without it still load with JSON
@@ -147,9 +147,9 @@ namespace PlantsGame.Saving
                     if (binaryEntry != null)
                     {
                         MemoryStream memoryStream;
-                        using (var stream2 = binaryEntry.Open())
+                        using (var binaryStream = binaryEntry.Open())
                         {
-                            memoryStream = BinaryUtils.CopyToMemoryStream(stream2);
+                            memoryStream = BinaryUtils.CopyToMemoryStream(binaryStream);
                         }
                         var binaryReader = new BinaryReader(memoryStream, Encoding.UTF8);
                         result.ReadBinary(binaryReader);
@@ -289,7 +289,7 @@ namespace PlantsGame.Saving
 
                     // The timestamp comes from the meta entry, not from the file's modification
                     // time.
-                    saveFile = new SavedGameFile(version, (DateTime)metadata.time, storagePath);
+                    saveFile = new SavedGameFile(version, metadata.time, storagePath);
                     return true;
                 }
             }
@@ -369,7 +369,7 @@ namespace PlantsGame.Saving
 
             public Metadata(DateTime timestamp)
             {
-                time = (SerializableDateTime)timestamp;
+                time = timestamp;
             }
         }
     }

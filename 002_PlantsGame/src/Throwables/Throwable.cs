@@ -115,11 +115,11 @@ namespace PlantsGame.Throwables
         /* METHODS *******************************************************************************/
         public sealed override CursorHoldMode OnMove(CursorHoldMode holdMode, Vector2 cursorPosition)
         {
-            Vector3 cursorPosition3 = cursorPosition;
+            Vector3 aimScreenPosition = cursorPosition;
             // Aims 7% of the screen height above the cursor, so the held item does not hide the
             // target.
-            cursorPosition3.y += Screen.height * 0.07f;
-            Ray ray = Main.MainCamera.ScreenPointToRay(cursorPosition3);
+            aimScreenPosition.y += Screen.height * 0.07f;
+            Ray ray = Main.MainCamera.ScreenPointToRay(aimScreenPosition);
 
             if (Physics.SphereCast(ray.origin, 0.2f, ray.direction, out RaycastHit hit,
                     100f, LayerMasks.Blocks) && hit.point.y >= Configs.Game.BlockPlaceMinY)
@@ -243,7 +243,6 @@ namespace PlantsGame.Throwables
         {
             if (State == ThrowableState.InLevel)
             {
-                LevelContainer container = GetComponentInParent<LevelContainer>();
                 GetComponentInParent<SeedContainer>()?.OnContentsCollected();
 
                 // Update level

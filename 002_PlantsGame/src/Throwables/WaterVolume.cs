@@ -93,29 +93,29 @@ namespace PlantsGame.Throwables
             // Slight damping per frame keeps the sloshing from running forever.
             _waterVolumeVelocity *= .999f;
 
-            var _lastWaterVolumePosition = _waterVolumePosition;
+            var previousWaterVolumePosition = _waterVolumePosition;
             // Position stays a unit vector, so it only ever holds a direction, starting straight
             // down.
             _waterVolumePosition = (_waterVolumePosition + _waterVolumeVelocity).normalized;
             // Velocity becomes the actual step taken on the unit sphere, which drops whatever part
             // pushed off it.
-            _waterVolumeVelocity = _waterVolumePosition - _lastWaterVolumePosition;
+            _waterVolumeVelocity = _waterVolumePosition - previousWaterVolumePosition;
 
             SetMaterialProps();
         }
 
         private void SetMaterialProps()
         {
-            float a = transform.lossyScale.x;
+            float scaleX = transform.lossyScale.x;
 
             Vector4 n = -_waterVolumePosition;
             // w is the plane offset: level 0 maps to -extents, 1 to +extents, scaled by x scale.
             // With extents 1, scale 2 and level 0.25 that gives -0.5 * 2 = -1. Unclamped, so
             // levels outside 0..1 go past the extents.
-            n.w = Mathf.LerpUnclamped(-_fillExtents, _fillExtents, _fillLevel) * a;
+            n.w = Mathf.LerpUnclamped(-_fillExtents, _fillExtents, _fillLevel) * scaleX;
             
             FillMaterial.SetVector(SurfaceNormal, n);
-            FillMaterial.SetFloat(EdgeThickness, EdgeThicknessRelative * _fillExtents * a);
+            FillMaterial.SetFloat(EdgeThickness, EdgeThicknessRelative * _fillExtents * scaleX);
         }
 
         public void TweenFillLevel(float fillLevel)

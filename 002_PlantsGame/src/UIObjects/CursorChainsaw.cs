@@ -48,11 +48,11 @@ namespace PlantsGame.UIObjects
             // Blocks are hit-tested too, so the saw throws sparks on them instead of passing
             // through.
             if (Physics.Raycast(WorldCamera.ScreenPointToRay(screenPos),
-                    out var result,
+                    out var hit,
                     200f,
                     LayerMasks.Plants | LayerMasks.Blocks))
             {
-                var plant = result.collider.GetComponentInParent<Plant>();
+                var plant = hit.collider.GetComponentInParent<Plant>();
 
                 if (plant)
                 {
@@ -64,18 +64,18 @@ namespace PlantsGame.UIObjects
                     // zeroed afterwards.
                     if (Main.Game.InSandboxMode)
                     {
-                        plant.RemoveBranch(result.collider.gameObject, false);
+                        plant.RemoveBranch(hit.collider.gameObject, false);
                         plant.SetEnergy(0);  // Don't eat seeds in sandbox mode
                     }
                     else
                     {
-                        plant.RemoveBranch(result.collider.gameObject, true);
+                        plant.RemoveBranch(hit.collider.gameObject, true);
                     }
                 }
                 else
                 {
-                    Sparks.transform.position = result.point;
-                    Sparks.transform.rotation = Quaternion.LookRotation(result.normal);
+                    Sparks.transform.position = hit.point;
+                    Sparks.transform.rotation = Quaternion.LookRotation(hit.normal);
                     if (!Sparks.isPlaying)
                     {
                         Sparks.Play();

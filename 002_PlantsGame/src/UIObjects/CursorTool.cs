@@ -69,13 +69,13 @@ namespace PlantsGame.UIObjects
             position = Main.UICamera.ScreenToWorldPoint(position);
 
             // Rotate to face cursor, with <_viewingAngle>
-            var time = Time.deltaTime;
+            var deltaTime = Time.deltaTime;
             // The speed is scaled by screen height, so the tilt in degrees is independent of
             // resolution.
-            _cursorSpeed += (cursorPosition - _previousCursorPosition) * 400f / (time * Screen.height);
+            _cursorSpeed += (cursorPosition - _previousCursorPosition) * 400f / (deltaTime * Screen.height);
             // Frame-rate independent blend factor, about 1 - 0.001^dt. For example, at dt = 1/60
             // it is about 0.109, so roughly 11% per frame.
-            var cursorSpeedFriction = 1f - Mathf.Pow(0.0009999871f, time);
+            var cursorSpeedFriction = 1f - Mathf.Pow(0.0009999871f, deltaTime);
             _cursorSpeed *= cursorSpeedFriction;
             
             var desiredRotation = Quaternion.LookRotation(position - _uiCamera.transform.position)

@@ -65,8 +65,8 @@ namespace PlantsGame.UIObjects
                 }
             }
             // jiggly intensifies when holding
-            var value = Mathf.Sin(Time.time * 9f) * 0.02f + 1f;
-            _body.transform.localScale = new Vector3(value, value, value);
+            var scale = Mathf.Sin(Time.time * 9f) * 0.02f + 1f;
+            _body.transform.localScale = new Vector3(scale, scale, scale);
         }
     }
 }

@@ -144,8 +144,8 @@ namespace PlantsGame.UIObjects {
 			// Calculate the height of the glove's mesh that is supposed to be visible on screen. Then
 			// determine how much to scale the glove so that size is correct. 
 			// Assumes the bounds are centered around the model's origin
-			var vFoW = 2.0f * zOffset * Mathf.Tan (_camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-			var newScale = ScreenSize * vFoW / _boundsHeight;
+			var visibleHeight = 2.0f * zOffset * Mathf.Tan (_camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+			var newScale = ScreenSize * visibleHeight / _boundsHeight;
 			var t = transform;
 			t.localScale = newScale * Vector3.one;
 
@@ -182,12 +182,12 @@ namespace PlantsGame.UIObjects {
 		private void CheckSetVisible() {
 			// Hidden while a gamepad drives an open window or the overworld, or while photo mode
 			// locks the cursor. && binds tighter than ||.
-			var vis = Main.InputHandler.UsingGamepad
+			var hidden = Main.InputHandler.UsingGamepad
 				&& (Main.UI.AnyWindowOpen || Main.Overworld.Active)
 			 || Main.PhotoMode.Visible
 				&& Main.PhotoMode.LockCursor;
 			
-			SetVisible(!vis);
+			SetVisible(!hidden);
 		}
 		
 		/// <summary>
@@ -218,8 +218,8 @@ namespace PlantsGame.UIObjects {
 		/// Same sizing as HoldTool, but at PlaneDistance instead of a tool's depth.
 		/// </summary>
 		private void SetDefaultScale() {
-			var vFoW = 2f * PlaneDistance * Mathf.Tan(_camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-			var newScale = ScreenSize * vFoW / _boundsHeight;
+			var visibleHeight = 2f * PlaneDistance * Mathf.Tan(_camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+			var newScale = ScreenSize * visibleHeight / _boundsHeight;
 			transform.localScale = newScale * Vector3.one;
 		}
 	}

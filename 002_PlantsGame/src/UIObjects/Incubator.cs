@@ -187,8 +187,8 @@ namespace PlantsGame.UIObjects {
 		private void OnParticleTrigger() {
 			// Each particle reaching the trigger releases up to one blip of hidden energy, then is
 			// killed so it counts only once.
-			var num = EnergyParticleSystem.GetTriggerParticles(ParticleSystemTriggerEventType.Inside, _energyParticles);
-			if (num > 0) {
+			var insideCount = EnergyParticleSystem.GetTriggerParticles(ParticleSystemTriggerEventType.Inside, _energyParticles);
+			if (insideCount > 0) {
 				if (_hiddenEnergy > 0) {
 					if (Incubating && SeedEnergy < Incubating.EnergyCost){
 						Transfer(_hiddenEnergy, e => _hiddenEnergy = e, _gameConfig.IncubatorEnergyPerBlip, SeedEnergy, e => SeedEnergy = e, Incubating.EnergyCost);
@@ -199,7 +199,7 @@ namespace PlantsGame.UIObjects {
 					}
 				}
 
-				for (var i = 0; i < num; i++) {
+				for (var i = 0; i < insideCount; i++) {
 					var particle = _energyParticles[i];
 					particle.velocity = Vector3.zero;
 					particle.remainingLifetime = 0;

@@ -166,23 +166,23 @@ namespace PlantsGame.UIObjects
                 case ButtonType.Restart:
                     RuntimeManager.PlayOneShotAttached(Configs.Sound.ProgressMeterFailTriggered, gameObject);
                     DOTween.Kill(this);
-                    var seq2 = DOTween.Sequence().SetTarget(this);
-                    seq2.Append(DOTween.To(() => _ring.Color, c => _ring.Color = c, _ringFailedColor, 0.2f));
-                    seq2.Append(TweenDisplayedProgressTo(0, 1f));
-                    seq2.AppendCallback(() =>
+                    var failSequence = DOTween.Sequence().SetTarget(this);
+                    failSequence.Append(DOTween.To(() => _ring.Color, c => _ring.Color = c, _ringFailedColor, 0.2f));
+                    failSequence.Append(TweenDisplayedProgressTo(0, 1f));
+                    failSequence.AppendCallback(() =>
                     {
                         // After draining to zero the ring is snapped back to full, leaving a
                         // complete ring in the failed colour behind the restart text.
                         DisplayedProgress = 1;
                         _pulse.Pulse(0.4f);
                     });
-                    seq2.Append(_label.DOFade(0, 0.2f));
-                    seq2.AppendCallback(() =>
+                    failSequence.Append(_label.DOFade(0, 0.2f));
+                    failSequence.AppendCallback(() =>
                     {
                         SetText(Configs.Strings.ProgressMeterRestart);
                         RuntimeManager.PlayOneShotAttached(Configs.Sound.ProgressMeterFailComplete, this.gameObject);
                     });
-                    seq2.Append(_label.DOFade(1, 0.2f));
+                    failSequence.Append(_label.DOFade(1, 0.2f));
                     break;
                 default:
                     // Only the three ButtonType values are handled.

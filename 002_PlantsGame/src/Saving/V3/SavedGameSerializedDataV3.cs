@@ -636,10 +636,10 @@ namespace PlantsGame.Saving.V3
 
 		private static ObjectDataV3[] ReadObjects(BinaryReader reader)
 		{
-			int num = reader.MyRead7BitEncodedInt();
+			int count = reader.MyRead7BitEncodedInt();
 			// A negative count from a damaged stream makes this array allocation throw.
-			var result = new ObjectDataV3[num];
-			for (int i = 0; i < num; i++)
+			var result = new ObjectDataV3[count];
+			for (int i = 0; i < count; i++)
 			{
 				result[i] = new ObjectDataV3(reader);
 			}
